@@ -1,0 +1,8 @@
+using Avalonia.Controls;
+
+namespace BioRhythmApp
+{
+    public partial class MainWindow : Window
+    {
+    }
+}

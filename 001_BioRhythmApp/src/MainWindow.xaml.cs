@@ -1,0 +1,575 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
+using Avalonia.Input;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Platform.Storage;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Dto;
+using MsBox.Avalonia.Enums;
+using BioRhythmApp.Views;
+using BioRhythmApp.Helpers;
+using QuestPDF.Previewer;
+using QuestPDF.Fluent;
+using QuestPDF.Helpers;
+using QuestPDF.Infrastructure;
+using BioRhythmApp.Properties;
+using Avalonia.LogicalTree;
+using Avalonia.VisualTree;
+using Avalonia.Threading;
+
+namespace BioRhythmApp
+{
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// Exports whatever report is on screen. It builds the text and HTML first, then asks for a
+        /// file, renders chart images to temp files, writes the chosen format, and finally deletes
+        /// the temp images.
+        /// </summary>
+        private async void OnBtnExportAll_Click(object? sender, RoutedEventArgs e)
+        {
+            // Without a chart nothing is exported, even when a panel that does not use the chart
+            // is the one on screen.
+            if (chart is null) return;
+
+            // Сбор актуального текста/HTML
+            string personNameLocal = chart.PersonName;
+            DateTime personBirthLocal = chart.PersonBirthDate;
+            DateTime anchor = chart.AnchorDate;
+
+            string textAll;
+            string htmlAll;
+            string titleForPdf;
+
+            // Panels are checked in this order: Mercury, Solar, astrology, compatibility, Moon,
+            // biosphere, then the chart mode. The file-name, image and PDF chains below check them
+            // in a different order, and all four must settle on the same panel for one export.
+            if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive &&
+                AstronomyPanel.Mercury is MercuryView mv)
+            {
+                // The panel is moved to the chart's anchor date before export, so the report
+                // matches the chart and not the panel's own date.
+                mv.SetAnchorDate(DateOnly.FromDateTime(anchor));
+                textAll = mv.BuildExportText();
+                htmlAll = mv.BuildExportHtml();
+                // Removing commas drops the one after the weekday name in the title. It also drops
+                // any comma in text spliced into the same string.
+                titleForPdf = $"Меркурий — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+            }
+            else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive &&
+                     AstronomyPanel.Solar is SolarPanel sp)
+            {
+                sp.SetDate(anchor);
+                textAll = sp.BuildExportText();
+                htmlAll = sp.BuildExportHtml();
+                titleForPdf = $"Солнце — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+            }
+            else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
+            {
+                var prof = AstrologyHelper.CalculateProfile(personBirthLocal);
+
+                // Both the zodiac and compatibility tabs give the combined zodiac report; any
+                // other astrology tab is treated as druids.
+                if (AstrologyPanel.IsZodiacActive || AstrologyPanel.IsCompatActive)
+                {
+                    (string compatName, string compatBody) = AstrologyPanel.GetCompatibilityForCurrentZodiac();
+
+                    // A blank description is left out together with its blank lines.
+                    textAll = "Знак Зодиака: " + prof.Zodiac + "\n\n"
+                              + (string.IsNullOrWhiteSpace(prof.ZodiacDescription) ? "" : prof.ZodiacDescription.Trim() + "\n\n")
+                              + "Совместимость — " + compatName + "\n\n" + compatBody;
+
+                    string zodiacHtml = "<h2>Знак Зодиака: " + System.Net.WebUtility.HtmlEncode(prof.Zodiac) + "</h2>" +
+                                        System.Net.WebUtility.HtmlEncode(prof.ZodiacDescription ?? string.Empty);
+
+                    string compatHtml = "<h2>Совместимость</h2><h3>" + System.Net.WebUtility.HtmlEncode(compatName) + "</h3>" +
+                                        System.Net.WebUtility.HtmlEncode(compatBody ?? string.Empty);
+
+                    htmlAll = "<html><head><meta charset=\"utf-8\"></head><body>" + zodiacHtml + compatHtml + "</body></html>";
+                    titleForPdf = "Зодиак и совместимость — " + personNameLocal;
+                }
+                else
+                {
+                    textAll = "Друиды — дерево: " + prof.Tree + "\n\n" + (string.IsNullOrWhiteSpace(prof.TreeDescription) ? "" : prof.TreeDescription.Trim());
+                    string druidsHtml = "<h2>Друиды</h2><h3>Дерево: " + System.Net.WebUtility.HtmlEncode(prof.Tree) + "</h3>" +
+                                        System.Net.WebUtility.HtmlEncode(prof.TreeDescription ?? string.Empty);
+
+                    htmlAll = "<html><head><meta charset=\"utf-8\"></head><body>" + druidsHtml + "</body></html>";
+                    titleForPdf = "Друиды — " + personNameLocal;
+                }
+            }
+            else if (CompatibilityPanel != null && CompatibilityPanel.IsVisible)
+            {
+                // When the pair chart is not found, placeholder names are used and both birth
+                // dates become DateTime.MinValue.
+                var pair = compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart");
+                string aName = pair?.PersonAName ?? "Персона A";
+                string bName = pair?.PersonBName ?? "Персона B";
+                // These are stored in fields, not locals, and stay set after the export.
+                // IsCriticalPair below receives only the anchor and the period.
+                this.aDob = pair?.PersonABirthDate ?? DateTime.MinValue;
+                this.bDob = pair?.PersonBBirthDate ?? DateTime.MinValue;
+
+                var ic = new CultureInfo("ru-RU");
+
+                // Each rhythm is the mean of the two partners' values. For example, 0.8 and 0.2
+                // give 0.5, which becomes 50% below.
+                double a23 = (ValueAt(anchor, this.aDob, 23) + ValueAt(anchor, this.bDob, 23)) / 2.0;
+                double a28 = (ValueAt(anchor, this.aDob, 28) + ValueAt(anchor, this.bDob, 28)) / 2.0;
+                double a33 = (ValueAt(anchor, this.aDob, 33) + ValueAt(anchor, this.bDob, 33)) / 2.0;
+                double a38 = (ValueAt(anchor, this.aDob, 38) + ValueAt(anchor, this.bDob, 38)) / 2.0;
+                double d23 = (DerivAt(anchor, this.aDob, 23) + DerivAt(anchor, this.bDob, 23)) / 2.0;
+                double d28 = (DerivAt(anchor, this.aDob, 28) + DerivAt(anchor, this.bDob, 28)) / 2.0;
+                double d33 = (DerivAt(anchor, this.aDob, 33) + DerivAt(anchor, this.bDob, 33)) / 2.0;
+                double d38 = (DerivAt(anchor, this.aDob, 38) + DerivAt(anchor, this.bDob, 38)) / 2.0;
+
+                // Math.Round defaults to banker's rounding, so a value that lands exactly on .5
+                // goes to the even integer.
+                int p23 = (int)Math.Round(a23 * 100);
+                int p28 = (int)Math.Round(a28 * 100);
+                int p33 = (int)Math.Round(a33 * 100);
+                int p38 = (int)Math.Round(a38 * 100);
+                string s23 = TrendGlyph(d23);
+                string s28 = TrendGlyph(d28);
+                string s33 = TrendGlyph(d33);
+                string s38 = TrendGlyph(d38);
+
+                // This averages the already rounded percentages. For example, 50 + 30 + 10 − 20 =
+                // 70, and 70 / 4 = 17.5, which rounds to 18. A sum of 10 gives 2.5, which rounds
+                // to 2, not 3.
+                int avgConsistent = (int)Math.Round((p23 + p28 + p33 + p38) / 4.0);
+
+                // Only the dates count, and the +0.5 samples the middle of the day. Someone born
+                // 10 days before the anchor gets t = 10.5, so the 23-day phase is sin(2π·10.5/23).
+                double tA = (anchor.Date - this.aDob.Date).TotalDays + 0.5;
+                double tB = (anchor.Date - this.bDob.Date).TotalDays + 0.5;
+                // Each partner's phase is kept separately here, because averaging would hide that
+                // the two partners are on opposite sides.
+                double ph23 = Math.Sin(2 * Math.PI * tA / 23.0);
+                double pB23 = Math.Sin(2 * Math.PI * tB / 23.0);
+                double ph28 = Math.Sin(2 * Math.PI * tA / 28.0);
+                double pB28 = Math.Sin(2 * Math.PI * tB / 28.0);
+                double ph33 = Math.Sin(2 * Math.PI * tA / 33.0);
+                double pB33 = Math.Sin(2 * Math.PI * tB / 33.0);
+                double ph38 = Math.Sin(2 * Math.PI * tA / 38.0);
+                double pB38 = Math.Sin(2 * Math.PI * tB / 38.0);
+
+                bool c23 = IsCriticalPair(anchor, 23);
+                bool c28 = IsCriticalPair(anchor, 28);
+                bool c33 = IsCriticalPair(anchor, 33);
+                bool c38 = IsCriticalPair(anchor, 38);
+
+                string recText =
+                      AdviceFor("Физический", "подъём — можно планировать совместные активные дела.", "спад — снизьте общую нагрузку и избегайте перегрузок.", "ровно — поддерживайте умеренный совместный режим.", s23, a23) + "\n" +
+                      AdviceFor("Эмоциональный", "подъём — общение и совместное творчество заходят лучше.", "спад — делайте паузы в диалоге, не обостряйте спорные темы.", "ровно — решайте рутину спокойно, обсуждая важное без спешки.", s28, a28) + "\n" +
+                      AdviceFor("Интеллектуальный", "подъём — беритесь за совместный анализ и сложные задачи.", "спад — оставьте сложное на другой день, проверяйте расчёты и формулировки вдвоём.", "ровно — подойдут привычные дела и уточнения деталей.", s33, a33) + "\n" +
+                      AdviceFor("Интуитивный", "подъём — полезны совместные стратегические решения и тонкие переговоры.", "спад — ориентируйтесь на факты и понятные критерии для обоих.", "ровно — держите баланс логики и чутья в совместных решениях.", s38, a38);
+
+                // The warnings section is added only when at least one rhythm is at a critical
+                // point.
+                if (c23 || c28 || c33 || c38)
+                {
+                    recText += "\n⚠️ Критические переходы:\n";
+
+                    if (c23)
+                    {
+                        // Partners diverge when their phases have opposite signs (zero counts as
+                        // positive), or when the gap is at least 0.6 on the same side. For
+                        // example, 0.7 and 0.05 differ by 0.65 and get the divergence text.
+                        bool diff = (ph23 >= 0) != (pB23 >= 0);
+                        bool aggDiff = Math.Abs(ph23 - pB23) >= 0.6;
+                        recText += diff || aggDiff
+                            ? "— Физический: уровни у партнёров расходятся — согласуйте темп и вид активности, избегайте перегрузок и соревновательности.\n"
+                            : "— Физический: возможна смена полупериода — планируйте осторожно совместную активность.\n";
+                    }
+
+                    if (c28)
+                    {
+                        bool diff = (ph28 >= 0) != (pB28 >= 0);
+                        bool aggDiff = Math.Abs(ph28 - pB28) >= 0.6;
+
+                        // The shorter wording is chosen by comparing with the literal "▼", so it
+                        // depends on TrendGlyph returning exactly that glyph for a falling trend.
+                        recText += diff || aggDiff
+                            ? "— Эмоциональный: уровни у партнёров расходятся — один на подъёме, другой на спаде. Больше терпения, мягкости и пауз; важные решения — без спешки.\n"
+                            : (s28 == "▼"
+                                ? "— Эмоциональный: перепады — больше мягкости и пауз в диалоге.\n"
+                                : "— Эмоциональный: возможны перепады настроения — говорите мягче, делайте паузы, не обостряйте спорные темы.\n");
+                    }
+
+                    if (c33)
+                    {
+                        bool diff = (ph33 >= 0) != (pB33 >= 0);
+                        bool aggDiff = Math.Abs(ph33 - pB33) >= 0.6;
+
+                        recText += diff || aggDiff
+                            ? "— Интеллектуальный: расхождение концентрации — синхронизируйте план, договоритесь о простых общих шагах и проверках.\n"
+                            : (s33 == "▼"
+                                ? "— Интеллектуальный: идеи могут быть «сырыми» — договоритесь о простых шагах.\n"
+                                : "— Интеллектуальный: идеи могут расходиться — проверяйте расчёты и формулировки, ищите консенсус по шагам.\n");
+                    }
+
+                    if (c38)
+                    {
+                        bool diff = (ph38 >= 0) != (pB38 >= 0);
+                        bool aggDiff = Math.Abs(ph38 - pB38) >= 0.6;
+
+                        recText += diff || aggDiff
+                            ? "— Интуитивный: различается «чутьё» — согласуйте критерии успеха, фиксируйте договорённости и проверяйте предположения фактами.\n"
+                            : (s38 == "▼"
+                                ? "— Интуитивный: неопределённость — держитесь фактов и критериев.\n"
+                                : "— Интуитивный: растёт неопределённость — опирайтесь на факты и прозрачные критерии, избегайте «срывов на ощущениях».\n");
+                    }
+                }
+
+                textAll =
+                    $"Пара:\n" +
+                    $"A: {aName} — {this.aDob:dd.MM.yyyy}\n" +
+                    $"B: {bName} — {this.bDob:dd.MM.yyyy}\n\n" +
+                    $"Краткий обзор:\nСредняя согласованность: {avgConsistent}%\n\n" +
+                    $"Показатели:\nФизический (23): {p23}%   {s23}\nЭмоциональный (28): {p28}%   {s28}\nИнтеллектуальный (33): {p33}%   {s33}\nИнтуитивный (38): {p38}%   {s38}\n\n" +
+                    $"Состояния:\nФизический: {StateName(a23)}\nЭмоциональный: {StateName(a28)}\nИнтеллектуальный: {StateName(a33)}\nИнтуитивный: {StateName(a38)}\n";
+
+                // TrimEnd strips the trailing newline of the last line, so the section ends with
+                // exactly one newline.
+                textAll += "\nРекомендации:\n" + recText.TrimEnd() + "\n";
+
+                // Names and glyphs are HTML-encoded; dates are formatted with the current culture.
+                string htmlOverview =
+                    $"<h2>Пара</h2><p>{System.Net.WebUtility.HtmlEncode(aName)} — {this.aDob:dd.MM.yyyy}</p><p>{System.Net.WebUtility.HtmlEncode(bName)} — {this.bDob:dd.MM.yyyy}</p>" +
+                    $"<h2>Краткий обзор</h2><p>Средняя согласованность: {avgConsistent}%</p>" +
+                    $"<h2>Показатели</h2>" +
+                    $"<p>Физический (23): {p23}% {System.Net.WebUtility.HtmlEncode(s23)}</p>" +
+                    $"<p>Эмоциональный (28): {p28}% {System.Net.WebUtility.HtmlEncode(s28)}</p>" +
+                    $"<p>Интеллектуальный (33): {p33}% {System.Net.WebUtility.HtmlEncode(s33)}</p>" +
+                    $"<p>Интуитивный (38): {p38}% {System.Net.WebUtility.HtmlEncode(s38)}</p>" +
+                    $"<h2>Состояния</h2>" +
+                    $"<p>Физический: {System.Net.WebUtility.HtmlEncode(StateName(a23))}</p>" +
+                    $"<p>Эмоциональный: {System.Net.WebUtility.HtmlEncode(StateName(a28))}</p>" +
+                    $"<p>Интеллектуальный: {System.Net.WebUtility.HtmlEncode(StateName(a33))}</p>" +
+                    $"<p>Интуитивный: {System.Net.WebUtility.HtmlEncode(StateName(a38))}</p>" +
+                    $"<h2>Рекомендации</h2>{HtmlPre(recText)}";
+
+                htmlAll = $"<html><head><meta charset=\"utf-8\"></head><body>{htmlOverview}</body></html>";
+                // Only this title fixes the culture to ru-RU. The other titles use the current
+                // culture for weekday and month names.
+                titleForPdf = $"Согласованность — {aName} + {bName} — " + anchor.ToString("dddd, dd MMMM yyyy", ic).Replace(",", "");
+            }
+            else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive &&
+                     AstronomyPanel.Lunar is LunarPanel lunar)
+            {
+                lunar.SetDate(anchor);
+                textAll = lunar.BuildExportText();
+                htmlAll = lunar.BuildExportHtml();
+                titleForPdf = $"Луна — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+            }
+            else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive &&
+                     AstronomyPanel.Biosphere is BiosphereTab bio)
+            {
+                bio.SetAnchorDate(DateOnly.FromDateTime(anchor));
+                textAll = bio.BuildExportText();
+                htmlAll = bio.BuildExportHtml();
+
+                var modelText = (BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModelType.Heliocentric) ? "Гелиоцентрическая" : "Геоцентрическая";
+                titleForPdf = $"Биосфера Земли ({modelText}) — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+            }
+            else if (chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
+            {
+                // The window is created only to build the export content and is never shown.
+                var dayInfo = new DayInfoSecondaryWindow();
+                dayInfo.LoadDayInfo(personNameLocal, personBirthLocal, anchor);
+                textAll = dayInfo.BuildExportText();
+                htmlAll = dayInfo.BuildExportHtml();
+                titleForPdf = $"Ментальные ритмы — {anchor:dddd, dd MMMM yyyy} — {personNameLocal}".Replace(",", "");
+            }
+            else
+            {
+                var dayInfo = new DayInfoWindow();
+                dayInfo.LoadDayInfo(personNameLocal, personBirthLocal, anchor);
+                textAll = dayInfo.BuildExportText();
+                htmlAll = dayInfo.BuildExportHtml();
+                titleForPdf = $"{anchor:dddd, dd MMMM yyyy} — {personNameLocal}".Replace(",", "");
+            }
+
+            // The filter the user picks does not decide the format. Only the extension of the name
+            // actually chosen does.
+            var fileTypes = new List<FilePickerFileType>
+    {
+        new("PDF") { Patterns = new[] { "*.pdf" } },
+        new("HTML") { Patterns = new[] { "*.html", "*.htm" } },
+        new("Текст") { Patterns = new[] { "*.txt" } }
+    };
+
+            // The suggested name always ends in .pdf, and the user can change it. Dates here use
+            // yyyy-MM-dd, unlike the titles.
+            string suggestedAll =
+                (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive)
+                    ? $"Меркурий — {anchor:yyyy-MM-dd}.pdf"
+                    : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive)
+                        ? $"Луна — {anchor:yyyy-MM-dd}.pdf"
+                        : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive)
+                            ? $"Биосфера Земли ({(BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModelType.Heliocentric ? "Helio" : "Geo")}) — {anchor:yyyy-MM-dd}.pdf"
+                            : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive)
+                                ? $"Солнце — {anchor:yyyy-MM-dd}.pdf"
+                                : ((AstrologyPanel != null && AstrologyPanel.IsVisible)
+                                    ? (AstrologyPanel.IsDruidsActive ? $"Друиды — {personNameLocal}.pdf" : $"Зодиак и совместимость — {personNameLocal}.pdf")
+                                    : ((CompatibilityPanel != null && CompatibilityPanel.IsVisible)
+                                        ? $"Согласованность — {anchor:yyyy-MM-dd} — {(compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart")?.PersonAName ?? "Персона A")} + " +
+                                          $"{(compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart")?.PersonBName ?? "Персона B")}.pdf"
+                                        : ((chart != null && chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
+                                            ? $"Ментальные ритмы — {anchor:yyyy-MM-dd} — {personNameLocal}.pdf"
+                                            : $"Биоритмы — {anchor:yyyy-MM-dd} — {personNameLocal}.pdf"))))));
+
+            // If the configured folder is empty, unknown or fails to resolve, it is left null and
+            // the picker chooses its own start location.
+            IStorageFolder? defaultFolder = null;
+            if (!string.IsNullOrWhiteSpace(BioRhythmApp.Helpers.AppSettings.DefaultExportFolder))
+            {
+                try { defaultFolder = await StorageProvider.TryGetFolderFromPathAsync(BioRhythmApp.Helpers.AppSettings.DefaultExportFolder!); } catch { defaultFolder = null; }
+            }
+
+            var file = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
+            {
+                Title = "Сохранить отчёт",
+                FileTypeChoices = fileTypes,
+                SuggestedFileName = suggestedAll,
+                SuggestedStartLocation = defaultFolder
+            });
+            // Cancelling returns before any temp image exists, so nothing needs cleaning up.
+            if (file is null) return;
+
+            // Lowercasing lets ".PDF" match. Any other extension, or none, gets plain text.
+            var ext = (Path.GetExtension(file.Name) ?? string.Empty).ToLowerInvariant();
+
+            // Temp image paths. The biosphere branch reuses mercuryPath for its scheme image, and
+            // the finally block deletes whichever of these are set.
+            string? mainPath = null, mercuryPath = null, moonPath = null, zodiacPath = null;
+            // If any rendering here fails, mainPath is cleared and the export continues without
+            // the main chart image.
+            try
+            {
+                if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive &&
+                    AstronomyPanel.Mercury is MercuryView mer)
+                {
+                    // Sizes are pixel width and height of the offscreen render.
+                    mainPath = mer.SavePlotPngTempOffscreen(1600, 360);
+                    mercuryPath = mer.SaveSchemePngTempOffscreen(1400, 280);
+                }
+                else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive &&
+                         AstronomyPanel.Lunar is LunarPanel lp)
+                {
+                    mainPath = lp.SavePlotPngTempOffscreen(1600, 360);
+                    moonPath = lp.SaveGlyphPngTempOffscreen(96, 96);
+                }
+                else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive &&
+                         AstronomyPanel.Biosphere is BiosphereTab bt)
+                {
+                    mainPath = bt.SavePlotPngTempOffscreen(1600, 360);
+                    mercuryPath = bt.SaveSchemePngTempOffscreen(1100, 260);
+                }
+                else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive &&
+                         AstronomyPanel.Solar is SolarPanel spi)
+                {
+                    mainPath = spi.SaveChartPngTempOffscreen(1600, 560);
+                }
+                else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
+                {
+                    {
+                        // The zodiac icon is rendered on the druids tab too, where the PDF call
+                        // below does not use it.
+                        var z = AstrologyHelper.GetZodiacByDate(personBirthLocal);
+                        zodiacPath = SaveZodiacIconPngTemp(z, 96);
+                    }
+                }
+                else if (CompatibilityPanel != null && CompatibilityPanel.IsVisible)
+                {
+                    var pair = compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart");
+                    if (pair != null)
+                        mainPath = pair.SaveChartPngTemp(1100, 480);
+                }
+                else
+                {
+                    mainPath = chart.SaveChartPngTemp(1100, 480);
+                }
+            }
+            catch { mainPath = null; }
+
+            try
+            {
+                try
+                {
+                    // The stream is opened for every format. For PDF it is not written to; the
+                    // generators receive file.Path.LocalPath instead.
+                    await using var stream = await file.OpenWriteAsync();
+
+                    if (ext == ".pdf")
+                    {
+                        // The PDF dispatch must pick the same panel that built textAll,
+                        // titleForPdf and the images above.
+                        if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive)
+                        {
+                            GenerateMercuryPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath, mercuryPath);
+                        }
+                        else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive)
+                        {
+                            GenerateMoonPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath, moonPath);
+                        }
+                        else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive)
+                        {
+                            GenerateBiospherePdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath, mercuryPath);
+                        }
+                        else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive)
+                        {
+                            GenerateSolarPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath);
+                        }
+                        else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
+                        {
+                            // The zodiac PDF is built from fresh helper calls on the birth date,
+                            // not from the text assembled earlier.
+                            string zodiacName = AstrologyHelper.GetZodiacByDate(personBirthLocal);
+                            string zodiacDesc = AstrologyHelper.GetZodiacDescription(zodiacName);
+
+                            string baseTemperament = AstrologyHelper.GetTemperamentByZodiac(zodiacName);
+                            string accent = AstrologyHelper.GetTemperamentAccentPhrase(zodiacName);
+                            // The accent phrase is appended with a space only when it is
+                            // non-blank.
+                            string zodiacTemperament = string.IsNullOrWhiteSpace(accent) ? baseTemperament : ($"{baseTemperament} {accent}");
+
+                            string zodiacPsyche = AstrologyHelper.GetPsycheTypeByZodiac(zodiacName);
+                            var foundation = AstrologyHelper.GetFoundationByZodiac(zodiacName);
+
+                            if (AstrologyPanel.IsDruidsActive)
+                            {
+                                string tree = AstrologyHelper.GetDruidTreeByDate(personBirthLocal);
+                                string treeDesc = AstrologyHelper.GetTreeDescription(tree);
+
+                                GenerateAstrologyDruidsPdfReport(
+                                    file.Path.LocalPath,
+                                    titleForPdf,
+                                    personNameLocal,
+                                    personBirthLocal,
+                                    tree,
+                                    treeDesc);
+                            }
+                            else
+                            {
+                                var (compatName, compatBody) = AstrologyPanel.GetCompatibilityForCurrentZodiac();
+
+                                GenerateAstrologyZodiacPdfReport(
+                                    file.Path.LocalPath,
+                                    titleForPdf,
+                                    personNameLocal,
+                                    personBirthLocal,
+                                    zodiacName,
+                                    zodiacTemperament,
+                                    zodiacPsyche,
+                                    zodiacDesc,
+                                    zodiacPath,
+                                    foundation.prologue,
+                                    foundation.epilogue,
+                                    foundation.remember,
+                                    foundation.more,
+                                    compatName,
+                                    compatBody);
+                            }
+                        }
+                        else if (CompatibilityPanel != null && CompatibilityPanel.IsVisible)
+                        {
+                            var pair = compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart");
+                            string aName = pair?.PersonAName ?? "Персона A";
+                            string bName = pair?.PersonBName ?? "Персона B";
+                            // These are locals, so the aDob and bDob fields set during text
+                            // building are left unchanged.
+                            DateTime a = pair?.PersonABirthDate ?? DateTime.MinValue;
+                            DateTime b = pair?.PersonBBirthDate ?? DateTime.MinValue;
+
+                            double a23v = (ValueAt(anchor, a, 23) + ValueAt(anchor, b, 23)) / 2.0;
+                            double a28v = (ValueAt(anchor, a, 28) + ValueAt(anchor, b, 28)) / 2.0;
+                            double a33v = (ValueAt(anchor, a, 33) + ValueAt(anchor, b, 33)) / 2.0;
+                            double a38v = (Math.Sin(2 * Math.PI * (anchor.Date - a.Date).TotalDays / 38.0) + Math.Sin(2 * Math.PI * (anchor.Date - b.Date).TotalDays / 38.0)) / 2.0;
+
+                            int p23 = (int)Math.Round(a23v * 100);
+                            int p28 = (int)Math.Round(a28v * 100);
+                            int p33 = (int)Math.Round(a33v * 100);
+                            int p38 = (int)Math.Round(a38v * 100);
+                            int avg = (int)Math.Round((p23 + p28 + p33 + p38) / 4.0);
+
+                            string s23 = TrendGlyph((DerivAt(anchor, a, 23) + DerivAt(anchor, b, 23)) / 2.0);
+                            string s28 = TrendGlyph((DerivAt(anchor, a, 28) + DerivAt(anchor, b, 28)) / 2.0);
+                            string s33 = TrendGlyph((DerivAt(anchor, a, 33) + DerivAt(anchor, b, 33)) / 2.0);
+                            string s38 = TrendGlyph((DerivAt(anchor, a, 38) + DerivAt(anchor, b, 38)) / 2.0);
+
+                            GenerateCompatibilityPdfReport(
+                                file.Path.LocalPath,
+                                titleForPdf,
+                                aName, a, bName, b, anchor,
+                                p23, s23, p28, s28, p33, s33, p38, s38, avg,
+                                mainPath);
+                        }
+                        else if (chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
+                        {
+                            GenerateSecondaryPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath);
+                        }
+                        else
+                        {
+                            // The main biorhythm report receives the name, birth date and anchor
+                            // directly and does not use titleForPdf.
+                            GenerateEnhancedPdfReport(file.Path.LocalPath, personNameLocal, personBirthLocal, anchor, textAll, mainPath);
+                        }
+                    }
+                    else if (ext is ".html" or ".htm")
+                    {
+                        // StreamWriter defaults to UTF-8 without a byte-order mark, which matches
+                        // the meta charset in the HTML. It is disposed at the end of this block,
+                        // which flushes it before the success message.
+                        using var sw = new StreamWriter(stream);
+                        await sw.WriteAsync(htmlAll);
+                    }
+                    else
+                    {
+                        using var sw = new StreamWriter(stream);
+                        await sw.WriteAsync(textAll);
+                    }
+
+                    // The success box is inside the inner try, so a failure while showing it is
+                    // reported as a save error.
+                    var message = new MessageBoxStandardParams
+                    {
+                        ContentTitle = "Готово",
+                        ContentMessage = $"Файл сохранён:\n{file.Path.LocalPath}",
+                        ButtonDefinitions = ButtonEnum.Ok,
+                        Icon = MsBox.Avalonia.Enums.Icon.Success
+                    };
+                    await MessageBoxManager.GetMessageBoxStandard(message).ShowAsync();
+                }
+                catch (Exception ioError)
+                {
+                    // Every failure in writing or PDF generation ends up here, and the user sees
+                    // only the exception message.
+                    var err = new MessageBoxStandardParams
+                    {
+                        ContentTitle = "Ошибка",
+                        ContentMessage = $"Не удалось сохранить файл:\n{ioError.Message}",
+                        ButtonDefinitions = ButtonEnum.Ok,
+                        Icon = MsBox.Avalonia.Enums.Icon.Error
+                    };
+                    await MessageBoxManager.GetMessageBoxStandard(err).ShowAsync();
+                }
+            }
+            finally
+            {
+                // Temp images are deleted after success or failure alike. Errors while deleting
+                // are ignored so they cannot replace the outcome already reported.
+                if (!string.IsNullOrEmpty(mainPath) && File.Exists(mainPath)) { try { File.Delete(mainPath); } catch { } }
+                if (!string.IsNullOrEmpty(mercuryPath) && File.Exists(mercuryPath)) { try { File.Delete(mercuryPath); } catch { } }
+                if (!string.IsNullOrEmpty(moonPath) && File.Exists(moonPath)) { try { File.Delete(moonPath); } catch { } }
+                if (!string.IsNullOrEmpty(zodiacPath) && File.Exists(zodiacPath)) { try { File.Delete(zodiacPath); } catch { } }
+            }
+        }
+    }
+}

@@ -1,0 +1,407 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.Shapes;
+using Avalonia.Input;
+using Avalonia.Markup.Xaml;
+using Avalonia.Media;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+
+namespace BioRhythmApp.Views
+{
+    public sealed class ChartPoint
+    {
+        public DateTime Date { get; set; }
+        public double Value { get; set; }   // phase (−1..+1)
+    }
+
+    public class SimpleChart : UserControl
+    {
+        public static readonly StyledProperty<IList<ChartPoint>?> ItemsProperty =
+            AvaloniaProperty.Register<SimpleChart, IList<ChartPoint>?>(nameof(Items));
+
+        /// <summary>
+        /// Reports a day-of-month number within the drawn range, only when IsInteractive is true.
+        /// </summary>
+        public event Action<int>? DayClicked;
+
+        public IList<ChartPoint>? Items
+        {
+            get => GetValue(ItemsProperty);
+            set => SetValue(ItemsProperty, value);
+        }
+
+        // vybraný (červený) deň
+        public static readonly StyledProperty<int?> SelectedDayProperty =
+            AvaloniaProperty.Register<SimpleChart, int?>(nameof(SelectedDay));
+
+        public int? SelectedDay
+        {
+            get => GetValue(SelectedDayProperty);
+            set => SetValue(SelectedDayProperty, value);
+        }
+
+        public static readonly StyledProperty<bool> IsInteractiveProperty =
+			AvaloniaProperty.Register<SimpleChart, bool>(nameof(IsInteractive), defaultValue: true);
+
+		public bool IsInteractive
+		{
+		    get => GetValue(IsInteractiveProperty);
+		    set => SetValue(IsInteractiveProperty, value);
+		}
+
+        /// <summary>
+        /// Render writes these and OnPointerPressed reads them, so a click is mapped against the
+        /// last drawn layout.
+        /// </summary>
+        private Rect _plotRect;
+        private int _minDay, _maxDay;
+
+        static SimpleChart()
+        {
+            // Changing Items or SelectedDay redraws the chart; IsInteractive has no handler
+            // because it affects no drawing.
+            ItemsProperty.Changed.AddClassHandler<SimpleChart>((x, _) => x.InvalidateVisual());
+            SelectedDayProperty.Changed.AddClassHandler<SimpleChart>((x, _) => x.InvalidateVisual());
+        }
+
+        public SimpleChart()
+        {
+            InitializeComponent();
+            this.PointerPressed  += OnPointerPressed;
+            this.PointerEntered  += (_, __) => Cursor = new Cursor(StandardCursorType.Hand);
+            this.PointerMoved    += (_, __) => Cursor = new Cursor(StandardCursorType.Hand);
+            this.PointerExited   += (_, __) => Cursor = Cursor.Default;
+        }
+        private void InitializeComponent() => AvaloniaXamlLoader.Load(this);
+		
+        public override void Render(DrawingContext ctx)
+        {
+            base.Render(ctx);
+            var b = Bounds;
+            var baseRect = new Rect(b.Size);
+            // Below 10 px nothing is drawn and the previous plot rect and day range stay in effect
+            // for clicks.
+            if (baseRect.Width < 10 || baseRect.Height < 10) return;
+
+            // okraje pre osy
+            const double left = 32, right = 16, top = 16, bottom = 40;
+            // Max(1, …) keeps the plot at least 1 px in each direction when margins eat the space.
+            _plotRect = new Rect(baseRect.X + left, baseRect.Y + top,
+                                 Math.Max(1, baseRect.Width - left - right),
+                                 Math.Max(1, baseRect.Height - top - bottom));
+            // Reset on every render, so with fewer than two items the click handler sees an empty
+            // range and does nothing.
+            _minDay = 0;
+            _maxDay = 0;
+
+            // vertikálny rozsah pevný: -4 .. +4
+            const double yMin = -4.0, yMax = +4.0;
+
+            // mriežka Y
+            var grid = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")));
+            // The zero line is skipped here because a black axis is drawn at zero afterwards.
+            for (int v = (int)Math.Ceiling(yMin); v <= (int)Math.Floor(yMax); v++)
+            {
+                double y = MapY(v, yMin, yMax, _plotRect);
+                if (v != 0) ctx.DrawLine(grid, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
+
+                var t = new FormattedText(
+                    v.ToString("+0;-0;0"), CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
+                    new Typeface(FontFamily.Default, weight: FontWeight.SemiBold),
+                    13, Brushes.Gray)
+                { TextAlignment = TextAlignment.Right };
+                // trochu posuň vyššie/nižšie od mriežky, nech nekrýva čiaru
+                double dy = Math.Abs(v - yMin) < 1e-9 ? 12 : 6;
+                ctx.DrawText(t, new Point(_plotRect.Left - 18, y - dy));
+            }
+            var vgrid = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);   // jemné riadky
+            var vgridAxis = new Pen(Brushes.Black, 2);                             // hlavná os X
+
+            double visibleRange = 4.0; // -4.0..+4.0
+            double step = 0.2;         // každých 0.2 = 5 buniek ×2
+            double from = -visibleRange, to = +visibleRange;
+
+            // The tolerance keeps +4 in the loop despite rounding from adding 0.2 forty times,
+            // giving 41 lines.
+            for (double v = from; v <= to + 1e-9; v += step)
+            {
+                double y = MapY(v, from, to, _plotRect);
+
+                if (Math.Abs(v) < 1e-9)
+                {
+                    // 0 = kreslíme hlavnú os čierno
+                    ctx.DrawLine(vgridAxis, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
+                }
+                else
+                {
+                    // ostatné úrovne jemnou šedou
+                    ctx.DrawLine(vgrid, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
+                }
+            }
+
+            // Zero or one item draws only the background grid, with no curve, axes or second set
+            // of labels.
+            if (Items is { Count: > 1 })
+            {
+                // --- 1) Hostené dáta v „dňoch mesiaca“ (1..31) ---
+                // Pozor: ignorujeme rok/mesiac; stačí Day.
+                var xsDay = Items.Select(d => d.Date.Day).ToArray();      // napr. 11,12,13,...
+                // Values are placed on the fixed −4..+4 scale, so a phase of ±1 only reaches the
+                // ±1 gridlines.
+                var ysVal = Items.Select(d => d.Value).ToArray();         // pôvodné PHASE (−1..+1) alebo RHYTHM (−4..+4) – mapovanie je rovnaké
+
+                // rozsah X v dňoch
+                _minDay = xsDay.Min();   // začiatok vybraného dňa
+                _maxDay = xsDay.Max();   // posledný vybraný deň
+                if (_maxDay == _minDay) _maxDay = _minDay + 1; // ochrana proti deleniu nulou
+
+                // --- 2) Vertikálne pomocné čiary čísiel dní + pevný krok ---
+                const int stepDays = 5;
+                var vgridMinor = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);  // svetlé bunky
+                var vgridMajor = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")), 1);  // jemnejší rám bunky
+
+                for (int d = _minDay; d <= _maxDay; d++)
+                {
+                    // With days 11..31 and a 200 px plot, day 21 sits 10 × 200 / 20 = 100 px from
+                    // the left.
+                    double x = _plotRect.Left + (d - _minDay) * _plotRect.Width / Math.Max(1, _maxDay - _minDay);
+                    // Heavier lines fall on calendar days divisible by 5, not on every fifth day
+                    // from the start.
+                    var dayPen = (d % 5 == 0) ? vgridMajor : vgridMinor;
+                    ctx.DrawLine(dayPen, new Point(x, _plotRect.Top), new Point(x, _plotRect.Bottom));
+                }
+
+                // --- 3) Dolné čísla (dni mesiaca) každých 5 dní + posledný deň ---
+                var tickPen = new Pen(Brushes.Black, 2);
+
+                // Every label shows the first item's month, even if later items fall in another.
+                var monthNumber = Items?.FirstOrDefault()?.Date.Month ?? 1;    // vezmeme z dát
+
+                for (int d = _minDay; d <= _maxDay; d++)
+                {
+                    bool isLast = (d == _maxDay);
+                    bool isStep = (d % stepDays == 0);
+
+                    // kreslíme len na krok a vždy posledný deň
+                    if (!isStep && !isLast) continue;
+
+                    // výnimka: ak by x-ový label krok splýval s posledným (príklad ...24,31,31), posledný je prednejší
+                    if (isStep && d == _maxDay - 1) continue;
+
+                    double x = _plotRect.Left + (d - _minDay) * _plotRect.Width / Math.Max(1, _maxDay - _minDay);
+
+                    // tick na dolnej osi
+                    ctx.DrawLine(tickPen, new Point(x, _plotRect.Bottom), new Point(x, _plotRect.Bottom + 6));
+
+                    // zobrazené číslo: robime DD.MM (deň a mesiac bez roku)
+                    var text = new FormattedText(
+                        $"{d:00}.{monthNumber:00}",
+                        CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
+                        new Typeface(FontFamily.Default, weight: FontWeight.SemiBold),
+                        13, Brushes.Gray)
+                    { TextAlignment = TextAlignment.Center };
+
+                    // 22 is half of the 44 px label width, centring the label on its tick before
+                    // clamping.
+                    double textX = x - 22;
+                    // klamp do plotu, ale „prilep“ k ľavej/pravej hrane, nie k zarovnaniu do stredu
+                    double minX = _plotRect.Left + 0;                        // 44 = šírka textu
+                    double maxX = _plotRect.Right - 44 - 1;                  // 1px rezerva, nech sa nedotkne osi
+                    if (textX < minX) textX = minX;
+                    if (textX > maxX) textX = maxX;
+
+                    ctx.DrawText(text, new Point(textX, _plotRect.Bottom + 8));
+                }
+                // === VYHLADENÁ KRIVKA RYTMU ===
+                // (použijeme tvoje Xs v dňoch a Y = Value, 0 je +90°)
+                var brush = Brushes.DodgerBlue;
+                var pen = new Pen(brush, 2); // farbu a hrúbku zachováme
+
+                // masov upsampling: steps = počet segmentov medzi bodmi (8 je živé, zmäkčí ostré zalomenia)
+                DrawSmoothLine(ctx, _plotRect, xsDay, ysVal, yMin, yMax, pen, stepsPerSeg: 8);
+
+                // vyznač aktuálne vybraný deň (červený) – polohu dopočítaj interpoláciou vo vizuale
+                if (SelectedDay is int sel && sel >= _minDay && sel <= _maxDay)
+                {
+                    // An exact day match wins; otherwise the value is a straight line between the
+                    // two samples around sel (days 10 and 12 with 0.4 and 0.8 give 0.6 for day
+                    // 11). This needs days in ascending order; if no pair brackets sel, no marker
+                    // is drawn.
+                    double? selVal = null;
+
+                    // nájdi/interpoluj hodnotu pre vybraný deň
+                    for (int i = 0; i < xsDay.Length; i++)
+                        if (xsDay[i] == sel) { selVal = ysVal[i]; break; }
+
+                    if (selVal == null)
+                    {
+                        for (int i = 1; i < xsDay.Length; i++)
+                        {
+                            if (xsDay[i - 1] < sel && sel < xsDay[i])
+                            {
+                                var f = (double)(sel - xsDay[i - 1]) / (xsDay[i] - xsDay[i - 1]);
+                                selVal = ysVal[i - 1] * (1 - f) + ysVal[i] * f;
+                                break;
+                            }
+                        }
+                    }
+
+                    if (selVal != null)
+                    {
+                        double v = (double)selVal;
+                        double sx = _plotRect.Left + (sel - _minDay) * _plotRect.Width / Math.Max(1, _maxDay - _minDay);
+                        double sy = MapY(v, yMin, yMax, _plotRect);
+
+                        // vertikálna guideline
+                        var guide = new Pen(new SolidColorBrush(Color.Parse("#33FF0000")), 1.5);
+                        ctx.DrawLine(guide, new Point(sx, _plotRect.Top), new Point(sx, _plotRect.Bottom));
+
+                        // bod
+                        var redPen = new Pen(Brushes.White, 1.5);
+                        ctx.DrawEllipse(Brushes.Red, redPen, new Point(sx, sy), 4, 4);
+                    }
+                }
+
+                // Os Y
+                var axis = new Pen(Brushes.Black, 2);
+                // Axes are drawn after the curve so they lie on top of it.
+                ctx.DrawLine(axis, new Point(_plotRect.Left, _plotRect.Top), new Point(_plotRect.Left, _plotRect.Bottom));
+
+                // Vodorovná čiara v nule (0)
+                double yZero = MapY(0, yMin, yMax, _plotRect);
+                var zeroAxis = new Pen(Brushes.Black, 2);
+                ctx.DrawLine(zeroAxis, new Point(_plotRect.Left, yZero), new Point(_plotRect.Right, yZero));
+
+
+                // vodorovná os X
+                ctx.DrawLine(axis, new Point(_plotRect.Left, _plotRect.Bottom), new Point(_plotRect.Right, _plotRect.Bottom));
+                //x os vyznac 4 vrch
+                for (int v = (int)Math.Ceiling(yMin); v <= (int)Math.Floor(yMax); v++)
+                {
+                    double ys = MapY(v, yMin, yMax, _plotRect);
+                    var tt = new FormattedText(
+                        v.ToString("+0;-0;0"), CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
+                        new Typeface(FontFamily.Default, weight: FontWeight.SemiBold), 13, Brushes.Gray)
+                    { TextAlignment = TextAlignment.Right };
+                    double dy = Math.Abs(v - yMin) < 1e-9 ? 12 : 6;
+                    ctx.DrawText(tt, new Point(_plotRect.Left - 18, ys - dy));
+                }
+            }
+
+
+            // === HLADKÝ LINE: Catmull-Rom nad X–Y (dni ­mesiaca) ===
+            static void DrawSmoothLine(DrawingContext ctx, Rect plot, int[] days, double[] vals,
+                                       double yMin, double yMax, Pen pen, int stepsPerSeg = 8)
+            {
+                int n = days.Length;
+                if (n == 0) return;
+
+                // Same range and guard as the caller, so the curve lines up with the day gridlines
+                // and ticks.
+                int minDay = days.Min();
+                int maxDay = days.Max();
+                if (maxDay == minDay) maxDay = minDay + 1;
+
+                Point Map(int day, double val)
+                {
+                    // Never divides by zero, because maxDay is at least minDay + 1.
+                    double x = plot.Left + (day - minDay) * plot.Width / (maxDay - minDay);
+                    double y = MapY(val, yMin, yMax, plot);
+                    return new Point(x, y);
+                }
+
+                // vstupné body v pixeloch
+                var pts = new Point[n];
+                for (int i = 0; i < n; i++) pts[i] = Map(days[i], vals[i]);
+
+                // vlastná funkcia pre Catmull-Rom spline (hladké bezierové zvláštne spoje)
+                static Point CatmullRom(Point p0, Point p1, Point p2, Point p3, double t)
+                {
+                    // výpočet katalógu Catmull–Rom pre x aj y samostatne
+                    // p = 0.5*(2*p1 + (-p0 + p2)*t + (2*p0 - 5*p1 + 4*p2 - p3)*t^2 + (-p0 + 3*p1 - 3*p2 + p3)*t^3)
+                    double t2 = t*t, t3 = t2*t;
+
+                    double x = 0.5 * (
+                        2*p1.X + (-p0.X + p2.X)*t +
+                        (2*p0.X - 5*p1.X + 4*p2.X - p3.X)*t2 +
+                        (-p0.X + 3*p1.X - 3*p2.X + p3.X)*t3
+                    );
+                    double y = 0.5 * (
+                        2*p1.Y + (-p0.Y + p2.Y)*t +
+                        (2*p0.Y - 5*p1.Y + 4*p2.Y - p3.Y)*t2 +
+                        (-p0.Y + 3*p1.Y - 3*p2.Y + p3.Y)*t3
+                    );
+                    return new Point(x, y);
+                }
+
+                // vykresli polylinku z hustých bodov Catmull–Rom
+                var geom = new StreamGeometry();
+                using (var gctx = geom.Open())
+                {
+                    // začíname v prvom bode
+                    gctx.BeginFigure(pts[0], isFilled: false);
+
+                    // pre každý úsek i..i+1 urobíme pokojne pár segmentov
+                    for (int i = 0; i < n - 1; i++)
+                    {
+                        // vyberieme štyri body okolo: (prev, i, i+1), pre koncové pochopenie okrajov duplikujeme
+                        var p0 = (i + 0) == 0 ? pts[0] : pts[i - 1];
+                        var p1 = pts[i];
+                        var p2 = pts[i + 1];
+                        var p3 = (i + 2) < n ? pts[i + 2] : pts[i + 1];
+
+                        // s starts at 1 because t = 0 is p1, the point the figure already stands
+                        // on; t = 1 lands exactly on p2.
+                        for (int s = 1; s <= stepsPerSeg; s++)
+                        {
+                            double t = (double)s / stepsPerSeg;
+                            var pt = CatmullRom(p0, p1, p2, p3, t);
+                            gctx.LineTo(pt);
+                        }
+                    }
+
+                    gctx.EndFigure(isClosed: false);
+                }
+
+                // nakresli geometriu
+                ctx.DrawGeometry(null, pen, geom);
+            }
+
+        }
+
+        /// <summary>
+        /// Linear map with no clamping: yMin goes to the bottom edge, yMax to the top. With −4..+4,
+        /// top 16 and height 200, v = 0 gives 216 − 100 = 116; values outside the range land
+        /// outside the plot.
+        /// </summary>
+        private static double MapY(double v, double yMin, double yMax, Rect plot)
+        {
+            double t = (v - yMin) / (yMax - yMin);
+            return plot.Bottom - t * plot.Height;
+        }
+
+        // klik → dopočítaj deň podľa x
+        private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
+        {
+            if (!IsInteractive) return;                   // ⬅️ ignoruj klik, ak nie je povolené
+            if (Items is not { Count: > 0 }) return;
+
+            var p = e.GetPosition(this);
+            if (!_plotRect.Contains(p)) return;
+            // Also stops clicks before a chart with at least two items has been rendered.
+            if (_maxDay <= _minDay) return;
+
+            // Rounds to the nearest day: with days 11..31 and width 200, a click 47 px in gives
+            // 0.235 × 20 = 4.7, so day 16.
+            double t = (p.X - _plotRect.Left) / Math.Max(1, _plotRect.Width);
+            int day = _minDay + (int)Math.Round(t * (_maxDay - _minDay));
+            // The clamp keeps the reported day within the drawn range.
+            day = Math.Max(_minDay, Math.Min(_maxDay, day));
+
+            DayClicked?.Invoke(day);
+        }
+    }
+}
