@@ -13,14 +13,12 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using Citrus.Avalonia.Views;
 using Microsoft.Data.Sqlite;
 using Avalonia.Media.Imaging;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using QuestPDF.Drawing;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
@@ -92,7 +90,7 @@ namespace BioRhythmApp
                     {
                         if (!string.IsNullOrWhiteSpace(summary))
                         {
-                            col.Item().PaddingTop(6).Element(e => WriteWithColoredArrow(e, summary));
+                            col.Item().PaddingTop(6).Element(e => TextWithColoredArrow(e, summary));
                         }
 
                         if (!string.IsNullOrWhiteSpace(measures))
@@ -117,15 +115,15 @@ namespace BioRhythmApp
                                     {
                                         // Lines that TryApartMeasure rejects add no cells at all,
                                         // which keeps the row alignment intact.
-                                        if (TryApartMeasure(raw, out var name, out var valStr, out var zone, out var advice))
+                                        if (TryParseCycleLine(raw, out var name, out var valStr, out var zone, out var advice))
                                         {
-                                            table.Cell().Element(CellCenter).Text("●").FontColor(MeasureColor(name)).FontSize(9);
+                                            table.Cell().Element(CellCenter).Text("●").FontColor(PeriodDotColor(name)).FontSize(9);
                                             table.Cell().Element(Cell).Text(name);
                                             table.Cell().Element(CellRight).Text(valStr);
                                             // Blank zone and advice values still produce a cell,
                                             // holding a single space, so the row keeps all five of
                                             // its cells.
-                                            table.Cell().Element(CellCenter).Text(string.IsNullOrWhiteSpace(zone) ? " " : zone).FontColor(ZoneColor(zone));
+                                            table.Cell().Element(CellCenter).Text(string.IsNullOrWhiteSpace(zone) ? " " : zone).FontColor(ArrowColorHex(zone));
                                             table.Cell().Element(Cell).Text(string.IsNullOrWhiteSpace(advice) ? " " : advice);
                                         }
                                     }
@@ -167,9 +165,9 @@ namespace BioRhythmApp
                                 var t = raw.Trim();
                                 // Matching is ordinal and case-sensitive after trimming. If
                                 // several lines share a prefix, the last one wins.
-                                if (t.StartsWith("2-й", StringComparison.Ordinal)) b2 = ParseD(t);
-                                else if (t.StartsWith("3-й", StringComparison.Ordinal)) b3 = ParseD(t);
-                                else if (t.StartsWith("4-й", StringComparison.Ordinal)) b4 = ParseD(t);
+                                if (t.StartsWith("2-й", StringComparison.Ordinal)) b2 = ParsePercentValue(t);
+                                else if (t.StartsWith("3-й", StringComparison.Ordinal)) b3 = ParsePercentValue(t);
+                                else if (t.StartsWith("4-й", StringComparison.Ordinal)) b4 = ParsePercentValue(t);
                             }
                             // A cycle with no matching line is drawn at 0, so all three bars
                             // always appear once measures is non-blank.
@@ -181,9 +179,9 @@ namespace BioRhythmApp
                             {
                                 cc.Item().Text("Состояния").FontSize(12).SemiBold();
 
-                                bar(cc, "2-й ментальный (49)", val2, "#1E90FF");
-                                bar(cc, "3-й ментальный (74)", val3, "#0000FF");
-                                bar(cc, "4-й ментальный (110)", val4, "#8A2BE2");
+                                AddCompatDotRow("2-й ментальный (49)", val2, "#1E90FF", cc);
+                                AddCompatDotRow("3-й ментальный (74)", val3, "#0000FF", cc);
+                                AddCompatDotRow("4-й ментальный (110)", val4, "#8A2BE2", cc);
                             });
                         }
                     });

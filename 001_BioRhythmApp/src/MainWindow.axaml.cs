@@ -560,11 +560,11 @@ namespace BioRhythmApp
         {
             // Every tab button is updated, so the previous highlight is cleared and only the
             // matching button is highlighted.
-            ApplyTabHighlight(_btnPrimary, active == _btnPrimary);
-            ApplyTabHighlight(_btnSecondary, active == _btnSecondary);
-            ApplyTabHighlight(_btnAdditional, active == _btnAdditional);
-            ApplyTabHighlight(_btnAstrology, active == _btnAstrology);
-            ApplyTabHighlight(_btnCompatibility, active == _btnCompatibility);
+            SetTabButtonState(_btnPrimary, active == _btnPrimary);
+            SetTabButtonState(_btnSecondary, active == _btnSecondary);
+            SetTabButtonState(_btnAdditional, active == _btnAdditional);
+            SetTabButtonState(_btnAstrology, active == _btnAstrology);
+            SetTabButtonState(_btnCompatibility, active == _btnCompatibility);
         }
 
         private void UpdateCalendarButtonEnabled()

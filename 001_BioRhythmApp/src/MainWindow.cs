@@ -122,7 +122,7 @@ namespace BioRhythmApp
             mainGrid.Children.Add(contentGrid);
 
             var chart = RegisterNamed(nameScope, "Chart", new BiorhythmChart());
-            chart.VerticalAlignment = VerticalAlignment.Top;
+            chart.VerticalAlignment = VerticalAlignment.Stretch;
             chart.HorizontalAlignment = HorizontalAlignment.Left;
             chart.IsVisible = true;
             contentGrid.Children.Add(chart);

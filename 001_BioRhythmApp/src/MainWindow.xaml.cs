@@ -13,11 +13,9 @@ using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Enums;
 using BioRhythmApp.Views;
 using BioRhythmApp.Helpers;
-using QuestPDF.Previewer;
 using QuestPDF.Fluent;
 using QuestPDF.Helpers;
 using QuestPDF.Infrastructure;
-using BioRhythmApp.Properties;
 using Avalonia.LogicalTree;
 using Avalonia.VisualTree;
 using Avalonia.Threading;
@@ -31,7 +29,7 @@ namespace BioRhythmApp
         /// file, renders chart images to temp files, writes the chosen format, and finally deletes
         /// the temp images.
         /// </summary>
-        private async void OnBtnExportAll_Click(object? sender, RoutedEventArgs e)
+        private async void OnSaveButtonClick(object? sender, RoutedEventArgs e)
         {
             // Without a chart nothing is exported, even when a panel that does not use the chart
             // is the one on screen.
@@ -111,7 +109,7 @@ namespace BioRhythmApp
                 string aName = pair?.PersonAName ?? "Персона A";
                 string bName = pair?.PersonBName ?? "Персона B";
                 // These are stored in fields, not locals, and stay set after the export.
-                // IsCriticalPair below receives only the anchor and the period.
+                // IsPairCritical below reads them with the anchor and the period.
                 this.aDob = pair?.PersonABirthDate ?? DateTime.MinValue;
                 this.bDob = pair?.PersonBBirthDate ?? DateTime.MinValue;
 
@@ -119,14 +117,14 @@ namespace BioRhythmApp
 
                 // Each rhythm is the mean of the two partners' values. For example, 0.8 and 0.2
                 // give 0.5, which becomes 50% below.
-                double a23 = (ValueAt(anchor, this.aDob, 23) + ValueAt(anchor, this.bDob, 23)) / 2.0;
-                double a28 = (ValueAt(anchor, this.aDob, 28) + ValueAt(anchor, this.bDob, 28)) / 2.0;
-                double a33 = (ValueAt(anchor, this.aDob, 33) + ValueAt(anchor, this.bDob, 33)) / 2.0;
-                double a38 = (ValueAt(anchor, this.aDob, 38) + ValueAt(anchor, this.bDob, 38)) / 2.0;
-                double d23 = (DerivAt(anchor, this.aDob, 23) + DerivAt(anchor, this.bDob, 23)) / 2.0;
-                double d28 = (DerivAt(anchor, this.aDob, 28) + DerivAt(anchor, this.bDob, 28)) / 2.0;
-                double d33 = (DerivAt(anchor, this.aDob, 33) + DerivAt(anchor, this.bDob, 33)) / 2.0;
-                double d38 = (DerivAt(anchor, this.aDob, 38) + DerivAt(anchor, this.bDob, 38)) / 2.0;
+                double a23 = (CompatCycleValue(anchor, this.aDob, 23) + CompatCycleValue(anchor, this.bDob, 23)) / 2.0;
+                double a28 = (CompatCycleValue(anchor, this.aDob, 28) + CompatCycleValue(anchor, this.bDob, 28)) / 2.0;
+                double a33 = (CompatCycleValue(anchor, this.aDob, 33) + CompatCycleValue(anchor, this.bDob, 33)) / 2.0;
+                double a38 = (CompatCycleValue(anchor, this.aDob, 38) + CompatCycleValue(anchor, this.bDob, 38)) / 2.0;
+                double d23 = (CompatCycleSlope(anchor, this.aDob, 23) + CompatCycleSlope(anchor, this.bDob, 23)) / 2.0;
+                double d28 = (CompatCycleSlope(anchor, this.aDob, 28) + CompatCycleSlope(anchor, this.bDob, 28)) / 2.0;
+                double d33 = (CompatCycleSlope(anchor, this.aDob, 33) + CompatCycleSlope(anchor, this.bDob, 33)) / 2.0;
+                double d38 = (CompatCycleSlope(anchor, this.aDob, 38) + CompatCycleSlope(anchor, this.bDob, 38)) / 2.0;
 
                 // Math.Round defaults to banker's rounding, so a value that lands exactly on .5
                 // goes to the even integer.
@@ -134,10 +132,10 @@ namespace BioRhythmApp
                 int p28 = (int)Math.Round(a28 * 100);
                 int p33 = (int)Math.Round(a33 * 100);
                 int p38 = (int)Math.Round(a38 * 100);
-                string s23 = TrendGlyph(d23);
-                string s28 = TrendGlyph(d28);
-                string s33 = TrendGlyph(d33);
-                string s38 = TrendGlyph(d38);
+                string s23 = CompatTrendArrow(d23);
+                string s28 = CompatTrendArrow(d28);
+                string s33 = CompatTrendArrow(d33);
+                string s38 = CompatTrendArrow(d38);
 
                 // This averages the already rounded percentages. For example, 50 + 30 + 10 − 20 =
                 // 70, and 70 / 4 = 17.5, which rounds to 18. A sum of 10 gives 2.5, which rounds
@@ -159,16 +157,16 @@ namespace BioRhythmApp
                 double ph38 = Math.Sin(2 * Math.PI * tA / 38.0);
                 double pB38 = Math.Sin(2 * Math.PI * tB / 38.0);
 
-                bool c23 = IsCriticalPair(anchor, 23);
-                bool c28 = IsCriticalPair(anchor, 28);
-                bool c33 = IsCriticalPair(anchor, 33);
-                bool c38 = IsCriticalPair(anchor, 38);
+                bool c23 = IsPairCritical(anchor, 23, this.aDob, this.bDob);
+                bool c28 = IsPairCritical(anchor, 28, this.aDob, this.bDob);
+                bool c33 = IsPairCritical(anchor, 33, this.aDob, this.bDob);
+                bool c38 = IsPairCritical(anchor, 38, this.aDob, this.bDob);
 
                 string recText =
-                      AdviceFor("Физический", "подъём — можно планировать совместные активные дела.", "спад — снизьте общую нагрузку и избегайте перегрузок.", "ровно — поддерживайте умеренный совместный режим.", s23, a23) + "\n" +
-                      AdviceFor("Эмоциональный", "подъём — общение и совместное творчество заходят лучше.", "спад — делайте паузы в диалоге, не обостряйте спорные темы.", "ровно — решайте рутину спокойно, обсуждая важное без спешки.", s28, a28) + "\n" +
-                      AdviceFor("Интеллектуальный", "подъём — беритесь за совместный анализ и сложные задачи.", "спад — оставьте сложное на другой день, проверяйте расчёты и формулировки вдвоём.", "ровно — подойдут привычные дела и уточнения деталей.", s33, a33) + "\n" +
-                      AdviceFor("Интуитивный", "подъём — полезны совместные стратегические решения и тонкие переговоры.", "спад — ориентируйтесь на факты и понятные критерии для обоих.", "ровно — держите баланс логики и чутья в совместных решениях.", s38, a38);
+                      CompatibilityAdvice("Физический", "подъём — можно планировать совместные активные дела.", "спад — снизьте общую нагрузку и избегайте перегрузок.", "ровно — поддерживайте умеренный совместный режим.", s23, a23) + "\n" +
+                      CompatibilityAdvice("Эмоциональный", "подъём — общение и совместное творчество заходят лучше.", "спад — делайте паузы в диалоге, не обостряйте спорные темы.", "ровно — решайте рутину спокойно, обсуждая важное без спешки.", s28, a28) + "\n" +
+                      CompatibilityAdvice("Интеллектуальный", "подъём — беритесь за совместный анализ и сложные задачи.", "спад — оставьте сложное на другой день, проверяйте расчёты и формулировки вдвоём.", "ровно — подойдут привычные дела и уточнения деталей.", s33, a33) + "\n" +
+                      CompatibilityAdvice("Интуитивный", "подъём — полезны совместные стратегические решения и тонкие переговоры.", "спад — ориентируйтесь на факты и понятные критерии для обоих.", "ровно — держите баланс логики и чутья в совместных решениях.", s38, a38);
 
                 // The warnings section is added only when at least one rhythm is at a critical
                 // point.
@@ -233,7 +231,7 @@ namespace BioRhythmApp
                     $"B: {bName} — {this.bDob:dd.MM.yyyy}\n\n" +
                     $"Краткий обзор:\nСредняя согласованность: {avgConsistent}%\n\n" +
                     $"Показатели:\nФизический (23): {p23}%   {s23}\nЭмоциональный (28): {p28}%   {s28}\nИнтеллектуальный (33): {p33}%   {s33}\nИнтуитивный (38): {p38}%   {s38}\n\n" +
-                    $"Состояния:\nФизический: {StateName(a23)}\nЭмоциональный: {StateName(a28)}\nИнтеллектуальный: {StateName(a33)}\nИнтуитивный: {StateName(a38)}\n";
+                    $"Состояния:\nФизический: {SignWord(a23)}\nЭмоциональный: {SignWord(a28)}\nИнтеллектуальный: {SignWord(a33)}\nИнтуитивный: {SignWord(a38)}\n";
 
                 // TrimEnd strips the trailing newline of the last line, so the section ends with
                 // exactly one newline.
@@ -249,11 +247,11 @@ namespace BioRhythmApp
                     $"<p>Интеллектуальный (33): {p33}% {System.Net.WebUtility.HtmlEncode(s33)}</p>" +
                     $"<p>Интуитивный (38): {p38}% {System.Net.WebUtility.HtmlEncode(s38)}</p>" +
                     $"<h2>Состояния</h2>" +
-                    $"<p>Физический: {System.Net.WebUtility.HtmlEncode(StateName(a23))}</p>" +
-                    $"<p>Эмоциональный: {System.Net.WebUtility.HtmlEncode(StateName(a28))}</p>" +
-                    $"<p>Интеллектуальный: {System.Net.WebUtility.HtmlEncode(StateName(a33))}</p>" +
-                    $"<p>Интуитивный: {System.Net.WebUtility.HtmlEncode(StateName(a38))}</p>" +
-                    $"<h2>Рекомендации</h2>{HtmlPre(recText)}";
+                    $"<p>Физический: {System.Net.WebUtility.HtmlEncode(SignWord(a23))}</p>" +
+                    $"<p>Эмоциональный: {System.Net.WebUtility.HtmlEncode(SignWord(a28))}</p>" +
+                    $"<p>Интеллектуальный: {System.Net.WebUtility.HtmlEncode(SignWord(a33))}</p>" +
+                    $"<p>Интуитивный: {System.Net.WebUtility.HtmlEncode(SignWord(a38))}</p>" +
+                    $"<h2>Рекомендации</h2>{CompatHtmlParagraphs(recText)}";
 
                 htmlAll = $"<html><head><meta charset=\"utf-8\"></head><body>{htmlOverview}</body></html>";
                 // Only this title fixes the culture to ru-RU. The other titles use the current
@@ -275,7 +273,7 @@ namespace BioRhythmApp
                 textAll = bio.BuildExportText();
                 htmlAll = bio.BuildExportHtml();
 
-                var modelText = (BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModelType.Heliocentric) ? "Гелиоцентрическая" : "Геоцентрическая";
+                var modelText = (BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModel.Heliocentric) ? "Гелиоцентрическая" : "Геоцентрическая";
                 titleForPdf = $"Биосфера Земли ({modelText}) — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
             }
             else if (chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
@@ -313,7 +311,7 @@ namespace BioRhythmApp
                     : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive)
                         ? $"Луна — {anchor:yyyy-MM-dd}.pdf"
                         : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive)
-                            ? $"Биосфера Земли ({(BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModelType.Heliocentric ? "Helio" : "Geo")}) — {anchor:yyyy-MM-dd}.pdf"
+                            ? $"Биосфера Земли ({(BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModel.Heliocentric ? "Helio" : "Geo")}) — {anchor:yyyy-MM-dd}.pdf"
                             : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive)
                                 ? $"Солнце — {anchor:yyyy-MM-dd}.pdf"
                                 : ((AstrologyPanel != null && AstrologyPanel.IsVisible)
@@ -470,10 +468,10 @@ namespace BioRhythmApp
                                     zodiacPsyche,
                                     zodiacDesc,
                                     zodiacPath,
-                                    foundation.prologue,
-                                    foundation.epilogue,
-                                    foundation.remember,
-                                    foundation.more,
+                                    foundation.dominant,
+                                    foundation.stage,
+                                    foundation.overrideTemperament,
+                                    foundation.notes,
                                     compatName,
                                     compatBody);
                             }
@@ -488,9 +486,9 @@ namespace BioRhythmApp
                             DateTime a = pair?.PersonABirthDate ?? DateTime.MinValue;
                             DateTime b = pair?.PersonBBirthDate ?? DateTime.MinValue;
 
-                            double a23v = (ValueAt(anchor, a, 23) + ValueAt(anchor, b, 23)) / 2.0;
-                            double a28v = (ValueAt(anchor, a, 28) + ValueAt(anchor, b, 28)) / 2.0;
-                            double a33v = (ValueAt(anchor, a, 33) + ValueAt(anchor, b, 33)) / 2.0;
+                            double a23v = (CompatCycleValue(anchor, a, 23) + CompatCycleValue(anchor, b, 23)) / 2.0;
+                            double a28v = (CompatCycleValue(anchor, a, 28) + CompatCycleValue(anchor, b, 28)) / 2.0;
+                            double a33v = (CompatCycleValue(anchor, a, 33) + CompatCycleValue(anchor, b, 33)) / 2.0;
                             double a38v = (Math.Sin(2 * Math.PI * (anchor.Date - a.Date).TotalDays / 38.0) + Math.Sin(2 * Math.PI * (anchor.Date - b.Date).TotalDays / 38.0)) / 2.0;
 
                             int p23 = (int)Math.Round(a23v * 100);
@@ -499,10 +497,10 @@ namespace BioRhythmApp
                             int p38 = (int)Math.Round(a38v * 100);
                             int avg = (int)Math.Round((p23 + p28 + p33 + p38) / 4.0);
 
-                            string s23 = TrendGlyph((DerivAt(anchor, a, 23) + DerivAt(anchor, b, 23)) / 2.0);
-                            string s28 = TrendGlyph((DerivAt(anchor, a, 28) + DerivAt(anchor, b, 28)) / 2.0);
-                            string s33 = TrendGlyph((DerivAt(anchor, a, 33) + DerivAt(anchor, b, 33)) / 2.0);
-                            string s38 = TrendGlyph((DerivAt(anchor, a, 38) + DerivAt(anchor, b, 38)) / 2.0);
+                            string s23 = CompatTrendArrow((CompatCycleSlope(anchor, a, 23) + CompatCycleSlope(anchor, b, 23)) / 2.0);
+                            string s28 = CompatTrendArrow((CompatCycleSlope(anchor, a, 28) + CompatCycleSlope(anchor, b, 28)) / 2.0);
+                            string s33 = CompatTrendArrow((CompatCycleSlope(anchor, a, 33) + CompatCycleSlope(anchor, b, 33)) / 2.0);
+                            string s38 = CompatTrendArrow((CompatCycleSlope(anchor, a, 38) + CompatCycleSlope(anchor, b, 38)) / 2.0);
 
                             GenerateCompatibilityPdfReport(
                                 file.Path.LocalPath,

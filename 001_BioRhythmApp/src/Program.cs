@@ -115,7 +115,7 @@ internal static class Program
             foreach (var p in points) mine.Add(p.B);
             var json = Biosphere.LoadDailyCsv(csv);
             var staticVals = new List<double>(days);
-            for (int i = 0; i < json.Count; i++) staticVals.Add(json[i].Value);
+            for (int i = 0; i < json.Count; i++) staticVals.Add(json[i].y);
             var (rmse, corr) = Biosphere.Compare(mine, staticVals);
             Console.WriteLine($"{Path.GetFileName(csv)} => RMSE={rmse:0.0}, corr={corr:0.000}");
         }
@@ -175,7 +175,7 @@ internal static class Program
             var static1 = Biosphere.LoadDailyCsv(jsonPath);
             var staticVals = new List<double>(days);
             // Uses at most one value per day of the month, even if the CSV has more rows.
-            for (int i = 0; i < Math.Min(days, static1.Count); i++) staticVals.Add(static1[i].Value);
+            for (int i = 0; i < Math.Min(days, static1.Count); i++) staticVals.Add(static1[i].y);
 
             var raw = Biosphere.ComputeRawDrivers(first, days);
             foreach (var dname in driverNames)
@@ -187,7 +187,7 @@ internal static class Program
                 // alongside the original.
                 foreach (var v in arr) flip.Add(-v);
                 var resF = Biosphere.Compare(flip, staticVals);
-                Console.WriteLine($"{name};{dname};{res.corr:0.000};{resF.corr:0.000}");
+                Console.WriteLine($"{name};{dname};{res.correlation:0.000};{resF.correlation:0.000}");
             }
         }
     }

@@ -1,5 +1,3 @@
-using BioRhythmApp.Data;
-using BioRhythmApp.Domain.Variables;
 
 namespace BioRhythmApp.Helpers
 {

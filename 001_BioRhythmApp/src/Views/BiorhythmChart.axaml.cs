@@ -692,7 +692,7 @@ namespace BioRhythmApp.Views
             var clickedDate = _anchorDate.AddDays(idx - CenterDayIndex);
 
             // owner-based lookup via Window.OwnedWindows
-            var parentWindow = this.GetVisualRoot() as Avalonia.Controls.Window;
+            var parentWindow = TopLevel.GetTopLevel(this) as Avalonia.Controls.Window;
             if (parentWindow is null) return;
 
             if (Mode == BiorhythmMode.Secondary)

@@ -18,7 +18,7 @@ using BioRhythmApp.Services;
 
 namespace BioRhythmApp.Views
 {
-    public class BiosphereTab : UserControl
+    public partial class BiosphereTab : UserControl
     {
         private int _year = DateTime.Now.Year;
         private int _month = DateTime.Now.Month;
@@ -331,11 +331,11 @@ namespace BioRhythmApp.Views
             if (dayInfo == null) { info.Text = "Недостаточно данных эфемерид."; return; }
 
             var dayDate = new DateTime(_year, _month, day);
-            var moonInfo = Moon.GetInfo(dayDate, designationUnicode: false);
+            var moonInfo = Moon.GetInfo(dayDate);
             string sunInSign = dayInfo.Value.SunSign;                  // геоцентрическое видимое
             string earthInSign = sunInSign;                            // сезонный знак Земли
-            var lunarZodiacResult = Moon.GetLunarZodiac(dayDate, designationUnicode: false);
-            string moonSignStr = lunarZodiacResult.zodiac; // геоцентрический знак Луны
+            var lunarZodiacResult = Moon.GetLunarZodiac(dayDate, useExactTime: false);
+            string moonSignStr = lunarZodiacResult.NameRu; // геоцентрический знак Луны
 
             var sbi = new List<string>();
             sbi.Add($"Дата: {new DateTime(_year, _month, day):dddd, dd MMMM yyyy}");
@@ -403,9 +403,9 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 var phases = Moon.GetUpcomingPhasesUtc(anchorDate.ToUniversalTime());
                 foreach (var ph in phases)
                 {
-                    var dtLocal = ph.timeUtc.ToLocalTime();
+                    var dtLocal = ph.WhenUtc.ToLocalTime();
                     if (dtLocal.Month != _month) continue;
-                    sb.AppendLine("• " + ph.label + ": " + dtLocal.ToString("dd.MM HH:mm"));
+                    sb.AppendLine("• " + ph.Name + ": " + dtLocal.ToString("dd.MM HH:mm"));
                 }
             }
             catch { }
@@ -419,9 +419,9 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
             {
                 string sunSign = dayInfo.Value.SunSign;
                 string earthZodiac = sunSign;
-                var lunarZodiacResult = Moon.GetLunarZodiac(new DateTime(_year, _month, day), designationUnicode: false);
-                string moonZodiac = lunarZodiacResult.zodiac; // геоцентрический знак Луны
-                var mi = Moon.GetInfo(new DateTime(_year, _month, day), designationUnicode: false);
+                var lunarZodiacResult = Moon.GetLunarZodiac(new DateTime(_year, _month, day), useExactTime: false);
+                string moonZodiac = lunarZodiacResult.NameRu; // геоцентрический знак Луны
+                var mi = Moon.GetInfo(new DateTime(_year, _month, day));
                 string phasesId = mi.PhaseName;
 
                 sb.AppendLine($"• Знак Солнца (видимый, гео): {dayInfo.Value.SunSign}");
@@ -454,9 +454,9 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 var phases = Moon.GetUpcomingPhasesUtc(anchorDate.ToUniversalTime());
                 foreach (var ph in phases)
                 {
-                    var dtLocal = ph.timeUtc.ToLocalTime();
+                    var dtLocal = ph.WhenUtc.ToLocalTime();
                     if (dtLocal.Month != _month) continue;
-                    sb.AppendLine($"<li>{esc(ph.label)}: {esc(dtLocal.ToString("dd.MM HH:mm"))}</li>");
+                    sb.AppendLine($"<li>{esc(ph.Name)}: {esc(dtLocal.ToString("dd.MM HH:mm"))}</li>");
                 }
             }
             catch { }
@@ -469,9 +469,9 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
             {
                 string sunSign = dayInfo.Value.SunSign;
                 string earthZodiac = sunSign;
-                var lunarZodiacResult = Moon.GetLunarZodiac(new DateTime(_year, _month, day), designationUnicode: false);
-                string moonZodiac = lunarZodiacResult.zodiac;
-                var mi = Moon.GetInfo(new DateTime(_year, _month, day), designationUnicode: false);
+                var lunarZodiacResult = Moon.GetLunarZodiac(new DateTime(_year, _month, day), useExactTime: false);
+                string moonZodiac = lunarZodiacResult.NameRu;
+                var mi = Moon.GetInfo(new DateTime(_year, _month, day));
                 string phasesId = mi.PhaseName;
 
                 sb.AppendLine($"<li>Знак Солнца (видимый, гео): {esc(dayInfo.Value.SunSign)}</li>");

@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 namespace BioRhythmApp.Views
 {
-    public class ConfirmDeleteWindow : Window
+    public partial class ConfirmDeleteWindow : Window
     {
         private TextBlock? _title;
         private TextBlock? _message;

@@ -6,7 +6,7 @@ using Avalonia.Markup.Xaml;
 
 namespace BioRhythmApp.Views;
 
-public class DownloadProgressWindow : Window
+public partial class DownloadProgressWindow : Window
 {
     private readonly CancellationTokenSource _cts = new();
     public DownloadProgressWindow() { AvaloniaXamlLoader.Load(this); }

@@ -31,7 +31,7 @@ namespace BioRhythmApp.Views
     /// text. The window, PDF and HTML paths each repeat the same line rules, so a change to one
     /// must be copied to the other two.
     /// </summary>
-    public class FoundationInfoWindow : Window
+    public partial class FoundationInfoWindow : Window
     {
         private Image? _img;
         private TextBlock? _txt;
@@ -344,7 +344,7 @@ namespace BioRhythmApp.Views
         }
 
         // --- QuestPDF: рендер одной строки с той же логикой, что и в окне ---
-        private static void RenderFormattedLine(IContainer container, string line, bool forceItalic, bool forceBold)
+        private static void RenderFormattedLine(QuestPDF.Infrastructure.IContainer container, string line, bool forceItalic, bool forceBold)
         {
             var rx = new Regex(@"(Важное пояснение:|Пояснение по типам темперамента:|Эфирное тело|Астральное тело|\b[GF]\b|(?:Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 

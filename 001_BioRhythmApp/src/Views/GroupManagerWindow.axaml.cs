@@ -129,7 +129,7 @@ namespace BioRhythmApp.Views
             {
                 await MessageBoxManager.GetMessageBoxStandard(
                     "Удаление группы",
-                    "Сначала выберите группу.\n", ButtonEnum.Ok, Icon.Info
+                    "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info
                 ).ShowAsync();
                 return;
             }
@@ -155,14 +155,14 @@ namespace BioRhythmApp.Views
                 // The handler is synchronous, so the message box is shown without awaiting it.
                 _ = MessageBoxManager.GetMessageBoxStandard(
                     "Перемещение группы",
-                    "Сначала выберите группу.\n", ButtonEnum.Ok, Icon.Info).ShowAsync();
+                    "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info).ShowAsync();
                 return;
             }
             if (idx == 0)
             {
                 _ = MessageBoxManager.GetMessageBoxStandard(
                     "Перемещение группы",
-                    "Группа уже на верхней позиции.\n", ButtonEnum.Ok, Icon.Info).ShowAsync();
+                    "Группа уже на верхней позиции.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info).ShowAsync();
                 return;
             }
 
@@ -186,7 +186,7 @@ namespace BioRhythmApp.Views
             {
                 _ = MessageBoxManager.GetMessageBoxStandard(
                     "Перемещение группы",
-                    "Сначала выберите группу.\n", ButtonEnum.Ok, Icon.Info).ShowAsync();
+                    "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info).ShowAsync();
                 return;
             }
             // This also covers a single-group list, where index 0 is already the last position.
@@ -194,7 +194,7 @@ namespace BioRhythmApp.Views
             {
                 _ = MessageBoxManager.GetMessageBoxStandard(
                     "Перемещение группы",
-                    "Группа уже на нижней позиции.\n", ButtonEnum.Ok, Icon.Info).ShowAsync();
+                    "Группа уже на нижней позиции.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info).ShowAsync();
                 return;
             }
 
@@ -215,7 +215,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, Icon.Success
+                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success
                 ).ShowAsync();
                 return;
             }
@@ -242,7 +242,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Сначала выберите группу.", ButtonEnum.Ok, Icon.Success
+                    "Ошибка", "Сначала выберите группу.", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success
                 ).ShowAsync();
                 return;
             }
@@ -251,7 +251,7 @@ namespace BioRhythmApp.Views
             {
                 await MessageBoxManager.GetMessageBoxStandard(
                     "Редактирование персоны",
-                    "Сначала выберите персону.\n", ButtonEnum.Ok, Icon.Info
+                    "Сначала выберите персону.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info
                 ).ShowAsync();
                 return;
             }
@@ -289,7 +289,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, Icon.Success
+                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success
                 ).ShowAsync();
                 return;
             }
@@ -297,7 +297,7 @@ namespace BioRhythmApp.Views
             {
                 await MessageBoxManager.GetMessageBoxStandard(
                     "Удаление персоны",
-                    "Сначала выберите персону.\n", ButtonEnum.Ok, Icon.Info
+                    "Сначала выберите персону.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info
                 ).ShowAsync();
                 return;
             }
@@ -325,7 +325,7 @@ namespace BioRhythmApp.Views
                 || PersonListBox.SelectedItem is not string selectedPersonDisplay)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Выберите и группу, и персону.\n", ButtonEnum.Ok, Icon.Success).ShowAsync();
+                    "Ошибка", "Выберите и группу, и персону.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success).ShowAsync();
                 return;
             }
 
@@ -342,7 +342,7 @@ namespace BioRhythmApp.Views
             {
                 await MessageBoxManager.GetMessageBoxStandard(
                     "Нет других групп",
-                    "Невозможно переместить, других групп нет.", ButtonEnum.Ok, Icon.Info
+                    "Невозможно переместить, других групп нет.", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Info
                 ).ShowAsync();
                 return;
             }

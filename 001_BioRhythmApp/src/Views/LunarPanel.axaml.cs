@@ -276,7 +276,7 @@ namespace BioRhythmApp.Views
             double halfY = plotH * 0.48;
 
             // фаза (0..1) для якоря → для лёгкой лунной подсветки по дням
-            var (age, _) = BioRhythmApp.Helpers.Moon.GetAgeAndIllum(AnchorDate);
+            var age = BioRhythmApp.Helpers.Moon.GetAgeDays(AnchorDate);
             const double LunarCycle = 29.530588853;
             // phase0 is the moon's age at the anchor in days, the same unit as synodic and tt.
             double phase0 = age;
@@ -369,8 +369,8 @@ namespace BioRhythmApp.Views
                 // The kind is classified by its text: a "Солнеч" prefix is drawn pink, and
                 // everything else is drawn gray. "полное" in the subtype selects the stronger
                 // opacity.
-                bool isSolar = e.kind.StartsWith("Солнеч", System.StringComparison.OrdinalIgnoreCase);
-                bool isTotal = e.subtype.Contains("полное", System.StringComparison.OrdinalIgnoreCase);
+                bool isSolar = e.Type.StartsWith("Солнеч", System.StringComparison.OrdinalIgnoreCase);
+                bool isTotal = e.Subtype.Contains("полное", System.StringComparison.OrdinalIgnoreCase);
 
                 var fill = new SolidColorBrush(Color.Parse(
                     isSolar
@@ -379,8 +379,8 @@ namespace BioRhythmApp.Views
                 ));
 
                 // ширина маркера — ±12 часов
-                double ex1 = left + (e.when.AddHours(-12) - startDate).TotalDays * kx;
-                double ex2 = left + (e.when.AddHours(12) - startDate).TotalDays * kx;
+                double ex1 = left + (e.WhenUtc.AddHours(-12) - startDate).TotalDays * kx;
+                double ex2 = left + (e.WhenUtc.AddHours(12) - startDate).TotalDays * kx;
 
                 // clip к видимой области по X
                 double ex = Math.Max(left, Math.Min(left + plotW, Math.Min(ex1, ex2)));
@@ -399,7 +399,7 @@ namespace BioRhythmApp.Views
                 {
                     var tooltip = new ToolTip
                     {
-                        Content = $"{e.kind} ({e.subtype}) — {e.when:dd.MM.yyyy HH:mm} UTC"
+                        Content = $"{e.Type} ({e.Subtype}) — {e.WhenUtc:dd.MM.yyyy HH:mm} UTC"
                     };
                     ToolTip.SetTip(rect, tooltip);
                     rect.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);

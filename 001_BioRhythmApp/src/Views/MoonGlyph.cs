@@ -100,11 +100,11 @@ namespace BioRhythmApp.Views
                     var end = new Point(center.X, center.Y + r);
 
                     gc.BeginFigure(start, isFilled: true);
-                    gc.ArcTo(end, radius: new Size(r, r), rotationAngle: 0, isLargeArc: false, outerSweep);
+                    gc.ArcTo(end, size: new Size(r, r), rotationAngle: 0, isLargeArc: false, outerSweep);
                     // Returns to the top along a half-ellipse of width rx. The same sweep bulges
                     // into the dark half (gibbous), and the opposite sweep cuts a crescent out of
                     // the lit half.
-                    gc.ArcTo(start, radius: new Size(rx, r), rotationAngle: 0, isLargeArc: false, innerSweep);
+                    gc.ArcTo(start, size: new Size(rx, r), rotationAngle: 0, isLargeArc: false, innerSweep);
                     gc.EndFigure(isClosed: true);
                 }
 

@@ -99,7 +99,7 @@ public partial class PairBiorhythmChart : UserControl
 
         // A GUID name keeps repeated saves from overwriting each other. The file is left for the
         // caller to delete.
-        var path = Path.Combine(Path.GetTempPath(), $"pair_biorhythm_{Guid.NewGuid():N}.png");
+        var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"pair_biorhythm_{Guid.NewGuid():N}.png");
         using (var fs = File.OpenWrite(path))
             bmp.Save(fs);
 

@@ -84,7 +84,7 @@ namespace BioRhythmApp.Views
             bool crit33 = IsChange(_date, 33.0);
             bool crit38 = IsChange(_date, 38.0);
 
-            _overview.Text = OverviewText();
+            _overview.Text = BuildOverviewText();
 
             UpdateRow(v23, 23.0, _physPercent, _physArrow, _physCrit);
             UpdateRow(v28, 28.0, _emoPercent, _emoArrow, _emoCrit);
@@ -225,7 +225,7 @@ namespace BioRhythmApp.Views
             return yNext > y ? "▲" : "▼";
         }
 
-        private string OverviewText()
+        private string BuildOverviewText()
         {
             double overall = (Value(_date, 23.0) + Value(_date, 28.0) + Value(_date, 33.0) + Value(_date, 38.0)) / 4.0;
 

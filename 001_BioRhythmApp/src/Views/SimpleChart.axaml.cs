@@ -17,7 +17,7 @@ namespace BioRhythmApp.Views
         public double Value { get; set; }   // phase (−1..+1)
     }
 
-    public class SimpleChart : UserControl
+    public partial class SimpleChart : UserControl
     {
         public static readonly StyledProperty<IList<ChartPoint>?> ItemsProperty =
             AvaloniaProperty.Register<SimpleChart, IList<ChartPoint>?>(nameof(Items));

@@ -6,7 +6,7 @@ using BioRhythmApp.Helpers;
 
 namespace BioRhythmApp.Views
 {
-    public class TemperamentInfoWindow : Window
+    public partial class TemperamentInfoWindow : Window
     {
         public TemperamentInfoWindow()
         {

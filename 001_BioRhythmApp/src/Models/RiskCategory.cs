@@ -1,0 +1,5 @@
+namespace BioRhythmApp.Models
+{
+    /// <summary>Категория риска для здоровья, от минимальной до критической, по возрастанию Kp.</summary>
+    public enum RiskCategory { Minimal, Low, Moderate, High, Critical }
+}
