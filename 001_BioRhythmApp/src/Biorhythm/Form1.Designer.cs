@@ -170,6 +170,7 @@ namespace Biorhythm
       // 
       // dgvMonth
       // 
+      this.dgvMonth.AllowUserToAddRows = false;
       this.dgvMonth.AutoSizeColumnsMode = global::System.Windows.Forms.DataGridViewAutoSizeColumnsMode.AllCells;
       this.dgvMonth.ColumnHeadersHeightSizeMode = global::System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
       this.dgvMonth.Location = new global::System.Drawing.Point(14, 20);
