@@ -20,6 +20,8 @@ namespace BioRhythmApp.Services
         private static readonly HttpClient _httpClient = new HttpClient();
         private static SolarData _cachedData = null;
         private static DateTime _lastUpdate = DateTime.MinValue;
+        internal static readonly string NoaaBase = Environment.GetEnvironmentVariable("BIORHYTHM_NOAA_URL")?.TrimEnd('/') ?? "https://services.swpc.noaa.gov";
+        internal static readonly string XrasBase = Environment.GetEnvironmentVariable("BIORHYTHM_XRAS_URL")?.TrimEnd('/') ?? "https://xras.ru";
         
         // Московский часовой пояс (UTC+3)
         private static readonly TimeZoneInfo MoscowTz;
@@ -137,7 +139,7 @@ namespace BioRhythmApp.Services
         {
             try
             {
-                var kpResponse = await _httpClient.GetStringAsync("https://services.swpc.noaa.gov/products/noaa-planetary-k-index.json");
+                var kpResponse = await _httpClient.GetStringAsync($"{NoaaBase}/products/noaa-planetary-k-index.json");
                 using var doc = JsonDocument.Parse(kpResponse);
                 // Skip(1) drops the header row. The sequence is lazy and is walked again by
                 // LastOrDefault below, which works only while the JsonDocument is still
@@ -193,7 +195,7 @@ namespace BioRhythmApp.Services
         {
             try
             {
-                var txtResponse = await _httpClient.GetStringAsync("https://xras.ru/txt/kpm_RAL5.txt");
+                var txtResponse = await _httpClient.GetStringAsync($"{XrasBase}/txt/kpm_RAL5.txt");
                 var lines = txtResponse.Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
                 if (lines.Length == 0) return false;
                 var todayMoscow = UtcToMoscow(DateTime.UtcNow).Date;
@@ -228,7 +230,7 @@ namespace BioRhythmApp.Services
         {
             try
             {
-                var plasmaResponse = await _httpClient.GetStringAsync("https://services.swpc.noaa.gov/products/solar-wind/plasma-1-day.json");
+                var plasmaResponse = await _httpClient.GetStringAsync($"{NoaaBase}/products/solar-wind/plasma-1-day.json");
                 using var plasmaDoc = JsonDocument.Parse(plasmaResponse);
                 // Пропускаем заголовок: На первой строке название столбцов
                 var lastPlasmaRecord = plasmaDoc.RootElement.EnumerateArray().Skip(1).LastOrDefault();
@@ -263,7 +265,7 @@ namespace BioRhythmApp.Services
         {
             try
             {
-                var flareResponse = await _httpClient.GetStringAsync("https://services.swpc.noaa.gov/json/goes/primary/xray-flares-latest.json");
+                var flareResponse = await _httpClient.GetStringAsync($"{NoaaBase}/json/goes/primary/xray-flares-latest.json");
                 using var flareDoc = JsonDocument.Parse(flareResponse);
                 var flares = flareDoc.RootElement.EnumerateArray();
                 
@@ -345,7 +347,7 @@ namespace BioRhythmApp.Services
         {
             try
             {
-                var text = await _httpClient.GetStringAsync("https://xras.ru/txt/kpf_RAL5.txt");
+                var text = await _httpClient.GetStringAsync($"{XrasBase}/txt/kpf_RAL5.txt");
                 var byDate = new Dictionary<DateTime, (double gtst, Dictionary<int, double> slots)>();
                 var lines = text.Split('\n', StringSplitOptions.None);
                 foreach (var raw in lines)
@@ -427,7 +429,7 @@ namespace BioRhythmApp.Services
         {
             try
             {
-                var html = await _httpClient.GetStringAsync("https://xras.ru/forecast_activity.html");
+                var html = await _httpClient.GetStringAsync($"{XrasBase}/forecast_activity.html");
 
                 // Простейший парсинг времени и Kp из HTML-таблицы.
                 // Предполагается формат вида <td>12:00</td> ... <td>3</td> и т.п.
@@ -518,8 +520,8 @@ namespace BioRhythmApp.Services
                 // SWPC Wing Kp forecast (JSON). Пример endpoint может меняться, поэтому пробуем несколько.
                 var endpoints = new[]
                 {
-                    "https://services.swpc.noaa.gov/json/wingkp/wingkp_latest.json",
-                    "https://services.swpc.noaa.gov/json/wingkp/wingkp_1m.json"
+                    $"{NoaaBase}/json/wingkp/wingkp_latest.json",
+                    $"{NoaaBase}/json/wingkp/wingkp_1m.json"
                 };
                 var nowUtc = DateTime.UtcNow;
 

@@ -13,7 +13,7 @@ namespace BioRhythmApp.Services;
 /// </summary>
 public static class UpdateService
 {
-    public static string ManifestUrl { get; set; } = "https://updates.example/updates/latest.json";
+    public static string ManifestUrl { get; set; } = Environment.GetEnvironmentVariable("BIORHYTHM_UPDATE_URL") ?? "https://updates.example/updates/latest.json";
 
     public class UpdateInfo
     {

@@ -625,7 +625,7 @@ namespace BioRhythmApp.Views
             {
                 using var http = new HttpClient();
                 http.Timeout = TimeSpan.FromSeconds(10);
-                var txt = await http.GetStringAsync("https://xras.ru/txt/kpm_RAL5.txt");
+                var txt = await http.GetStringAsync($"{SolarWeatherService.XrasBase}/txt/kpm_RAL5.txt");
                 var lines = txt.Split('\n');
                 foreach (var line in lines)
                 {
@@ -655,7 +655,7 @@ namespace BioRhythmApp.Views
             {
                 using var http = new HttpClient();
                 http.Timeout = TimeSpan.FromSeconds(10);
-                var json = await http.GetStringAsync("https://services.swpc.noaa.gov/products/noaa-planetary-k-index.json");
+                var json = await http.GetStringAsync($"{SolarWeatherService.NoaaBase}/products/noaa-planetary-k-index.json");
                 var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement;
                 
