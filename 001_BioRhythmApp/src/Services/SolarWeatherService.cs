@@ -278,8 +278,8 @@ namespace BioRhythmApp.Services
                     var peakTime = flareElement.GetProperty("max_time").GetString();
                     var endTime = flareElement.GetProperty("end_time").GetString();
                     
-                    if (DateTime.TryParse(startTime, out DateTime start) &&
-                        DateTime.TryParse(peakTime, out DateTime peak) &&
+                    if (DateTime.TryParse(startTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime start) &&
+                        DateTime.TryParse(peakTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime peak) &&
                         DateTime.TryParse(endTime, out DateTime end) &&
                         !string.IsNullOrEmpty(flareClass))
                     {

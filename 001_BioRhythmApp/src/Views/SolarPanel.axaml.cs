@@ -637,7 +637,7 @@ namespace BioRhythmApp.Views
                     if (parts.Length < 5) continue;
                     var d = parts[0].Trim();
                     var k = parts[4].Trim();
-                    if (DateTime.TryParseExact(d, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var day) &&
+                    if (DateTime.TryParseExact(d, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var day) &&
                         double.TryParse(k, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var kp) && kp >= 0 && kp <= 9)
                     {
                         history[day.Date] = kp;
