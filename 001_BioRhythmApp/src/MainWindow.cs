@@ -128,8 +128,8 @@ namespace BioRhythmApp
             contentGrid.Children.Add(chart);
 
             var astronomyPanel = RegisterNamed(nameScope, "AstronomyPanel", new AstronomyPanel());
-            astronomyPanel.VerticalAlignment = VerticalAlignment.Top;
-            astronomyPanel.HorizontalAlignment = HorizontalAlignment.Left;
+            astronomyPanel.VerticalAlignment = VerticalAlignment.Stretch;
+            astronomyPanel.HorizontalAlignment = HorizontalAlignment.Stretch;
             astronomyPanel.IsVisible = false;
             contentGrid.Children.Add(astronomyPanel);
 
