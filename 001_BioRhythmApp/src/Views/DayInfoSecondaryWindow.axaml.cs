@@ -17,6 +17,11 @@ namespace BioRhythmApp.Views
         private DateTime _birthDate;
         private DateTime _currentDate;
 
+        public DayInfoSecondaryWindow()
+        {
+            InitializeComponent();
+        }
+
         public void LoadDayInfo(string personName, DateTime birthDate, DateTime date)
         {
             _personName = personName;
