@@ -57,7 +57,7 @@ namespace BioRhythmApp.Views
                     {
                         // The embedded copy is rendered as stored, without the src rewriting
                         // applied to the disk file.
-                        using var stream = Avalonia.Platform.AssetLoader.Open(new Uri("avares://BioRhythmApp/Assets/Text/Help.html"));
+                        using var stream = Avalonia.Platform.AssetLoader.Open(new Uri("avares://BioRhythm/Assets/Text/Help.html"));
                         using var reader = new StreamReader(stream);
                         string html = reader.ReadToEnd();
                         var text = this.FindControl<TextBlock>("HelpText");
