@@ -112,7 +112,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
                 return;
 
-            var dlg = new NewGroupWindow(selectedGroup.Name) { Title = "Редактировать группу" };
+            var dlg = new EditGroupWindow(selectedGroup.Name);
             var newName = await dlg.ShowDialog<string?>(this);
             // A blank name or an unchanged name means no write, and DataChanged stays untouched.
             if (!string.IsNullOrWhiteSpace(newName) && newName != selectedGroup.Name)
