@@ -483,6 +483,7 @@ namespace BioRhythmApp
             if (win.DataChanged)
             {
                 selPanel?.ReloadFromDatabase();
+                selPanel2?.ReloadFromDatabase();
                 UpdateCalendarButtonEnabled();
             }
         }
