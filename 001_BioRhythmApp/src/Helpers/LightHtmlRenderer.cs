@@ -639,7 +639,7 @@ namespace BioRhythmApp.Helpers
                     // A zero-size Border takes no space on screen and carries the heading id in
                     // Tag.
                     var anchor = new Border { Width = 0, Height = 0, Tag = id };
-                    inlines.Add(new InlineUIContainer { Child = anchor });
+                    inlines.Add(new InlineUIContainer { Child = anchor, BaselineAlignment = BaselineAlignment.Top });
                 }
             }
 

@@ -1,5 +1,7 @@
 using System;
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
 using Avalonia.Interactivity;
 using System.IO;
 using BioRhythmApp.Helpers;
@@ -99,15 +101,16 @@ namespace BioRhythmApp.Views
                 // Ищем элемент, у которого Tag == id
                 var target = FindByTag(scroller, id);
                 // An unknown id does nothing, and the catch keeps a failing link from closing the
-                // window.
-                target?.BringIntoView();
+                // window. A viewport-high rect below the anchor puts the anchor at the top.
+                target?.BringIntoView(new Rect(0, 0, 0, scroller.Viewport.Height));
             }
             catch { }
         }
 
         /// <summary>
         /// Depth-first search where the first match wins. Only Panel children, ContentControl
-        /// content and Decorator children are descended into. Tags match by their ToString text.
+        /// content, Decorator children and TextBlock inline containers are descended into. Tags
+        /// match by their ToString text.
         /// </summary>
         private static Control? FindByTag(Control root, string tag)
         {
@@ -131,6 +134,10 @@ namespace BioRhythmApp.Views
                 case Decorator dec when dec.Child is Control childD:
                     var found = FindByTag(childD, tag);
                     if (found != null) return found;
+                    break;
+                case TextBlock tb when tb.Inlines != null:
+                    foreach (var inline in tb.Inlines)
+                        if (inline is InlineUIContainer { Child: Control ui } && FindByTag(ui, tag) is { } hit) return hit;
                     break;
             }
             return null;
