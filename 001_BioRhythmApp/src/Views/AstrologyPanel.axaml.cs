@@ -343,13 +343,13 @@ namespace BioRhythmApp.Views
             window.SetHeader("Фундамент сущности — подробно");
             window.SetContent(text, TryLoadFoundationImage());
 
-            if (VisualRoot is Window parent)
+            if (TopLevel.GetTopLevel(this) is Window parent)
             {
                 await window.ShowDialog(parent);
                 return;
             }
 
-            // Without a Window as visual root, a newly created Window is passed as the dialog
+            // Without a Window as top level, a newly created Window is passed as the dialog
             // owner.
             await window.ShowDialog(new Window());
         }
@@ -360,7 +360,7 @@ namespace BioRhythmApp.Views
             window.SetHeader("Астрология - инструмент познания себя");
             window.SetContent(GetImportantAstrologyText(), TryLoadFoundationImage());
 
-            if (VisualRoot is Window parent)
+            if (TopLevel.GetTopLevel(this) is Window parent)
             {
                 await window.ShowDialog(parent);
                 return;

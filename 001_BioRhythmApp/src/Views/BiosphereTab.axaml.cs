@@ -498,7 +498,7 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
             win.SetContent(infoText);
             // The dialog is modal when the tab is hosted in a Window, and a plain window
             // otherwise.
-            if (this.VisualRoot is Window parent) await win.ShowDialog(parent); else win.Show();
+            if (TopLevel.GetTopLevel(this) is Window parent) await win.ShowDialog(parent); else win.Show();
         }
 
     

@@ -616,7 +616,7 @@ public partial class PairBiorhythmChart : UserControl
 
         // Clicks are ignored unless the control is hosted in a Window, which is needed as the
         // owner.
-        var owner = this.VisualRoot as Window;
+        var owner = TopLevel.GetTopLevel(this) as Window;
         if (owner == null) return;
 
         // Only one details window exists at a time. Later clicks reload it, and closing it clears

@@ -189,7 +189,7 @@ public partial class SelectionPanel : UserControl
         // Если есть группы — не пытаемся открывать менеджер по пустой области
         if (_groups.Count > 0) return;
         // Before the panel is attached to a window, no manager opens.
-        var win = this.VisualRoot as Window;
+        var win = TopLevel.GetTopLevel(this) as Window;
         if (win is null) return;
         var gm = new GroupManagerWindow();
         await gm.ShowDialog(win);
@@ -207,7 +207,7 @@ public partial class SelectionPanel : UserControl
         // Opens the manager only when the chosen group has no persons.
         if (PersonComboBox.ItemCount > 0) return;
 
-        var win = this.VisualRoot as Window;
+        var win = TopLevel.GetTopLevel(this) as Window;
         if (win is null) return;
         var gm = new GroupManagerWindow();
         await gm.ShowDialog(win);
