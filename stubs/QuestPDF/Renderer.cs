@@ -1,4 +1,5 @@
 // Stand-in for QuestPDF (see Settings.cs): the page loop, the layout state and the fonts.
+using System.Reflection;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Fonts;
 using PdfSharpCore.Pdf;
@@ -28,6 +29,7 @@ internal static class Renderer
                 foreach (var pageSet in pageSets) RenderPages(pdf, pageSet, context);
                 total = context.PageNumber;
                 if (pass == 0) continue;
+                CompleteGlyphClosure(pdf);
                 using var output = new MemoryStream();
                 pdf.Save(output, false);
                 return output.ToArray();
@@ -66,6 +68,23 @@ internal static class Renderer
             context.Force = false;
         }
         while (!context.Done.Contains(set.ContentBox));
+    }
+
+    /// <summary>
+    /// PdfSharpCore's font subset takes the parts of composite glyphs one level deep, but DejaVu
+    /// builds Ё and ё from Е and е, themselves built from Latin E and e: one more level is added
+    /// here, or Ё shows only its dots where no Е is drawn.
+    /// </summary>
+    static void CompleteGlyphClosure(PdfDocument pdf)
+    {
+        const BindingFlags any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+        static object Get(object o, string name) =>
+            o.GetType().GetField(name, any)?.GetValue(o) ?? o.GetType().GetProperty(name, any)!.GetValue(o)!;
+        foreach (var font in ((System.Collections.IDictionary)Get(Get(pdf, "FontTable"), "_fonts")).Values)
+        {
+            var glyf = Get(Get(Get(Get(font!, "FontDescriptor"), "_descriptor"), "FontFace"), "glyf");
+            glyf.GetType().GetMethod("CompleteGlyphClosure")!.Invoke(glyf, [Get(Get(font!, "_cmapInfo"), "GlyphIndices")]);
+        }
     }
 
     /// <summary>Draws a header or footer in full, with its own fresh layout state.</summary>
