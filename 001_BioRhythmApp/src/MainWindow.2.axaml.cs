@@ -38,7 +38,7 @@ namespace BioRhythmApp
         /// empty.
         /// </summary>
         private static void GenerateSecondaryPdfReport(
-                string filePath,
+                Stream output,
                 string title,
                 string exportPlain,
                 string chartImagePath)
@@ -201,14 +201,14 @@ namespace BioRhythmApp
                         });
                     });
                 });
-            }).GeneratePdf(filePath);
+            }).GeneratePdf(output);
         }
         /// <summary>
         /// Builds the moon PDF from the plain-text export. It takes the events, influence and facts
         /// sections, and may add a glyph image beside the facts.
         /// </summary>
         private static void GenerateMoonPdfReport(
-                string filePath,
+                Stream output,
                 string title,
                 string exportPlain,
                 string chartImagePath,
@@ -328,7 +328,7 @@ namespace BioRhythmApp
                         });
                     });
                 });
-            }).GeneratePdf(filePath);
+            }).GeneratePdf(output);
         }
     }
 }

@@ -22,7 +22,7 @@ public partial class MainWindow : Window
     /// Builds the Mercury report with blocks in a fixed order: events, influence, chart, scheme,
     /// facts. Each block appears only when its text or image path is not blank.
     /// </summary>
-    private static void GenerateMercuryPdfReport(string filePath, string title, string exportPlain, string chartImagePath, string schemeImagePath)
+    private static void GenerateMercuryPdfReport(Stream output, string title, string exportPlain, string chartImagePath, string schemeImagePath)
     {
         // The QuestPDF license must be set before a document is generated. Setting it here lets
         // this method run without any other setup.
@@ -34,7 +34,7 @@ public partial class MainWindow : Window
         string influence = ExtractSection(exportPlain, "Влияние и рекомендации:", "Факты:");
         string facts = ExtractSection(exportPlain, "Факты:", null);
 
-        // The page lambdas run when GeneratePdf lays out the document and writes filePath. Errors
+        // The page lambdas run when GeneratePdf lays out the document and writes output. Errors
         // other than image loading reach the caller.
         Document.Create(doc =>
         {
@@ -175,14 +175,14 @@ public partial class MainWindow : Window
                     });
                 });
             });
-        }).GeneratePdf(filePath);
+        }).GeneratePdf(output);
     }
     /// <summary>
     /// Builds the biorhythm report. The indicator block always appears, while summary,
     /// recommendations and chart appear only when they have content.
     /// </summary>
     private static void GenerateEnhancedPdfReport(
-        string filePath,
+        Stream output,
         string personName,
         DateTime birthDate,
         DateTime anchorDate,
@@ -260,11 +260,11 @@ public partial class MainWindow : Window
                         {
                             r.RelativeItem().Column(left =>
                             {
-                                left.Item().Text($"Физический: {p:F0}%  {(crit23 ? " (критический день)" : "")}");
-                                left.Item().Text($"Эмоциональный: {e:F0}%   {(crit28 ? " (критический день)" : "")}");
-                                left.Item().Text($"Интеллектуальный: {i:F0}%  {(crit33 ? " (критический день)" : "")}");
-                                // F0 rounds each value to a whole percent, so 73.6 prints as 74.
-                                left.Item().Text($"Биологический: {n:F0}%  {(crit38 ? " (критический день)" : "")}");
+                                // ToPercent maps each value from -1..1 to a whole percent from 0 to 100.
+                                left.Item().Text($"Физический: {ToPercent(p)}%  {(crit23 ? " (критический день)" : "")}");
+                                left.Item().Text($"Эмоциональный: {ToPercent(e)}%   {(crit28 ? " (критический день)" : "")}");
+                                left.Item().Text($"Интеллектуальный: {ToPercent(i)}%  {(crit33 ? " (критический день)" : "")}");
+                                left.Item().Text($"Биологический: {ToPercent(n)}%  {(crit38 ? " (критический день)" : "")}");
                             });
                         });
                     });
@@ -310,9 +310,9 @@ public partial class MainWindow : Window
         });
     });
 });
-        }).GeneratePdf(filePath);
+        }).GeneratePdf(output);
     }        private static void GenerateBiospherePdfReport(
-            string filePath,
+            Stream output,
             string title,
             string exportPlain,
             string chartImagePath,
@@ -422,6 +422,6 @@ public partial class MainWindow : Window
                     });
                 });
             });
-        }).GeneratePdf(filePath);
+        }).GeneratePdf(output);
     }
 }

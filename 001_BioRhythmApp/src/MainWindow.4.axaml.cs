@@ -24,7 +24,7 @@ namespace BioRhythmApp
     public partial class MainWindow
     {
         // === ФУНКЦИЯ ДЛЯ ГЕНЕРАЦИИ PDF-ОТЧЕТОВ ПРО СОЛНЦЕ ===
-        private static void GenerateSolarPdfReport(string filePath, string title, string exportPlain, string chartImagePath)
+        private static void GenerateSolarPdfReport(Stream output, string title, string exportPlain, string chartImagePath)
         {
             // QuestPDF needs a license type before generating. It is a static setting, so each
             // report sets it itself rather than relying on startup order.
@@ -143,10 +143,10 @@ namespace BioRhythmApp
             });
 
             // No exception is caught here, so a write failure reaches the caller.
-            document.GeneratePdf(filePath);
+            document.GeneratePdf(output);
         }
         private static void GenerateCompatibilityPdfReport(
-    string filePath,
+    Stream output,
     string title,
     string personAName, DateTime personADob,
     string personBName, DateTime personBDob,
@@ -396,7 +396,7 @@ namespace BioRhythmApp
                 });
             });
 
-            doc.GeneratePdf(filePath);
+            doc.GeneratePdf(output);
         }
 
         // === Загрузка PNG зодиака (ru) во временный файл; сопоставление RU → EN для asset-имени ===

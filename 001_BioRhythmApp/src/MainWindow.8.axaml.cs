@@ -11,7 +11,7 @@ namespace BioRhythmApp
         /// <summary>
         /// PDF «Друиды»: дерево по дате рождения и его описание.
         /// </summary>
-        private static void GenerateAstrologyDruidsPdfReport(string filePath, string title, string personName, DateTime birth,
+        private static void GenerateAstrologyDruidsPdfReport(Stream output, string title, string personName, DateTime birth,
             string tree, string treeDesc)
         {
             QuestPDF.Settings.License = LicenseType.Community;
@@ -23,14 +23,14 @@ namespace BioRhythmApp
                     col.Item().Text("Дерево: " + tree).FontSize(14).SemiBold();
                     AddAstrologyParagraphs(col, treeDesc);
                 });
-            })).GeneratePdf(filePath);
+            })).GeneratePdf(output);
         }
 
         /// <summary>
         /// PDF «Зодиак»: знак с иконкой, темперамент, тип психики, фундамент сущности (как на вкладке),
         /// описание знака и совместимость.
         /// </summary>
-        private static void GenerateAstrologyZodiacPdfReport(string filePath, string title, string personName, DateTime birth,
+        private static void GenerateAstrologyZodiacPdfReport(Stream output, string title, string personName, DateTime birth,
             string zodiacName, string temperament, string psyche, string description, string? zodiacIconPath,
             string dominant, string stage, string overrideTemperament, string notes,
             string compatName, string compatBody)
@@ -74,7 +74,7 @@ namespace BioRhythmApp
                         AddAstrologyParagraphs(col, compatBody);
                     }
                 });
-            })).GeneratePdf(filePath);
+            })).GeneratePdf(output);
         }
 
         // Общие поля, заголовок и нижний колонтитул с номерами страниц

@@ -39,6 +39,8 @@ namespace BioRhythmApp
             string personNameLocal = chart.PersonName;
             DateTime personBirthLocal = chart.PersonBirthDate;
             DateTime anchor = chart.AnchorDate;
+            // Weekday and month names in the titles are Russian whatever the system culture.
+            var ru = new CultureInfo("ru-RU");
 
             string textAll;
             string htmlAll;
@@ -57,7 +59,7 @@ namespace BioRhythmApp
                 htmlAll = mv.BuildExportHtml();
                 // Removing commas drops the one after the weekday name in the title. It also drops
                 // any comma in text spliced into the same string.
-                titleForPdf = $"Меркурий — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+                titleForPdf = $"Меркурий — {anchor.ToString("dddd, dd MMMM yyyy", ru)}".Replace(",", "");
             }
             else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive &&
                      AstronomyPanel.Solar is SolarPanel sp)
@@ -65,7 +67,7 @@ namespace BioRhythmApp
                 sp.SetDate(anchor);
                 textAll = sp.BuildExportText();
                 htmlAll = sp.BuildExportHtml();
-                titleForPdf = $"Солнце — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+                titleForPdf = $"Солнце — {anchor.ToString("dddd, dd MMMM yyyy", ru)}".Replace(",", "");
             }
             else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
             {
@@ -83,10 +85,10 @@ namespace BioRhythmApp
                               + "Совместимость — " + compatName + "\n\n" + compatBody;
 
                     string zodiacHtml = "<h2>Знак Зодиака: " + System.Net.WebUtility.HtmlEncode(prof.Zodiac) + "</h2>" +
-                                        System.Net.WebUtility.HtmlEncode(prof.ZodiacDescription ?? string.Empty);
+                                        HtmlParagraphs(prof.ZodiacDescription ?? string.Empty);
 
                     string compatHtml = "<h2>Совместимость</h2><h3>" + System.Net.WebUtility.HtmlEncode(compatName) + "</h3>" +
-                                        System.Net.WebUtility.HtmlEncode(compatBody ?? string.Empty);
+                                        HtmlParagraphs(compatBody ?? string.Empty);
 
                     htmlAll = "<html><head><meta charset=\"utf-8\"></head><body>" + zodiacHtml + compatHtml + "</body></html>";
                     titleForPdf = "Зодиак и совместимость — " + personNameLocal;
@@ -95,7 +97,7 @@ namespace BioRhythmApp
                 {
                     textAll = "Друиды — дерево: " + prof.Tree + "\n\n" + (string.IsNullOrWhiteSpace(prof.TreeDescription) ? "" : prof.TreeDescription.Trim());
                     string druidsHtml = "<h2>Друиды</h2><h3>Дерево: " + System.Net.WebUtility.HtmlEncode(prof.Tree) + "</h3>" +
-                                        System.Net.WebUtility.HtmlEncode(prof.TreeDescription ?? string.Empty);
+                                        HtmlParagraphs(prof.TreeDescription ?? string.Empty);
 
                     htmlAll = "<html><head><meta charset=\"utf-8\"></head><body>" + druidsHtml + "</body></html>";
                     titleForPdf = "Друиды — " + personNameLocal;
@@ -116,7 +118,7 @@ namespace BioRhythmApp
                 var ic = new CultureInfo("ru-RU");
 
                 // Each rhythm is the mean of the two partners' values. For example, 0.8 and 0.2
-                // give 0.5, which becomes 50% below.
+                // give 0.5, which becomes 75% below.
                 double a23 = (CompatCycleValue(anchor, this.aDob, 23) + CompatCycleValue(anchor, this.bDob, 23)) / 2.0;
                 double a28 = (CompatCycleValue(anchor, this.aDob, 28) + CompatCycleValue(anchor, this.bDob, 28)) / 2.0;
                 double a33 = (CompatCycleValue(anchor, this.aDob, 33) + CompatCycleValue(anchor, this.bDob, 33)) / 2.0;
@@ -128,18 +130,17 @@ namespace BioRhythmApp
 
                 // Math.Round defaults to banker's rounding, so a value that lands exactly on .5
                 // goes to the even integer.
-                int p23 = (int)Math.Round(a23 * 100);
-                int p28 = (int)Math.Round(a28 * 100);
-                int p33 = (int)Math.Round(a33 * 100);
-                int p38 = (int)Math.Round(a38 * 100);
+                int p23 = CompatToPercent(a23);
+                int p28 = CompatToPercent(a28);
+                int p33 = CompatToPercent(a33);
+                int p38 = CompatToPercent(a38);
                 string s23 = CompatTrendArrow(d23);
                 string s28 = CompatTrendArrow(d28);
                 string s33 = CompatTrendArrow(d33);
                 string s38 = CompatTrendArrow(d38);
 
-                // This averages the already rounded percentages. For example, 50 + 30 + 10 − 20 =
-                // 70, and 70 / 4 = 17.5, which rounds to 18. A sum of 10 gives 2.5, which rounds
-                // to 2, not 3.
+                // This averages the already rounded percentages. For example, 50 + 30 + 10 + 80 =
+                // 170, and 170 / 4 = 42.5, which rounds to 42, not 43.
                 int avgConsistent = (int)Math.Round((p23 + p28 + p33 + p38) / 4.0);
 
                 // Only the dates count, and the +0.5 samples the middle of the day. Someone born
@@ -254,8 +255,6 @@ namespace BioRhythmApp
                     $"<h2>Рекомендации</h2>{CompatHtmlParagraphs(recText)}";
 
                 htmlAll = $"<html><head><meta charset=\"utf-8\"></head><body>{htmlOverview}</body></html>";
-                // Only this title fixes the culture to ru-RU. The other titles use the current
-                // culture for weekday and month names.
                 titleForPdf = $"Согласованность — {aName} + {bName} — " + anchor.ToString("dddd, dd MMMM yyyy", ic).Replace(",", "");
             }
             else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive &&
@@ -264,7 +263,7 @@ namespace BioRhythmApp
                 lunar.SetDate(anchor);
                 textAll = lunar.BuildExportText();
                 htmlAll = lunar.BuildExportHtml();
-                titleForPdf = $"Луна — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+                titleForPdf = $"Луна — {anchor.ToString("dddd, dd MMMM yyyy", ru)}".Replace(",", "");
             }
             else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive &&
                      AstronomyPanel.Biosphere is BiosphereTab bio)
@@ -274,7 +273,7 @@ namespace BioRhythmApp
                 htmlAll = bio.BuildExportHtml();
 
                 var modelText = (BioRhythmApp.Helpers.AppSettings.BiosphereCalculationModel == BioRhythmApp.Helpers.AppSettings.BiosphereModel.Heliocentric) ? "Гелиоцентрическая" : "Геоцентрическая";
-                titleForPdf = $"Биосфера Земли ({modelText}) — {anchor:dddd, dd MMMM yyyy}".Replace(",", "");
+                titleForPdf = $"Биосфера Земли ({modelText}) — {anchor.ToString("dddd, dd MMMM yyyy", ru)}".Replace(",", "");
             }
             else if (chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
             {
@@ -283,7 +282,7 @@ namespace BioRhythmApp
                 dayInfo.LoadDayInfo(personNameLocal, personBirthLocal, anchor);
                 textAll = dayInfo.BuildExportText();
                 htmlAll = dayInfo.BuildExportHtml();
-                titleForPdf = $"Ментальные ритмы — {anchor:dddd, dd MMMM yyyy} — {personNameLocal}".Replace(",", "");
+                titleForPdf = $"Ментальные ритмы — {anchor.ToString("dddd, dd MMMM yyyy", ru)} — {personNameLocal}".Replace(",", "");
             }
             else
             {
@@ -291,7 +290,7 @@ namespace BioRhythmApp
                 dayInfo.LoadDayInfo(personNameLocal, personBirthLocal, anchor);
                 textAll = dayInfo.BuildExportText();
                 htmlAll = dayInfo.BuildExportHtml();
-                titleForPdf = $"{anchor:dddd, dd MMMM yyyy} — {personNameLocal}".Replace(",", "");
+                titleForPdf = $"{anchor.ToString("dddd, dd MMMM yyyy", ru)} — {personNameLocal}".Replace(",", "");
             }
 
             // The filter the user picks does not decide the format. Only the extension of the name
@@ -388,11 +387,11 @@ namespace BioRhythmApp
                 {
                     var pair = compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart");
                     if (pair != null)
-                        mainPath = pair.SaveChartPngTemp(1100, 480);
+                        mainPath = pair.SaveChartPngTemp(1100, 800);
                 }
                 else
                 {
-                    mainPath = chart.SaveChartPngTemp(1100, 480);
+                    mainPath = chart.SaveChartPngTemp(1100, 800);
                 }
             }
             catch { mainPath = null; }
@@ -401,8 +400,7 @@ namespace BioRhythmApp
             {
                 try
                 {
-                    // The stream is opened for every format. For PDF it is not written to; the
-                    // generators receive file.Path.LocalPath instead.
+                    // Every format, PDF included, is written through the picker's stream.
                     await using var stream = await file.OpenWriteAsync();
 
                     if (ext == ".pdf")
@@ -411,19 +409,19 @@ namespace BioRhythmApp
                         // titleForPdf and the images above.
                         if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive)
                         {
-                            GenerateMercuryPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath, mercuryPath);
+                            GenerateMercuryPdfReport(stream, titleForPdf, textAll, mainPath, mercuryPath);
                         }
                         else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive)
                         {
-                            GenerateMoonPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath, moonPath);
+                            GenerateMoonPdfReport(stream, titleForPdf, textAll, mainPath, moonPath);
                         }
                         else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive)
                         {
-                            GenerateBiospherePdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath, mercuryPath);
+                            GenerateBiospherePdfReport(stream, titleForPdf, textAll, mainPath, mercuryPath);
                         }
                         else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive)
                         {
-                            GenerateSolarPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath);
+                            GenerateSolarPdfReport(stream, titleForPdf, textAll, mainPath);
                         }
                         else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
                         {
@@ -447,7 +445,7 @@ namespace BioRhythmApp
                                 string treeDesc = AstrologyHelper.GetTreeDescription(tree);
 
                                 GenerateAstrologyDruidsPdfReport(
-                                    file.Path.LocalPath,
+                                    stream,
                                     titleForPdf,
                                     personNameLocal,
                                     personBirthLocal,
@@ -459,7 +457,7 @@ namespace BioRhythmApp
                                 var (compatName, compatBody) = AstrologyPanel.GetCompatibilityForCurrentZodiac();
 
                                 GenerateAstrologyZodiacPdfReport(
-                                    file.Path.LocalPath,
+                                    stream,
                                     titleForPdf,
                                     personNameLocal,
                                     personBirthLocal,
@@ -491,10 +489,10 @@ namespace BioRhythmApp
                             double a33v = (CompatCycleValue(anchor, a, 33) + CompatCycleValue(anchor, b, 33)) / 2.0;
                             double a38v = (Math.Sin(2 * Math.PI * (anchor.Date - a.Date).TotalDays / 38.0) + Math.Sin(2 * Math.PI * (anchor.Date - b.Date).TotalDays / 38.0)) / 2.0;
 
-                            int p23 = (int)Math.Round(a23v * 100);
-                            int p28 = (int)Math.Round(a28v * 100);
-                            int p33 = (int)Math.Round(a33v * 100);
-                            int p38 = (int)Math.Round(a38v * 100);
+                            int p23 = CompatToPercent(a23v);
+                            int p28 = CompatToPercent(a28v);
+                            int p33 = CompatToPercent(a33v);
+                            int p38 = CompatToPercent(a38v);
                             int avg = (int)Math.Round((p23 + p28 + p33 + p38) / 4.0);
 
                             string s23 = CompatTrendArrow((CompatCycleSlope(anchor, a, 23) + CompatCycleSlope(anchor, b, 23)) / 2.0);
@@ -503,7 +501,7 @@ namespace BioRhythmApp
                             string s38 = CompatTrendArrow((CompatCycleSlope(anchor, a, 38) + CompatCycleSlope(anchor, b, 38)) / 2.0);
 
                             GenerateCompatibilityPdfReport(
-                                file.Path.LocalPath,
+                                stream,
                                 titleForPdf,
                                 aName, a, bName, b, anchor,
                                 p23, s23, p28, s28, p33, s33, p38, s38, avg,
@@ -511,13 +509,13 @@ namespace BioRhythmApp
                         }
                         else if (chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
                         {
-                            GenerateSecondaryPdfReport(file.Path.LocalPath, titleForPdf, textAll, mainPath);
+                            GenerateSecondaryPdfReport(stream, titleForPdf, textAll, mainPath);
                         }
                         else
                         {
                             // The main biorhythm report receives the name, birth date and anchor
                             // directly and does not use titleForPdf.
-                            GenerateEnhancedPdfReport(file.Path.LocalPath, personNameLocal, personBirthLocal, anchor, textAll, mainPath);
+                            GenerateEnhancedPdfReport(stream, personNameLocal, personBirthLocal, anchor, textAll, mainPath);
                         }
                     }
                     else if (ext is ".html" or ".htm")

@@ -343,7 +343,7 @@ namespace BioRhythmApp.Views
             window.SetHeader("Фундамент сущности — подробно");
             window.SetContent(text, TryLoadFoundationImage());
 
-            if (VisualRoot is Window parent)
+            if (TopLevel.GetTopLevel(this) is Window parent)
             {
                 await window.ShowDialog(parent);
                 return;
@@ -360,7 +360,7 @@ namespace BioRhythmApp.Views
             window.SetHeader("Астрология - инструмент познания себя");
             window.SetContent(GetImportantAstrologyText(), TryLoadFoundationImage());
 
-            if (VisualRoot is Window parent)
+            if (TopLevel.GetTopLevel(this) is Window parent)
             {
                 await window.ShowDialog(parent);
                 return;

@@ -57,10 +57,13 @@ namespace BioRhythmApp.Views
             if (ChartGrid is null)
                 throw new InvalidOperationException("ChartGrid не инициализирован.");
 
-            var pixelSize = new PixelSize(width, height);
-            var bmp = new RenderTargetBitmap(pixelSize);
-            // Renders the grid as currently laid out. Width and height set only the bitmap's pixel
-            // size.
+            // Renders the grid as currently laid out, scaled to fit width × height, so the whole
+            // chart with its labels and legend is in the picture.
+            double scale = Math.Min(width / ChartGrid.Bounds.Width, height / ChartGrid.Bounds.Height);
+            var pixelSize = new PixelSize((int)(ChartGrid.Bounds.Width * scale), (int)(ChartGrid.Bounds.Height * scale));
+            var bmp = new RenderTargetBitmap(pixelSize, new Vector(96 * scale, 96 * scale));
+            // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+            RenderOptions.SetTextRenderingMode(ChartGrid, TextRenderingMode.Antialias);
             bmp.Render(ChartGrid);
 
             // A new GUID name, so each call writes a new file. The file is not removed here, and

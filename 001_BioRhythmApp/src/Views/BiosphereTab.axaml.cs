@@ -519,6 +519,8 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 target.Arrange(new Avalonia.Rect(sz));
                 target.InvalidateVisual();
                 var rtb = new RenderTargetBitmap(new PixelSize(width, height));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                RenderOptions.SetTextRenderingMode(target, TextRenderingMode.Antialias);
                 rtb.Render(target);
                 var tmpPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"biosphere_{Guid.NewGuid():N}.png");
                 // The name includes a new GUID, so an existing file is never reused. Returning
@@ -662,6 +664,8 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 target.Arrange(new Avalonia.Rect(sz));
                 target.InvalidateVisual();
                 var rtb = new RenderTargetBitmap(new PixelSize(width, height));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                RenderOptions.SetTextRenderingMode(target, TextRenderingMode.Antialias);
                 rtb.Render(target);
                 var tmpPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"biosphere_scheme_{System.Guid.NewGuid():N}.png");
                 using (var fs = File.OpenWrite(tmpPath))

@@ -810,6 +810,8 @@ namespace BioRhythmApp.Views
                 // At 96 DPI one layout unit is one pixel, so a 1800-wide layout gives an image
                 // 1800 pixels wide.
                 var rtb = new RenderTargetBitmap(new PixelSize(w, h), new Avalonia.Vector(96, 96));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                RenderOptions.SetTextRenderingMode(visual, TextRenderingMode.Antialias);
                 rtb.Render(visual);
 
                 // A fresh GUID in the name keeps concurrent exports from sharing a temp file.

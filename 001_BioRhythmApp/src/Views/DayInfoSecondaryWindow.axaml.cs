@@ -17,6 +17,8 @@ namespace BioRhythmApp.Views
         private DateTime _birthDate;
         private DateTime _currentDate;
 
+        public DayInfoSecondaryWindow() { InitializeComponent(); }
+
         public void LoadDayInfo(string personName, DateTime birthDate, DateTime date)
         {
             _personName = personName;
@@ -241,7 +243,7 @@ public string BuildExportText()
     // shortFaq get dots too.
     return
 $@"Заголовок:
-{_currentDate:dddd, dd MMMM yyyy} — {_personName}
+{_currentDate.ToString("dddd, dd MMMM yyyy", ru)} — {_personName}
 
 Сводка:
 В этот день средний уровень ментальных ритмов — {avgPct}%. Тенденция: {arrow}.

@@ -36,7 +36,7 @@ public partial class DayInfoWindow : Window
 
         // This removes every comma, including any inside the person's name, not only the one after
         // the weekday.
-        TitleBlock.Text = $"{date:dddd, dd MMMM yyyy} — {_personName}".Replace(",", "");
+        TitleBlock.Text = $"{date.ToString("dddd, dd MMMM yyyy", new System.Globalization.CultureInfo("ru-RU"))} — {_personName}".Replace(",", "");
 
         var zodiacImg = this.FindControl<Image>("ZodiacImage");
         var zodiacLbl = this.FindControl<TextBlock>("ZodiacLabel");
@@ -382,10 +382,10 @@ public partial class DayInfoWindow : Window
         // These keys match only the state lines from StatesBox ("Физическое:" and so on), not the
         // "Физический:" labels in the indicators block.
         var koef = BuildExportText()
-        .Replace("Физическое:", "● <span style=\"color:#FF0000;\"></span> Физическое:")
-        .Replace("Эмоциональное:", "● <span style=\"color:#228B22;\"></span> Эмоциональное:")
-        .Replace("Интеллектуальное:", "● <span style=\"color:#0000FF;\"></span> Интеллектуальное:")
-        .Replace("Интуитивное:", "● <span style=\"color:#C71585;\"></span> Интуитивное:");
+        .Replace("Физическое:", "<span style=\"color:#FF0000;\">●</span> Физическое:")
+        .Replace("Эмоциональное:", "<span style=\"color:#228B22;\">●</span> Эмоциональное:")
+        .Replace("Интеллектуальное:", "<span style=\"color:#0000FF;\">●</span> Интеллектуальное:")
+        .Replace("Интуитивное:", "<span style=\"color:#C71585;\">●</span> Интуитивное:");
 
         var text = ColorArrows(koef);
         // Braces in the CSS are doubled because this is an interpolated string.

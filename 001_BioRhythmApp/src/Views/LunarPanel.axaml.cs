@@ -631,6 +631,8 @@ namespace BioRhythmApp.Views
 
                 // 3) Рендерим
                 var bmp = new RenderTargetBitmap(new PixelSize(width, height));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                RenderOptions.SetTextRenderingMode(canvas, TextRenderingMode.Antialias);
                 bmp.Render(canvas);
 
                 var path = System.IO.Path.Combine(

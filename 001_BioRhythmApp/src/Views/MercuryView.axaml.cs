@@ -671,6 +671,8 @@ namespace BioRhythmApp.Views
                 host.InvalidateVisual();
 
                 var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                Avalonia.Media.RenderOptions.SetTextRenderingMode(host, Avalonia.Media.TextRenderingMode.Antialias);
                 rt.Render(host);
 
                 var tmp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"mercury_{Guid.NewGuid():N}.png");
@@ -719,6 +721,8 @@ namespace BioRhythmApp.Views
                 host.InvalidateVisual();
 
                 var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                Avalonia.Media.RenderOptions.SetTextRenderingMode(host, Avalonia.Media.TextRenderingMode.Antialias);
                 rt.Render(host);
 
                 var tmp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"mercury_scheme_{Guid.NewGuid():N}.png");

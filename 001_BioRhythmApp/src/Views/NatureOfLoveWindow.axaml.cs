@@ -270,15 +270,11 @@ public partial class NatureOfLoveWindow : Window
                                     if (string.IsNullOrWhiteSpace(line)) continue;
                                     if (!firstContent && !first)
                                     {
-                                        col.Item().Text(t =>
+                                        col.Item().Hyperlink(moreUrl).Text(t =>
                                         {
                                             t.Span(line);
                                             t.Span(" ");
                                             t.Span("Подробнее…").FontColor(QuestPDF.Helpers.Colors.Blue.Medium);
-                                        });
-                                        col.Item().Element(e =>
-                                        {
-                                            e.Hyperlink(moreUrl).Text(" "); // невидимый перенос, чтобы активировать гиперссылку
                                         });
                                         first = true;
                                         firstContent = true;

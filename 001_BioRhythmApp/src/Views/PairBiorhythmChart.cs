@@ -93,8 +93,11 @@ public partial class PairBiorhythmChart : UserControl
         if (ChartGrid == null)
             throw new InvalidOperationException("ChartGrid не инициализирован.");
 
-        // The bitmap has the requested pixel size regardless of the grid's on-screen size.
-        var bmp = new RenderTargetBitmap(new PixelSize(width, height));
+        // The grid is scaled to fit width × height, so the whole chart with its legend is in the picture.
+        double scale = Math.Min(width / ChartGrid.Bounds.Width, height / ChartGrid.Bounds.Height);
+        var bmp = new RenderTargetBitmap(new PixelSize((int)(ChartGrid.Bounds.Width * scale), (int)(ChartGrid.Bounds.Height * scale)), new Vector(96 * scale, 96 * scale));
+        // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+        RenderOptions.SetTextRenderingMode(ChartGrid, TextRenderingMode.Antialias);
         bmp.Render(ChartGrid);
 
         // A GUID name keeps repeated saves from overwriting each other. The file is left for the

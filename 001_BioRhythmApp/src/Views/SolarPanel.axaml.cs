@@ -863,6 +863,8 @@ namespace BioRhythmApp.Views
                 canvas.InvalidateVisual();
                 
                 var renderTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize(width, height));
+                // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
+                RenderOptions.SetTextRenderingMode(canvas, TextRenderingMode.Antialias);
                 renderTarget.Render(canvas);
                 
                 var tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"solar_chart_{Guid.NewGuid():N}.png");
