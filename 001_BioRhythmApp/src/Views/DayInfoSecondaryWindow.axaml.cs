@@ -246,7 +246,7 @@ public string BuildExportText()
     // shortFaq get dots too.
     return
 $@"Заголовок:
-{_currentDate:dddd, dd MMMM yyyy} — {_personName}
+{_currentDate.ToString("dddd, dd MMMM yyyy", ru)} — {_personName}
 
 Сводка:
 В этот день средний уровень ментальных ритмов — {avgPct}%. Тенденция: {arrow}.
