@@ -196,7 +196,7 @@ internal static class Program
     /// The expected name is "&lt;month&gt;-&lt;year&gt;" with a Russian month name, for example
     /// "Март-2024", which gives month 3 and year 2024.
     /// </summary>
-    private static void ParseMonthYear(string name, out int year, out int month)
+    internal static void ParseMonthYear(string name, out int year, out int month)
     {
         year = DateTime.Now.Year;
         month = 1;

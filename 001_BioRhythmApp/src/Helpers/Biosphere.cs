@@ -141,7 +141,7 @@ public static class Biosphere
     /// <summary>
     /// The result lies in [-180, 180].
     /// </summary>
-    private static double Norm180(double x) { x %= 360; if (x > 180) x -= 360; if (x < -180) x += 360; return x; }
+    internal static double Norm180(double x) { x %= 360; if (x > 180) x -= 360; if (x < -180) x += 360; return x; }
 
     private static double LunarDistanceDriver(DateOnly d)
     {

@@ -38,7 +38,7 @@ namespace BioRhythmApp.Helpers
             foreach (var csv in Directory.GetFiles(assetsDir, "*_daily.csv"))
             {
                 var name = Path.GetFileName(csv);
-                ParseMonthYear(Path.GetFileNameWithoutExtension(csv).Replace("_daily", string.Empty), out int year, out int month);
+                Program.ParseMonthYear(Path.GetFileNameWithoutExtension(csv).Replace("_daily", string.Empty), out int year, out int month);
                 var start = new DateOnly(year, month, 1);
                 int days = DateTime.DaysInMonth(year, month);
                 var target = Biosphere.LoadDailyCsv(csv).Take(days).Select(p => p.y).ToList();
@@ -136,19 +136,6 @@ namespace BioRhythmApp.Helpers
                 sum += double.IsNaN(r) ? 0 : Math.Abs(r);
             }
             return sum / months.Count;
-        }
-
-        /// <summary>Как в Program: «Март-2024» → 3, 2024; без года — текущий, без месяца — январь.</summary>
-        private static void ParseMonthYear(string name, out int year, out int month)
-        {
-            year = DateTime.Now.Year;
-            var tokens = name.Split('-', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-            if (tokens.Length >= 2 && int.TryParse(tokens[^1], out var y) && y >= 1900 && y <= 3000) year = y;
-            var m = tokens.Length > 0 ? tokens[0].ToLowerInvariant() : "";
-            // "март" is tested before "ма" (май) by its place in the list.
-            var prefixes = new[] { "январ", "феврал", "март", "апрел", "ма", "июн", "июл", "август", "сентябр", "октябр", "ноябр", "декабр" };
-            month = Array.FindIndex(prefixes, p => m.StartsWith(p, StringComparison.Ordinal)) + 1;
-            if (month == 0) month = 1;
         }
     }
 }

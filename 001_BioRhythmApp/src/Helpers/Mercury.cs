@@ -26,8 +26,6 @@ namespace BioRhythmApp.Helpers
         private static readonly bool SwissAvailable =
             SwissEphemerisService.TryGetEclipticLongitude(new DateTime(2000, 1, 1, 12, 0, 0, DateTimeKind.Utc), SwissEphemerisService.SE_SUN, out _);
 
-        private static double Norm180(double x) { x %= 360; if (x > 180) x -= 360; if (x < -180) x += 360; return x; }
-
         /// <summary>Геоцентрическая долгота Меркурия на полдень UTC, 0..360°.</summary>
         private static double MercuryLongitude(DateOnly d)
             => SwissAvailable && SwissEphemerisService.TryGetEclipticLongitude(d.ToDateTime(new TimeOnly(12, 0), DateTimeKind.Utc), SwissEphemerisService.SE_MERCURY, out var lon)
@@ -47,11 +45,11 @@ namespace BioRhythmApp.Helpers
                 && SwissEphemerisService.TryGetLonLatDistance(t, SwissEphemerisService.SE_SUN, out var ls, out var bs, out _))
             {
                 const double Rad = Math.PI / 180.0;
-                double dl = Norm180(lm - ls);
+                double dl = Biosphere.Norm180(lm - ls);
                 double cosE = Math.Sin(bm * Rad) * Math.Sin(bs * Rad) + Math.Cos(bm * Rad) * Math.Cos(bs * Rad) * Math.Cos(dl * Rad);
                 return Math.CopySign(Math.Acos(Math.Clamp(cosE, -1, 1)) / Rad, dl);
             }
-            return Norm180(Planets.GetGeocentricLongitude(d, Planets.Planet.Mercury) - Planets.GetSunGeocentricLongitude(d));
+            return Biosphere.Norm180(Planets.GetGeocentricLongitude(d, Planets.Planet.Mercury) - Planets.GetSunGeocentricLongitude(d));
         }
 
         /// <summary>
@@ -107,7 +105,7 @@ namespace BioRhythmApp.Helpers
             {
                 var d = first.AddDays(i);
                 double lon = MercuryLongitude(d.AddDays(1));
-                bool back = Norm180(lon - prevLon) < 0; // step d → d+1
+                bool back = Biosphere.Norm180(lon - prevLon) < 0; // step d → d+1
                 prevLon = lon;
                 if (back) runStart ??= d;
                 else if (runStart is DateOnly s)
