@@ -29,7 +29,7 @@ namespace BioRhythmApp.Views
             _currentDate = date;
 
             // Заголовок
-            TitleBlock.Text = $"{date:dddd, dd MMMM yyyy} — {personName}"
+            TitleBlock.Text = $"{date.ToString("dddd, dd MMMM yyyy", new System.Globalization.CultureInfo("ru-RU"))} — {personName}"
                 .Replace(",", "");
 
             // Подзаголовок
