@@ -52,7 +52,7 @@ namespace BioRhythmApp
                 if (i < 0) return string.Empty;
                 i += head.Length;
                 int next = src.IndexOf("\n\n", i, StringComparison.Ordinal);
-                string raw = next > i ? src.Substring(i, next - i) : src[i..];
+                string raw = next >= i ? src.Substring(i, next - i) : src[i..];
                 return raw.Trim();
             }
 

@@ -1,4 +1,5 @@
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using BioRhythmApp;
 using BioRhythmApp.Helpers;
@@ -81,5 +82,63 @@ public class AppTests
         Assert.InRange(Math.Abs(maxAbs), 25.5, 27.5);
         Assert.InRange(may.Date.Day, 8, 10);
         Assert.Contains(ext, e => e.Date.Month == 3 && e.Date.Day is >= 23 and <= 25);
+    }
+
+    [Fact]
+    public void Moon_LongitudeNearEphemerisAndEclipsesOf2024()
+    {
+        SwissEphemerisService.ConfigureEphePath();
+        Assert.Matches(@"^\d+\.\d+", SwissEphemerisService.TryGetVersion());
+        for (var t = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc); t.Year == 2024; t = t.AddHours(7))
+        {
+            Assert.True(SwissEphemerisService.TryGetEclipticLongitude(t, SwissEphemerisService.SE_MOON, out var lon));
+            Assert.InRange(Math.Abs((Moon.GetMoonLongitudeUtcApprox(t) - lon + 540) % 360 - 180), 0, 0.15);
+        }
+        var eclipses = Moon.GetEclipsesNear(new DateTime(2024, 6, 1, 0, 0, 0, DateTimeKind.Utc), 180)
+            .Select(e => $"{e.WhenUtc:yyyy-MM-dd} {e.Type} {e.Subtype}");
+        Assert.Equal(new[] { "2024-03-25 Лунное затмение полутеневое", "2024-04-08 Солнечное затмение полное",
+            "2024-09-18 Лунное затмение частичное", "2024-10-02 Солнечное затмение кольцеобразное" }, eclipses);
+    }
+
+    [Fact]
+    public void BiosphereModel_ExplainedDayMatchesSeriesWithEveryOption()
+    {
+        var p = new ModelEngine.ModelParams(W: 4, Smooth: ModelEngine.Smoothing.Gaussian,
+            UsePlanetDistance: true, UseZodiacMod: true, UseDayLengthSeason: true);
+        var series = ModelEngine.BuildModelSeries(2024, 3, p);
+        var day = ModelEngine.ExplainDay(2024, 3, 15, p)!.Value;
+        Assert.Equal(series[14].Value, day.Final, 9);
+        Assert.NotEqual(ModelEngine.BuildModelSeries(2024, 3, p with { UseZodiacMod = false })[14].Value, day.Final, 6);
+    }
+
+    [AvaloniaFact]
+    public void MoonGlyph_DrawsWhereItIsPlacedInItsPanel()
+    {
+        var glyph = new MoonGlyph { Width = 64, Height = 64 };
+        Avalonia.Controls.Canvas.SetLeft(glyph, 200);
+        var w = new Window { Width = 400, Height = 100, Background = Avalonia.Media.Brushes.White, Content = new Avalonia.Controls.Canvas { Children = { glyph } } };
+        w.Show();
+        // Центр диска (200 + 32, 32) — не белый фон окна
+        using var fb = w.CaptureRenderedFrame()!.Lock();
+        Assert.NotEqual(-1, System.Runtime.InteropServices.Marshal.ReadInt32(fb.Address + 32 * fb.RowBytes + 232 * 4));
+        w.Close();
+    }
+
+    [AvaloniaFact]
+    public void LunarPanel_RedrawsOnResizeAfterBeingAttachedAgain()
+    {
+        var panel = new LunarPanel();
+        var w = new Window { Width = 600, Height = 500, Content = panel };
+        w.Show();
+        w.Content = null;
+        w.Content = panel;
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        var plot = panel.FindControl<Avalonia.Controls.Canvas>("PlotHost")!;
+        double Right() => plot.Children.OfType<Avalonia.Controls.Shapes.Polyline>().Max(l => l.Points.Max(pt => pt.X));
+        var before = Right();
+        w.Width = 1000;
+        Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+        Assert.True(Right() > before + 100, $"{before} -> {Right()}");
+        w.Close();
     }
 }

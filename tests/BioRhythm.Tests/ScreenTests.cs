@@ -1,5 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+using Avalonia.Media;
 using Avalonia.Controls.Shapes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -29,12 +31,17 @@ public class ScreenTests
         w.LoadDayInfo("Анна", Birth, Day);
         Assert.Equal(new[] { 23, 28, 33, 38 }.Select(p => Pct(Wave(Birth, p))),
             new[] { "PhysPercent", "EmoPercent", "IntelPercent", "IntuPercent" }.Select(n => Text(w, n)));
+        // Имя в HTML-экспорте — текст, а не разметка
+        w.LoadDayInfo("<b>Анна</b>", Birth, Day);
+        Assert.DoesNotContain("<b>", w.BuildExportHtml());
 
         var s = new DayInfoSecondaryWindow();
         s.Show();
         s.LoadDayInfo("Анна", Birth, Day);
         Assert.Equal(new[] { 49, 74, 110 }.Select(p => Pct(Wave(Birth, p))),
             new[] { "M2Percent", "M3Percent", "M4Percent" }.Select(n => Text(s, n)));
+        s.LoadDayInfo("<b>Анна</b>", Birth, Day);
+        Assert.DoesNotContain("<b>", s.BuildExportHtml());
         s.Close();
     }
 
@@ -99,6 +106,43 @@ public class ScreenTests
         w.Close();
     }
 
+    static IEnumerable<Inline> All(InlineCollection? inlines) => inlines == null ? [] : inlines.SelectMany(i => i switch
+    {
+        Span s => All(s.Inlines).Prepend(i),
+        InlineUIContainer { Child: TextBlock t } => All(t.Inlines).Prepend(i),
+        _ => [i]
+    });
+
+    static string Flat(InlineCollection? inlines) => string.Concat(All(inlines).Select(i => i switch
+    {
+        Run r => r.Text,
+        LineBreak => "\n",
+        InlineUIContainer { Child: TextBlock { Inlines.Count: 0 } t } => t.Text,
+        _ => ""
+    }));
+
+    [AvaloniaFact]
+    public void HtmlText_KeepsEscapesLooseTextParagraphsImagesAndHeadingLinks()
+    {
+        var host = new TextBlock();
+        string? clicked = null;
+        LightHtmlRenderer.RenderInto(host, "до<p>&amp;lt;b&amp;gt; и &lt;i&gt;</p>между<div><p>раз</p><p>два</p></div>" +
+            "<h2><a href=\"#x\">ссылка</a></h2><p><b>жирный<img src=\"avares://BioRhythm/Assets/day.png\"/></b> обычный</p>после", id => clicked = id);
+        var text = Flat(host.Inlines);
+        Assert.Contains("&lt;b&gt; и <i>", text);
+        foreach (var part in new[] { "до", "между", "раз\nдва", "после" })
+            Assert.Contains(part, text);
+        Assert.DoesNotContain("<p>", text);
+        Assert.Contains(All(host.Inlines), i => i is InlineUIContainer { Child: Image });
+        Assert.NotEqual(FontWeight.SemiBold, All(host.Inlines).OfType<Run>().Single(r => r.Text == " обычный").FontWeight);
+
+        var link = All(host.Inlines).OfType<InlineUIContainer>().Select(c => c.Child).OfType<TextBlock>().Single(t => t.Text == "ссылка");
+        Assert.Equal(21, link.FontSize);
+        link.RaiseEvent(new PointerPressedEventArgs(link, new Pointer(Pointer.GetNextFreeId(), PointerType.Mouse, true), link, default, 0,
+            new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
+        Assert.Equal("x", clicked);
+    }
+
     [AvaloniaFact]
     public void Astrology_FillsZodiacTreeAndCompatibility()
     {
@@ -109,5 +153,12 @@ public class ScreenTests
         Assert.NotEmpty(Text(p, "TreeDescriptionText"));
         Assert.StartsWith("ТЕЛЕЦ", Text(p, "CompatTitleText"));
         Assert.NotEmpty(Text(p, "CompatDescriptionText"));
+
+        // Вне окна справки открываются без владельца
+        foreach (var button in new[] { "FoundationInfoBtn", "ImportantBtn" })
+        {
+            p.FindControl<Button>(button)!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+            Dispatcher.UIThread.RunJobs();
+        }
     }
 }

@@ -1,10 +1,15 @@
 using System.Net;
+using System.Reflection;
+using Avalonia.Controls;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using BioRhythmApp.Helpers;
 using BioRhythmApp.Models;
 using BioRhythmApp.Services;
+using BioRhythmApp.Views;
 
 namespace BioRhythm.Tests;
 
@@ -98,5 +103,32 @@ public class SolarTests
         Assert.Equal(3.67, (await Fetch(SolarIndexSource.Xras)).KpIndex);
         Serve("/txt/kpm_RAL5.txt", null);
         Assert.Equal(5.33, (await Fetch(SolarIndexSource.Xras)).KpIndex);
+    }
+
+    static object? Field(object? target, string name) =>
+        typeof(SolarPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)!.GetValue(target);
+
+    [AvaloniaFact]
+    public async Task Panel_RetriesHistoryAfterBothSourcesFailed_AndKeepsOneTimer()
+    {
+        Serve("/txt/kpm_RAL5.txt", null);
+        Serve("/products/noaa-planetary-k-index.json", null);
+        typeof(SolarPanel).GetField("_cachedKpHistory", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        var panel = new SolarPanel();
+        await panel.ReloadDataAsync();
+        var day = DateTime.UtcNow.Date.AddDays(-1);
+        Serve("/txt/kpm_RAL5.txt", $"{day:yyyy-MM-dd}|347|25|27.00|3.67\n");
+        await panel.ReloadDataAsync();
+        Assert.Equal(3.67, ((Dictionary<DateTime, double>)Field(null, "_cachedKpHistory")!)[day]);
+
+        // Таймер обновления идёт, пока панель в дереве; после повторного подключения — один
+        var w = new Window { Content = panel };
+        w.Show();
+        var first = (DispatcherTimer)Field(panel, "_autoTimer")!;
+        w.Content = null;
+        w.Content = panel;
+        Assert.False(first.IsEnabled);
+        Assert.True(((DispatcherTimer)Field(panel, "_autoTimer")!).IsEnabled);
+        w.Close();
     }
 }

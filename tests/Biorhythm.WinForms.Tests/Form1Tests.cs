@@ -30,6 +30,15 @@ namespace Biorhythm.WinForms.Tests
         Assert.All(series, s => Assert.Equal(31, s.Points.Count));
         Assert.Equal(7, form.dgvMonth.ColumnCount);
         Assert.StartsWith("December 2026", form.txtASCII.Text);
+        // Day cells sit under their weekday names: Saturday the 12th under "Sa".
+        var ascii = form.txtASCII.Text.Split('\n');
+        Assert.Equal(ascii[1].IndexOf("Sa"), ascii[3].IndexOf("12"));
+
+        // A new target date moves the single marker rather than adding one.
+        form.dtpTargetDate.Value = new DateTime(2027, 1, 20);
+        form.btnGenerate.PerformClick();
+        var strips = form.chartBiorhythm.ChartAreas[0].AxisX.StripLines;
+        Assert.Equal(new[] { new DateTime(2027, 1, 20).ToOADate() }, strips.Select(l => l.IntervalOffset));
 
         // The stand-in chart draws: the Physical series is the only pure red on it.
         using (var bmp = new Bitmap(form.chartBiorhythm.Width, form.chartBiorhythm.Height))

@@ -162,6 +162,7 @@ private void CreateSeries(string name, Color color)
 private void AddTargetMarker(DateTime target)
 {
     var chartArea = chartBiorhythm.ChartAreas[0];
+    chartArea.AxisX.StripLines.Clear();
     StripLine targetLine = new StripLine();
     // Interval 0 draws a single strip at IntervalOffset. Offset and width are in OLE date days, so
     // a width of 0.15 is about 3.6 hours.
@@ -306,11 +307,11 @@ private void PrintAsciiCalendar()
     // Build the ASCII calendar
     System.Text.StringBuilder sb = new System.Text.StringBuilder();
     sb.AppendLine(firstDay.ToString("MMMM yyyy"));
-    sb.AppendLine("Su Mo Tu We Th Fr Sa");
+    sb.AppendLine("Su  Mo  Tu  We  Th  Fr  Sa");
 
     int startCol = (int)firstDay.DayOfWeek;
-    // The leading gap is three characters per weekday before the 1st.
-    sb.Append(new string(' ', startCol * 3));
+    // The leading gap is four characters per weekday before the 1st, the width of a day cell.
+    sb.Append(new string(' ', startCol * 4));
 
     DateTime current = firstDay;
     int daysInMonth = DateTime.DaysInMonth(firstDay.Year, firstDay.Month);

@@ -66,8 +66,20 @@ namespace BioRhythmApp.Helpers
             }
 
             bool first = true;
+            // Text outside the blocks is rendered too; the head, doctype and html/body tags are left out.
+            int looseStart = 0;
+            void AppendLoose(string raw)
+            {
+                var loose = NormalizeHtmlText(Regex.Replace(raw, @"<head[\s\S]*?</head>|<![^>]*>|</?(html|body)[^>]*>", string.Empty, RegexOptions.IgnoreCase));
+                if (loose.Length == 0) return;
+                if (!first && inlines != null) inlines.Add(new Run("\n\n"));
+                first = false;
+                ParseInline(inlines, loose, onAnchorClick, host.FontSize);
+            }
             foreach (Match block in matches)
             {
+                AppendLoose(html.Substring(looseStart, block.Index - looseStart));
+                looseStart = block.Index + block.Length;
                 string tag = block.Groups[1].Value.ToLowerInvariant();
                 string attrs = block.Groups[2].Value;
                 string inner = block.Groups[3].Value;
@@ -93,7 +105,7 @@ namespace BioRhythmApp.Helpers
                             var headingId = ExtractId(attrs);
                             var headingColor = ExtractColorFromStyle(attrs);
                             var level = tag == "h1" ? 1 : tag == "h2" ? 2 : 3;
-                            AppendHeading(inlines, innerText, level, headingId, headingColor);
+                            AppendHeading(inlines, innerText, level, headingId, headingColor, onAnchorClick);
                             break;
                         }
 
@@ -196,6 +208,7 @@ namespace BioRhythmApp.Helpers
                         break;
                 }
             }
+            AppendLoose(html.Substring(looseStart));
         }
 
         private static void AppendList(InlineCollection? inlines, string innerRaw, bool ordered, System.Action<string> onAnchorClick, double baseFontSize, int? startIndex)
@@ -299,20 +312,20 @@ namespace BioRhythmApp.Helpers
                 {
                     // text-section - compress spaces та переносимо переноси рядків у пробіли
                     var processed = part.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
-                    // Example: "  a\n  b<br/>c &amp; d " normalizes to "a b\nc & d". The <br/>
-                    // becomes the sentinel and then a newline, and &amp; is decoded after the
-                    // spaces are collapsed.
+                    // Example: "  a\n  b<br/>c &amp; d " normalizes to "a b\nc &amp; d". The <br/>
+                    // becomes the sentinel and then a newline; &amp; is left for ParseInline to
+                    // decode, so escaped tags stay text.
                     processed = Regex.Replace(processed, @"[\u00A0\s]+", " ");
                     sbRaw.Append(processed);
                 }
             }
             
             var final = sbRaw.ToString();
-            // Декодуємо HTML entities (&amp; &lt; &nbsp;)
-            var decoded = WebUtility.HtmlDecode(final);
+            // Entities (&amp; &lt; &nbsp;) stay encoded: ParseInline decodes each text run once.
+            var decoded = final;
             // Replace nbsp
             decoded = Regex.Replace(decoded, "\u00A0", " ");
-            // Collapse multiple spaces again — after HTML-entities
+            // Collapse multiple spaces again
             decoded = Regex.Replace(decoded, @"[\s]+", " ");
             // Restore break-lines BR with sentinel
             decoded = decoded.Replace(BrSentinel, "\n");
@@ -338,8 +351,10 @@ namespace BioRhythmApp.Helpers
                     var path = ResolvePath(src);
                     // A missing file is skipped, and any failure to load the bitmap is swallowed
                     // by the catch below. The text around it still renders.
-                    if (!File.Exists(path)) continue;
-                    var bitmap = new Avalonia.Media.Imaging.Bitmap(path);
+                    bool asset = path!.StartsWith("avares://", StringComparison.OrdinalIgnoreCase);
+                    if (!asset && !File.Exists(path)) continue;
+                    var bitmap = asset ? new Avalonia.Media.Imaging.Bitmap(Avalonia.Platform.AssetLoader.Open(new Uri(path)))
+                                       : new Avalonia.Media.Imaging.Bitmap(path);
                     var image = new Image
                     {
                         Source = bitmap,
@@ -387,7 +402,7 @@ namespace BioRhythmApp.Helpers
         private static void ParseInline(InlineCollection? inlines, string htmlFragment, System.Action<string> onAnchorClick = null, double baseFontSize = 14.0)
         {
             // Регекси для inline-tags
-            var inlinePattern = new Regex(@"(<a\s+[^>]*href=\""[^\""]+\""[^>]*>|</a>|<span[^>]*>|</span>|</?(b|strong|i|em|u|br)[^>]*>)", RegexOptions.IgnoreCase);
+            var inlinePattern = new Regex(@"(<a\s+[^>]*href=\""[^\""]+\""[^>]*>|</a>|<span[^>]*>|</span>|</?(b|strong|i|em|u|br|p)[^>]*>)", RegexOptions.IgnoreCase);
             var stack = new Stack<string>();
             // A link entry is pushed at <a> and popped by the next text run that follows. The
             // closing </a> pops nothing, so a link covers exactly one run of text.
@@ -417,6 +432,11 @@ namespace BioRhythmApp.Helpers
                     {
                         inlines.Add(new LineBreak());
                     }
+                }
+                else if (tagName == "p")
+                {
+                    // A paragraph inside a div starts on a new line after the text before it.
+                    if (!isClose && m.Index > 0 && inlines != null) inlines.Add(new LineBreak());
                 }
                 else if (tagName == "a" && !isClose)
                 {
@@ -468,9 +488,9 @@ namespace BioRhythmApp.Helpers
                     if (stack.Count > 0)
                         stack.Pop();
                 }
-                else
+                else if (tagName != "img")
                 {
-                    // open style
+                    // open style; <img>, matched by the "i" prefix, is void and drawn by InsertImages
                     stack.Push(tagName);
                 }
 
@@ -627,7 +647,7 @@ namespace BioRhythmApp.Helpers
             }
         }
 
-        private static void AppendHeading(InlineCollection? inlines, string htmlFragment, int level, string? id, IBrush? color)
+        private static void AppendHeading(InlineCollection? inlines, string htmlFragment, int level, string? id, IBrush? color, System.Action<string> onAnchorClick)
         {
             // Levels 1, 2 and 3 map to sizes 23, 21 and 19.
             double fontSize = level == 1 ? 23 : level == 2 ? 21 : level == 3 ? 19 : 19;
@@ -647,7 +667,7 @@ namespace BioRhythmApp.Helpers
             // is given.
             var span = new Span { FontSize = fontSize, FontWeight = Avalonia.Media.FontWeight.Bold };
             if (color != null) span.Foreground = color;
-            ParseInline(span.Inlines, htmlFragment);
+            ParseInline(span.Inlines, htmlFragment, onAnchorClick, fontSize);
             if (inlines != null)
             {
                 inlines.Add(span);

@@ -141,7 +141,7 @@ namespace BioRhythmApp.Helpers
         public static double GetMoonLongitudeUtcApprox(DateTime utc)
         {
             var (L0, D, M, Mp, F, T) = GetLunarArgs(utc);
-            // Ten largest periodic terms. They add up to under about 10°, so the sum can leave [0,
+            // Eleven largest periodic terms. They add up to under about 10°, so the sum can leave [0,
             // 360) and is normalised afterward.
             double lambda = L0 +
                    6.289 * Math.Sin(DegToRad(Mp)) +
@@ -149,10 +149,11 @@ namespace BioRhythmApp.Helpers
                    0.658 * Math.Sin(DegToRad(2 * D)) +
                    0.214 * Math.Sin(DegToRad(2 * Mp)) -
                    0.186 * Math.Sin(DegToRad(M)) -
-                   0.059 * Math.Sin(DegToRad(2 * D - 2 * Mp)) -
+                   0.114 * Math.Sin(DegToRad(2 * F)) +
+                   0.059 * Math.Sin(DegToRad(2 * D - 2 * Mp)) +
                    0.057 * Math.Sin(DegToRad(2 * D - M - Mp)) +
                    0.053 * Math.Sin(DegToRad(2 * D + Mp)) +
-                   0.046 * Math.Sin(DegToRad(2 * D - M)) +
+                   0.046 * Math.Sin(DegToRad(2 * D - M)) -
                    0.041 * Math.Sin(DegToRad(M - Mp));
             return NormalizeDegrees(lambda);
         }
@@ -202,7 +203,7 @@ namespace BioRhythmApp.Helpers
                         + 5.128 * Math.Sin(DegToRad(F))
                         + 0.280 * Math.Sin(DegToRad(Mp + F))
                         + 0.277 * Math.Sin(DegToRad(Mp - F))
-                        + 0.173 * Math.Sin(DegToRad(F - 2 * D));
+                        + 0.173 * Math.Sin(DegToRad(2 * D - F));
             return beta;
         }
 

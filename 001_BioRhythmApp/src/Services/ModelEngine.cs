@@ -405,6 +405,11 @@ namespace BioRhythmApp.Services
                     seasonRaw = -System.Math.Sin(eps) * System.Math.Sin(DegToRad(sunLonForPattern));
                 else
                     seasonRaw = System.Math.Sin(eps) * System.Math.Sin(DegToRad(lonSun));
+                // The same options as the series: day length in place of the sine, and the position in the sign.
+                if (p.UseDayLengthSeason)
+                    seasonRaw = DayLengthAnomalyHours(System.Math.Asin(seasonRaw), p.LatitudeDeg);
+                if (p.UseZodiacMod)
+                    seasonRaw *= 0.8 + 0.2 * System.Math.Cos(lonSun % 30.0 * System.Math.PI / 30.0);
 
                 string sunSign = useCarrington
                     ? OppositeSign(AstroSignWeights.SignNameByLongitude(sunLonForPattern))
@@ -440,6 +445,8 @@ namespace BioRhythmApp.Services
 
                 lunarModVal *= specNodeVal;
                 lunarClimate[i] = lunarPhaseRaw * lunarModVal;
+                if (p.UsePlanetDistance)
+                    lunarClimate[i] *= 0.00257 / System.Math.Max(1e-6, distMoon);
 
                 lunarMod[i] = lunarModVal;
                 moonSignAt[i] = moonSign;
@@ -510,7 +517,8 @@ namespace BioRhythmApp.Services
             double seasonModVal = sunMod[targetIndex];
             // Status recovered from the applied multiplier
             double sunStatusVal = (seasonModVal - 1.0) / 0.4 + 0.5;
-            // Dividing out the lunar multiplier recovers cos of the Sun–Moon separation.
+            // Dividing out the lunar multiplier recovers cos of the Sun–Moon separation (scaled by
+            // the distance factor when UsePlanetDistance is on).
             double lunarRawVal = lunarClimate[targetIndex] / System.Math.Max(1e-9, lunarMod[targetIndex]);
 
             string moonSignVal = moonSignAt[targetIndex];
@@ -739,11 +747,11 @@ namespace BioRhythmApp.Services
             // collapsing to a single dominant weight.
             double sigma = System.Math.Max(0.8, half / 2.0);
             // weights
-            var wwin = new double[w];
+            var wwin = new double[2 * half + 1];
             double sum = 0;
             int idx = 0;
             for (int k = -half; k <= half; k++) { double weight = System.Math.Exp(-(k * k) / (2.0 * sigma * sigma)); wwin[idx] = weight; sum += weight; idx++; }
-            for (int i = 0; i < w; i++) wwin[i] /= sum;
+            for (int i = 0; i < wwin.Length; i++) wwin[i] /= sum;
             for (int i = 0; i < n; i++)
             {
                 double acc = 0; double accw = 0;

@@ -26,7 +26,7 @@ namespace BioRhythmApp.Services
         private const int SEFLG_HELCTR = 8; // гелиоцентрические
 
         [DllImport(SweLib, CallingConvention = CallingConvention.Cdecl)]
-        private static extern IntPtr swe_version(char[] serr);
+        private static extern IntPtr swe_version([Out] char[] serr);
 
         // путь к эфемеридам
         [DllImport(SweLib, CallingConvention = CallingConvention.Cdecl)]

@@ -349,9 +349,8 @@ namespace BioRhythmApp.Views
                 return;
             }
 
-            // Without a Window as top level, a newly created Window is passed as the dialog
-            // owner.
-            await window.ShowDialog(new Window());
+            // Without a Window as top level there is no owner, so the window opens on its own.
+            window.Show();
         }
 
         private async void OnImportantClick(object sender, RoutedEventArgs e)
@@ -366,7 +365,7 @@ namespace BioRhythmApp.Views
                 return;
             }
 
-            await window.ShowDialog(new Window());
+            window.Show();
         }
 
         /// <summary>

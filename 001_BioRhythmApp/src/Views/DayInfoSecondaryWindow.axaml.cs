@@ -275,7 +275,7 @@ public string BuildExportHtml()
     var raw = BuildExportText();
 
     // 1) Стрелки ▲/▼/→ (U+25B2/25BC/2192) оборачиваем в цветные HTML-span
-    var withColors = WrapArrowHtml(raw);
+    var withColors = WrapArrowHtml(System.Net.WebUtility.HtmlEncode(raw));
 
     // 2) Перед названиями ментальных ритмов ставим цветные точки:
     //    2-й голубой, 3-й синий, 4-й фиолетовый
@@ -285,7 +285,7 @@ public string BuildExportHtml()
     var html =
 $@"<!doctype html>
 <html lang=""ru""><meta charset=""utf-8"">
-<title>Ментальные ритмы — {_personName} — {_currentDate:yyyy-MM-dd}</title>
+<title>Ментальные ритмы — {System.Net.WebUtility.HtmlEncode(_personName)} — {_currentDate:yyyy-MM-dd}</title>
 <style>
  body{{font-family:system-ui,-apple-system,Segoe UI,Roboto,Ubuntu,'Helvetica Neue',Arial,sans-serif;line-height:1.45;margin:24px;}}
  h1{{font-size:20px;margin:0 0 6px;}}
@@ -296,7 +296,7 @@ $@"<!doctype html>
  .ok{{color:#228B22}}.down{{color:#CD5C5C}}.flat{{color:#777}}
  .note{{background:#F6F6FB;border:1px solid #B9B9D0;padding:8px;border-radius:8px;margin-top:10px}}
 </style>
-<h1>Ментальные ритмы — {_currentDate.ToString("dddd, dd MMMM yyyy", new System.Globalization.CultureInfo("ru-RU"))} — {_personName}</h1>
+<h1>Ментальные ритмы — {_currentDate.ToString("dddd, dd MMMM yyyy", new System.Globalization.CultureInfo("ru-RU"))} — {System.Net.WebUtility.HtmlEncode(_personName)}</h1>
 <p>Сводка по ментальным ритмам.</p>
 <pre class=""mono"">{withColors}</pre>
 </html>";

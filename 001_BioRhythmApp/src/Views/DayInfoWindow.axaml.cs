@@ -381,7 +381,7 @@ public partial class DayInfoWindow : Window
 
         // These keys match only the state lines from StatesBox ("Физическое:" and so on), not the
         // "Физический:" labels in the indicators block.
-        var koef = BuildExportText()
+        var koef = E(BuildExportText())
         .Replace("Физическое:", "<span style=\"color:#FF0000;\">●</span> Физическое:")
         .Replace("Эмоциональное:", "<span style=\"color:#228B22;\">●</span> Эмоциональное:")
         .Replace("Интеллектуальное:", "<span style=\"color:#0000FF;\">●</span> Интеллектуальное:")

@@ -79,23 +79,23 @@ namespace BioRhythmApp.Views
             // наблюдаем появление/изменение размеров и рисуем graph
             AttachedToVisualTree += (_, __) =>
             {   
+                // The size subscription is made on every attach, since detaching disposes it.
+                if (_plotHost is not null)
+                {
+                    // Redraw is posted rather than called, so the canvas is rebuilt after the current
+                    // layout pass and not during it.
+                    _boundsSub = _plotHost.GetObservable(Visual.BoundsProperty)
+                                          .Subscribe(_ =>
+                                          {
+                                              // пересчитать и перерисовать
+                                              Dispatcher.UIThread.Post(Redraw);
+                                          });
+                }
                 // On attach, the texts are refreshed before drawing, and the pulse starts last.
                 RefreshAll();   // ← показать текущую дату/фазу
                 Redraw();
                 StartPulseTimer();
             };
-
-            if (_plotHost is not null)
-            {
-                // Redraw is posted rather than called, so the canvas is rebuilt after the current
-                // layout pass and not during it.
-                _boundsSub = _plotHost.GetObservable(Visual.BoundsProperty)
-                                      .Subscribe(_ =>
-                                      {
-                                          // пересчитать и перерисовать
-                                          Dispatcher.UIThread.Post(Redraw);
-                                      });
-            }
 
             DetachedFromVisualTree += (_, __) =>
             {

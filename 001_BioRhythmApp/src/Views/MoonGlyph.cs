@@ -37,7 +37,8 @@ namespace BioRhythmApp.Views
 
         public override void Render(DrawingContext ctx)
         {
-            var bounds = Bounds;
+            // Local coordinates: drawing starts at 0,0 wherever the control sits in its parent.
+            var bounds = new Rect(Bounds.Size);
 
             // круг по максимальному вписанному в контрол
             double r = Math.Max(1.0, Math.Min(bounds.Width, bounds.Height) / 2.0 - 1.0);

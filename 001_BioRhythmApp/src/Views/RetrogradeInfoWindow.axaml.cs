@@ -22,15 +22,12 @@ namespace BioRhythmApp.Views
 {
     public partial class RetrogradeInfoWindow : Window
     {
-        // Текст, который показываем
-        public string ContentText { get; set; } = "";
-
         public RetrogradeInfoWindow()
         {
             InitializeComponent();
             LoadContentFromResource();
-            // DataContext is set only after the text is loaded. ContentText raises no change
-            // notification, so the binding reads it once and later assignments would not show.
+            // DataContext is set after the text is loaded; ContentText (RetrogradeInfoWindow.xaml.cs)
+            // notifies its changes, so later assignments show too.
             DataContext = this; // TextBlock Text={Binding ContentText}
         }
 

@@ -25,13 +25,6 @@ namespace BioRhythmApp.Views
         }
         private string _contentText = string.Empty;
 
-        public RetrogradeInfoWindow()
-        {
-            InitializeComponent();
-            // Makes {Binding ContentText} resolve against the window itself.
-            DataContext = this;
-        }
-
         public event PropertyChangedEventHandler PropertyChanged;
 
         private void OnPropertyChanged(string name)

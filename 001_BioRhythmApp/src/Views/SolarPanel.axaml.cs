@@ -118,6 +118,8 @@ namespace BioRhythmApp.Views
                 });
                 SetupAutoRefreshTimer();
             };
+            // The timer runs only while the panel is in the tree; the next attach starts a new one.
+            this.DetachedFromVisualTree += (_, __) => _autoTimer?.Stop();
             this.SizeChanged += (_, __) => Redraw();
             // Visibility changes re-read the update period, so a changed setting takes effect when
             // the panel is shown again.
@@ -186,6 +188,7 @@ namespace BioRhythmApp.Views
         
         private void SetupAutoRefreshTimer()
         {
+            _autoTimer?.Stop();
             _autoTimer = new DispatcherTimer();
             UpdateAutoRefreshSettings();
             
@@ -614,8 +617,8 @@ namespace BioRhythmApp.Views
 
         /// <summary>
         /// XRAS is tried first. NOAA is queried only if the XRAS request or parse throws, so a
-        /// successful but empty XRAS reply yields an empty history. NOAA errors are swallowed, so
-        /// this method returns an empty or partial map rather than throwing.
+        /// successful but empty XRAS reply yields an empty history. A NOAA error after some rows
+        /// keeps that partial map; one with no rows throws, so the caller does not cache a failure.
         /// </summary>
         private async Task<Dictionary<DateTime, double>> GetRealKpHistoryAsync()
         {
@@ -685,7 +688,7 @@ namespace BioRhythmApp.Views
                     }
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { if (history.Count == 0) throw; }
         }
 
         return history;
