@@ -346,8 +346,8 @@ namespace BioRhythmApp
             // Temp image paths. The biosphere branch reuses mercuryPath for its scheme image, and
             // the finally block deletes whichever of these are set.
             string? mainPath = null, mercuryPath = null, moonPath = null, zodiacPath = null;
-            // If any rendering here fails, mainPath is cleared and the export continues without
-            // the main chart image.
+            // If any rendering here fails, the export continues without the images not yet made;
+            // those already made stay set, so the report holds them and the finally deletes them.
             try
             {
                 if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive &&
@@ -394,7 +394,7 @@ namespace BioRhythmApp
                     mainPath = chart.SaveChartPngTemp(1100, 800);
                 }
             }
-            catch { mainPath = null; }
+            catch { }
 
             try
             {

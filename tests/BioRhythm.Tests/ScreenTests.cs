@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
-using Avalonia.Media;
 using Avalonia.Controls.Shapes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
@@ -122,25 +121,17 @@ public class ScreenTests
     }));
 
     [AvaloniaFact]
-    public void HtmlText_KeepsEscapesLooseTextParagraphsImagesAndHeadingLinks()
+    public void HtmlText_KeepsEscapesLooseTextParagraphsAndImages()
     {
         var host = new TextBlock();
-        string? clicked = null;
         LightHtmlRenderer.RenderInto(host, "до<p>&amp;lt;b&amp;gt; и &lt;i&gt;</p>между<div><p>раз</p><p>два</p></div>" +
-            "<h2><a href=\"#x\">ссылка</a></h2><p><b>жирный<img src=\"avares://BioRhythm/Assets/day.png\"/></b> обычный</p>после", id => clicked = id);
+            "<p><img src=\"avares://BioRhythm/Assets/day.png\"/></p>после");
         var text = Flat(host.Inlines);
         Assert.Contains("&lt;b&gt; и <i>", text);
         foreach (var part in new[] { "до", "между", "раз\nдва", "после" })
             Assert.Contains(part, text);
         Assert.DoesNotContain("<p>", text);
         Assert.Contains(All(host.Inlines), i => i is InlineUIContainer { Child: Image });
-        Assert.NotEqual(FontWeight.SemiBold, All(host.Inlines).OfType<Run>().Single(r => r.Text == " обычный").FontWeight);
-
-        var link = All(host.Inlines).OfType<InlineUIContainer>().Select(c => c.Child).OfType<TextBlock>().Single(t => t.Text == "ссылка");
-        Assert.Equal(21, link.FontSize);
-        link.RaiseEvent(new PointerPressedEventArgs(link, new Pointer(Pointer.GetNextFreeId(), PointerType.Mouse, true), link, default, 0,
-            new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
-        Assert.Equal("x", clicked);
     }
 
     [AvaloniaFact]

@@ -529,7 +529,9 @@ namespace BioRhythmApp.Services
                 // point wins.
                 foreach (var endpoint in endpoints)
                 {
-                    var json = await _httpClient.GetStringAsync(endpoint);
+                    string json;
+                    // A failed endpoint moves on to the next one.
+                    try { json = await _httpClient.GetStringAsync(endpoint); } catch { continue; }
                     using var doc = JsonDocument.Parse(json);
                     var root = doc.RootElement;
                     if (root.ValueKind != JsonValueKind.Array)

@@ -61,7 +61,7 @@ namespace BioRhythmApp.Views
             // chart with its labels and legend is in the picture.
             double scale = Math.Min(width / ChartGrid.Bounds.Width, height / ChartGrid.Bounds.Height);
             var pixelSize = new PixelSize((int)(ChartGrid.Bounds.Width * scale), (int)(ChartGrid.Bounds.Height * scale));
-            var bmp = new RenderTargetBitmap(pixelSize, new Vector(96 * scale, 96 * scale));
+            using var bmp = new RenderTargetBitmap(pixelSize, new Vector(96 * scale, 96 * scale));
             // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
             RenderOptions.SetTextRenderingMode(ChartGrid, TextRenderingMode.Antialias);
             bmp.Render(ChartGrid);

@@ -518,7 +518,7 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 target.Measure(sz);
                 target.Arrange(new Avalonia.Rect(sz));
                 target.InvalidateVisual();
-                var rtb = new RenderTargetBitmap(new PixelSize(width, height));
+                using var rtb = new RenderTargetBitmap(new PixelSize(width, height));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 RenderOptions.SetTextRenderingMode(target, TextRenderingMode.Antialias);
                 rtb.Render(target);
@@ -663,7 +663,7 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 target.Measure(sz);
                 target.Arrange(new Avalonia.Rect(sz));
                 target.InvalidateVisual();
-                var rtb = new RenderTargetBitmap(new PixelSize(width, height));
+                using var rtb = new RenderTargetBitmap(new PixelSize(width, height));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 RenderOptions.SetTextRenderingMode(target, TextRenderingMode.Antialias);
                 rtb.Render(target);

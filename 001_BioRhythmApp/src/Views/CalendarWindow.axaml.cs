@@ -605,6 +605,7 @@ namespace BioRhythmApp.Views
                 return result;
             }
 
+            string? pngTemp = null;
             try
             {
                 var ru = new CultureInfo("ru-RU");
@@ -612,7 +613,7 @@ namespace BioRhythmApp.Views
                 var displayTitle = _title?.Text ?? $"Календарь — {monthLabel}";
 
                 // Готовим PNG воспроизведения календаря (миниатюрка)
-                var pngTemp = await RenderFullCalendarToPngTempAsync(1800);
+                pngTemp = await RenderFullCalendarToPngTempAsync(1800);
 
                 // Диалог выбора пути: PDF / HTML / TXT / PNG
                 var choices = new List<FilePickerFileType>
@@ -773,7 +774,9 @@ namespace BioRhythmApp.Views
             catch (Exception ex)
             {
                 // Any failure in this async void handler ends here and is shown to the user
-                // instead of escaping the event.
+                // instead of escaping the event. The temporary image is removed first.
+                if (pngTemp != null && File.Exists(pngTemp))
+                    File.Delete(pngTemp);
                 var info = new InfoDialogWindow();
                 info.SetContent("Ошибка", "Не удалось сохранить файл: " + ex.Message);
                 await info.ShowDialog(this);
@@ -809,7 +812,7 @@ namespace BioRhythmApp.Views
 
                 // At 96 DPI one layout unit is one pixel, so a 1800-wide layout gives an image
                 // 1800 pixels wide.
-                var rtb = new RenderTargetBitmap(new PixelSize(w, h), new Avalonia.Vector(96, 96));
+                using var rtb = new RenderTargetBitmap(new PixelSize(w, h), new Avalonia.Vector(96, 96));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 RenderOptions.SetTextRenderingMode(visual, TextRenderingMode.Antialias);
                 rtb.Render(visual);

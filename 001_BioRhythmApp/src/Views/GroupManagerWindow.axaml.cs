@@ -215,7 +215,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success
+                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error
                 ).ShowAsync();
                 return;
             }
@@ -242,7 +242,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Сначала выберите группу.", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success
+                    "Ошибка", "Сначала выберите группу.", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error
                 ).ShowAsync();
                 return;
             }
@@ -289,7 +289,7 @@ namespace BioRhythmApp.Views
             if (GroupListBox.SelectedItem is not Group selectedGroup)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success
+                    "Ошибка", "Сначала выберите группу.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error
                 ).ShowAsync();
                 return;
             }
@@ -325,7 +325,7 @@ namespace BioRhythmApp.Views
                 || PersonListBox.SelectedItem is not string selectedPersonDisplay)
             {
                 await MessageBoxManager.GetMessageBoxStandard(
-                    "Ошибка", "Выберите и группу, и персону.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Success).ShowAsync();
+                    "Ошибка", "Выберите и группу, и персону.\n", ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Error).ShowAsync();
                 return;
             }
 

@@ -320,8 +320,7 @@ namespace BioRhythmApp.Views
 
             for (var d = startDate.Date; d <= endDate.Date; d = d.AddDays(step))
             {
-                int idx = (int)(d - startDate.Date).TotalDays;
-                double x = left + idx * kx;
+                double x = left + (d - startDate).TotalDays * kx;
 
                 AddLine(x, top + plotH, x, top + plotH + 4, axisBrush);
 
@@ -595,7 +594,7 @@ namespace BioRhythmApp.Views
             if (_plotHost is null) return null;
             try
             {
-                var bmp = new RenderTargetBitmap(new PixelSize(width, height));
+                using var bmp = new RenderTargetBitmap(new PixelSize(width, height));
                 bmp.Render(_plotHost);
 
                 var path = System.IO.Path.Combine(
@@ -630,7 +629,7 @@ namespace BioRhythmApp.Views
                 canvas.InvalidateVisual();
 
                 // 3) Рендерим
-                var bmp = new RenderTargetBitmap(new PixelSize(width, height));
+                using var bmp = new RenderTargetBitmap(new PixelSize(width, height));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 RenderOptions.SetTextRenderingMode(canvas, TextRenderingMode.Antialias);
                 bmp.Render(canvas);
@@ -673,7 +672,7 @@ namespace BioRhythmApp.Views
                 glyph.InvalidateVisual();
 
                 // рендер в PNG
-                var bmp = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                using var bmp = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
                 bmp.Render(glyph);
 
                 var path = System.IO.Path.Combine(

@@ -640,7 +640,7 @@ namespace BioRhythmApp.Views
 
             try
             {
-                var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                using var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
                 rt.Render(PlotHost);
 
                 var tmp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"mercury_{Guid.NewGuid():N}.png");
@@ -670,7 +670,7 @@ namespace BioRhythmApp.Views
                 host.Arrange(new Avalonia.Rect(size));
                 host.InvalidateVisual();
 
-                var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                using var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 Avalonia.Media.RenderOptions.SetTextRenderingMode(host, Avalonia.Media.TextRenderingMode.Antialias);
                 rt.Render(host);
@@ -692,7 +692,7 @@ namespace BioRhythmApp.Views
 
             try
             {
-                var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                using var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
                 rt.Render(SchemeHost);
 
                 var tmp = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"mercury_scheme_{Guid.NewGuid():N}.png");
@@ -720,7 +720,7 @@ namespace BioRhythmApp.Views
                 host.Arrange(new Avalonia.Rect(size));
                 host.InvalidateVisual();
 
-                var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
+                using var rt = new Avalonia.Media.Imaging.RenderTargetBitmap(new Avalonia.PixelSize(width, height));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 Avalonia.Media.RenderOptions.SetTextRenderingMode(host, Avalonia.Media.TextRenderingMode.Antialias);
                 rt.Render(host);

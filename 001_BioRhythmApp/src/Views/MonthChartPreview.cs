@@ -30,7 +30,7 @@ public class MonthChartPreview : Control
     private const double GraphPad = 8;
     private const double BarWidthFrac = 0.95;
 
-    public MonthChartPreview()
+    static MonthChartPreview()
     {
         BirthDateProperty.Changed.AddClassHandler<MonthChartPreview>((x, _) => x.InvalidateVisual());
         MonthStartProperty.Changed.AddClassHandler<MonthChartPreview>((x, _) => x.InvalidateVisual());

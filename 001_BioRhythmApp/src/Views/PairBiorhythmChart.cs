@@ -95,7 +95,7 @@ public partial class PairBiorhythmChart : UserControl
 
         // The grid is scaled to fit width × height, so the whole chart with its legend is in the picture.
         double scale = Math.Min(width / ChartGrid.Bounds.Width, height / ChartGrid.Bounds.Height);
-        var bmp = new RenderTargetBitmap(new PixelSize((int)(ChartGrid.Bounds.Width * scale), (int)(ChartGrid.Bounds.Height * scale)), new Vector(96 * scale, 96 * scale));
+        using var bmp = new RenderTargetBitmap(new PixelSize((int)(ChartGrid.Bounds.Width * scale), (int)(ChartGrid.Bounds.Height * scale)), new Vector(96 * scale, 96 * scale));
         // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
         RenderOptions.SetTextRenderingMode(ChartGrid, TextRenderingMode.Antialias);
         bmp.Render(ChartGrid);

@@ -71,6 +71,8 @@ public partial class SelectionPanel : UserControl
     {
         LoadGroups();
         LoadAndApplySelection();
+        // As at construction, with no saved choice the first group and its first person are taken.
+        if (GroupComboBox.SelectedIndex < 0 && _groups.Count > 0) GroupComboBox.SelectedIndex = 0;
     }
 
     private void LoadGroups()

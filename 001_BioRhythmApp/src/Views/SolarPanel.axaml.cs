@@ -659,7 +659,7 @@ namespace BioRhythmApp.Views
                 using var http = new HttpClient();
                 http.Timeout = TimeSpan.FromSeconds(10);
                 var json = await http.GetStringAsync($"{SolarWeatherService.NoaaBase}/products/noaa-planetary-k-index.json");
-                var doc = JsonDocument.Parse(json);
+                using var doc = JsonDocument.Parse(json);
                 var root = doc.RootElement;
                 
                 // The NOAA reply is an array of rows whose first row is a header. Column 0 is a
@@ -833,7 +833,7 @@ namespace BioRhythmApp.Views
                 canvas.Arrange(new Rect(size));
                 canvas.InvalidateVisual();
 
-                var renderTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize(width, height));
+                using var renderTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize(width, height));
                 renderTarget.Render(canvas);
 
                 var tempFileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"solar_chart_{Guid.NewGuid():N}.png");
@@ -865,7 +865,7 @@ namespace BioRhythmApp.Views
                 canvas.Arrange(new Rect(size));
                 canvas.InvalidateVisual();
                 
-                var renderTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize(width, height));
+                using var renderTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(new PixelSize(width, height));
                 // Subpixel text smears on the bitmap's transparent background, so labels are drawn greyscale.
                 RenderOptions.SetTextRenderingMode(canvas, TextRenderingMode.Antialias);
                 renderTarget.Render(canvas);
