@@ -1,11 +1,11 @@
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
-using System.Text;
 using BioRhythmApp.Helpers;
 using BioRhythmApp.Models;
 using BioRhythmApp.Services;
