@@ -188,7 +188,6 @@ namespace BioRhythmApp.Views
         
         private void SetupAutoRefreshTimer()
         {
-            _autoTimer?.Stop();
             _autoTimer = new DispatcherTimer();
             UpdateAutoRefreshSettings();
             
