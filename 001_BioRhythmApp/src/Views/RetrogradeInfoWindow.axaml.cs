@@ -26,7 +26,7 @@ namespace BioRhythmApp.Views
         {
             InitializeComponent();
             LoadContentFromResource();
-            // DataContext is set after the text is loaded; ContentText (RetrogradeInfoWindow.xaml.cs)
+            // DataContext is set after the text is loaded; ContentText (RetrogradeInfoWindow.ContentText.cs)
             // notifies its changes, so later assignments show too.
             DataContext = this; // TextBlock Text={Binding ContentText}
         }

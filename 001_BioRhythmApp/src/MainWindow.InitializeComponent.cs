@@ -14,7 +14,7 @@ namespace BioRhythmApp
         // Даты рождения пары для экспорта «Согласованность»
         private DateTime aDob, bDob;
 
-        // Окно строится в коде (MainWindow.cs), а не из .axaml
+        // Окно строится в коде (MainWindow.Layout.cs), а не из .axaml
         private void InitializeComponent()
         {
             BuildLayout();
