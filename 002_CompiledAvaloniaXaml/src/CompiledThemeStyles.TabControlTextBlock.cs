@@ -13,7 +13,7 @@ namespace CompiledAvaloniaXaml
 {
     public partial class CompiledThemeStyles
     {
-        public static void PopulateTabControlStyles(IServiceProvider isp, Styles styles)
+        public static void PopulateTabControlStyles(IServiceProvider serviceProvider, Styles styles)
         {
             // DynamicResourceExtension looks the key up at runtime and re-applies it when the
             // resource changes. Theme brushes can therefore be swapped without rebuilding these
@@ -190,14 +190,14 @@ namespace CompiledAvaloniaXaml
         /// <summary>
         /// Each call builds a new Styles collection, so callers never share setter instances.
         /// </summary>
-        public static Styles CreateTabControlStyles(IServiceProvider isp)
+        public static Styles CreateTabControlStyles(IServiceProvider serviceProvider)
         {
-            Styles ret = new Styles();
-            PopulateTabControlStyles(isp, ret);
-            return ret;
+            Styles styles = new Styles();
+            PopulateTabControlStyles(serviceProvider, styles);
+            return styles;
         }
 
-        public static void PopulateTextBlockStyles(IServiceProvider isp, Styles styles)
+        public static void PopulateTextBlockStyles(IServiceProvider serviceProvider, Styles styles)
         {
             // The Ubuntu font is resolved relative to this avares URI. It only loads if a font
             // asset is packaged at that location in the Citrus.Avalonia assembly.
@@ -299,11 +299,11 @@ namespace CompiledAvaloniaXaml
         /// <summary>
         /// Each call returns a new collection filled by PopulateTextBlockStyles.
         /// </summary>
-        public static Styles CreateTextBlockStyles(IServiceProvider isp)
+        public static Styles CreateTextBlockStyles(IServiceProvider serviceProvider)
         {
-            Styles ret = new Styles();
-            PopulateTextBlockStyles(isp, ret);
-            return ret;
+            Styles styles = new Styles();
+            PopulateTextBlockStyles(serviceProvider, styles);
+            return styles;
         }
     }
 }

@@ -15,7 +15,7 @@ namespace CompiledAvaloniaXaml
         /// Styles are appended in order. Later styles with matching selectors take precedence, so
         /// the state styles must come after the base ones.
         /// </summary>
-        public static void PopulateNumericUpDownStyles(IServiceProvider isp, Styles rootStyles)
+        public static void PopulateNumericUpDownStyles(IServiceProvider serviceProvider, Styles rootStyles)
         {
             var numericUpDownStyle = new Style { Selector = Selectors.OfType(null, typeof(NumericUpDown)) };
             numericUpDownStyle.Add(new Setter { Property = TemplatedControl.BorderThicknessProperty, Value = new Thickness(0, 0, 0, 0) });
@@ -59,14 +59,14 @@ namespace CompiledAvaloniaXaml
         /// This returns a fresh Styles collection on every call. Each caller gets its own instance
         /// to merge.
         /// </summary>
-        public static Styles CreateNumericUpDownStyles(IServiceProvider isp)
+        public static Styles CreateNumericUpDownStyles(IServiceProvider serviceProvider)
         {
             var rootStyles = new Styles();
-            PopulateNumericUpDownStyles(isp, rootStyles);
+            PopulateNumericUpDownStyles(serviceProvider, rootStyles);
             return rootStyles;
         }
 
-        public static void PopulateProgressBarStyles(IServiceProvider isp, Styles rootStyles)
+        public static void PopulateProgressBarStyles(IServiceProvider serviceProvider, Styles rootStyles)
         {
             var progressBarStyle = new Style { Selector = Selectors.OfType(null, typeof(ProgressBar)) };
             progressBarStyle.Add(new Setter { Property = TemplatedControl.BackgroundProperty, Value = new DynamicResourceExtension("ThemeBorderLowBrush") });
@@ -74,14 +74,14 @@ namespace CompiledAvaloniaXaml
             rootStyles.Add(progressBarStyle);
         }
 
-        public static Styles CreateProgressBarStyles(IServiceProvider isp)
+        public static Styles CreateProgressBarStyles(IServiceProvider serviceProvider)
         {
             var rootStyles = new Styles();
-            PopulateProgressBarStyles(isp, rootStyles);
+            PopulateProgressBarStyles(serviceProvider, rootStyles);
             return rootStyles;
         }
 
-        public static void PopulateRadioButtonStyles(IServiceProvider isp, Styles rootStyles)
+        public static void PopulateRadioButtonStyles(IServiceProvider serviceProvider, Styles rootStyles)
         {
             var radioButtonStyle = new Style { Selector = Selectors.OfType(null, typeof(RadioButton)) };
             radioButtonStyle.Add(new Setter { Property = TemplatedControl.BorderBrushProperty, Value = new DynamicResourceExtension("ThemeBorderLowBrush") });
@@ -108,14 +108,14 @@ namespace CompiledAvaloniaXaml
             rootStyles.Add(pointerOverBorderStyle);
         }
 
-        public static Styles CreateRadioButtonStyles(IServiceProvider isp)
+        public static Styles CreateRadioButtonStyles(IServiceProvider serviceProvider)
         {
             var rootStyles = new Styles();
-            PopulateRadioButtonStyles(isp, rootStyles);
+            PopulateRadioButtonStyles(serviceProvider, rootStyles);
             return rootStyles;
         }
 
-        public static void PopulateSliderStyles(IServiceProvider isp, Styles rootStyles)
+        public static void PopulateSliderStyles(IServiceProvider serviceProvider, Styles rootStyles)
         {
             // This applies only if the Slider's template contains a Border named
             // "TrackBackground".
@@ -127,10 +127,10 @@ namespace CompiledAvaloniaXaml
             rootStyles.Add(trackBackgroundStyle);
         }
 
-        public static Styles CreateSliderStyles(IServiceProvider isp)
+        public static Styles CreateSliderStyles(IServiceProvider serviceProvider)
         {
             var rootStyles = new Styles();
-            PopulateSliderStyles(isp, rootStyles);
+            PopulateSliderStyles(serviceProvider, rootStyles);
             return rootStyles;
         }
     }
