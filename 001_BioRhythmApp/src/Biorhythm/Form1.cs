@@ -12,7 +12,7 @@ namespace Biorhythm
   [DesignerGenerated()]
   public partial class Form1 : Form
   {
-    // ✅ Cycle Lengths
+    // Cycle Lengths
     private const int PHY_CYCLE = 23;
     /// <summary>
     /// Periods in days. A cycle crosses zero every half period, so with whole-day counts the 28, 38
@@ -36,42 +36,42 @@ namespace Biorhythm
     /// </summary>
     private void btnGenerate_Click(object sender, EventArgs e)
       {
-    // ✅ Retrieve user inputs
+    // Retrieve user inputs
     DateTime dob = dtpBirthdate.Value;
     DateTime selectedDate = dtpTargetDate.Value;
     // Both pickers' Value carry a time of day, and Days truncates toward zero. A target before
     // birth gives a negative count, and since sin(-x) = -sin(x) the values come out mirrored.
     int days = (selectedDate - dob).Days;
 
-    // ✅ Reset chart series before plotting
+    // Reset chart series before plotting
     SetupChart();
 
-    // ✅ Generate data for ±15 days interval
-    DateTime startMonth = selectedDate.AddDays(-15);
-    DateTime endMonth = selectedDate.AddDays(15);
+    // Generate data for ±15 days interval
+    DateTime rangeStart = selectedDate.AddDays(-15);
+    DateTime rangeEnd = selectedDate.AddDays(15);
 
     // The bound is inclusive, giving 31 points from 15 days before to 15 days after the picker's
     // day, even though the picker shows only month and year.
-    for (DateTime dt = startMonth; DateTime.Compare(dt, endMonth) <= 0; dt = dt.AddDays(1))
+    for (DateTime dt = rangeStart; DateTime.Compare(dt, rangeEnd) <= 0; dt = dt.AddDays(1))
     {
         double daysLived = (dt - dob).Days;
 
-        // ✅ Calculate cycles
+        // Calculate cycles
         double phy = Math.Sin(2 * Math.PI * daysLived / PHY_CYCLE);
         double emo = Math.Sin(2 * Math.PI * daysLived / EMO_CYCLE);
-        double int_ = Math.Sin(2 * Math.PI * daysLived / INT_CYCLE);
+        double intel = Math.Sin(2 * Math.PI * daysLived / INT_CYCLE);
         double intuition = Math.Sin(2 * Math.PI * daysLived / INTUITION_CYCLE);
         double aesthetic = Math.Sin(2 * Math.PI * daysLived / AESTHETIC_CYCLE);
         double aware = Math.Sin(2 * Math.PI * daysLived / AWARE_CYCLE);
         double spiritual = Math.Sin(2 * Math.PI * daysLived / SPIRITUAL_CYCLE);
         // This is the mean of seven values in [-1, 1], so it stays inside the ±1.2 axis set in
         // SetupChart.
-        double wellBeing = (phy + emo + int_ + intuition + aesthetic + aware + spiritual) / 7;
+        double wellBeing = (phy + emo + intel + intuition + aesthetic + aware + spiritual) / 7;
 
-        // ✅ Add X,Y coordinates to chart series
+        // Add X,Y coordinates to chart series
         chartBiorhythm.Series["Physical"].Points.AddXY(dt, phy);
         chartBiorhythm.Series["Emotional"].Points.AddXY(dt, emo);
-        chartBiorhythm.Series["Intellectual"].Points.AddXY(dt, int_);
+        chartBiorhythm.Series["Intellectual"].Points.AddXY(dt, intel);
         chartBiorhythm.Series["Intuition"].Points.AddXY(dt, intuition);
         chartBiorhythm.Series["Aesthetic"].Points.AddXY(dt, aesthetic);
         chartBiorhythm.Series["Awareness"].Points.AddXY(dt, aware);
@@ -79,10 +79,10 @@ namespace Biorhythm
         chartBiorhythm.Series["WellBeing"].Points.AddXY(dt, wellBeing);
     }
 
-    // ✅ Add target marker
+    // Add target marker
     AddTargetMarker(selectedDate);
 
-    // ✅ Calculate exact values for selected date
+    // Calculate exact values for selected date
     double phySel = Math.Sin(2 * Math.PI * days / PHY_CYCLE);
     double emoSel = Math.Sin(2 * Math.PI * days / EMO_CYCLE);
     double intSel = Math.Sin(2 * Math.PI * days / INT_CYCLE);
@@ -92,7 +92,7 @@ namespace Biorhythm
     double spiritualSel = Math.Sin(2 * Math.PI * days / SPIRITUAL_CYCLE);
     double wellBeingSel = (phySel + emoSel + intSel + intuitionSel + aestheticSel + awareSel + spiritualSel) / 7;
 
-    // ✅ Check for criticality
+    // Check for criticality
     string alertMsg = "";
     // With whole-day counts no cycle comes near zero except at an exact crossing. For 23 the
     // nearest miss is sin(π/23) ≈ 0.136, and for 53 it is sin(π/53) ≈ 0.059. So this 0.05 limit
@@ -105,7 +105,7 @@ namespace Biorhythm
     if (Math.Abs(awareSel) < 0.05) alertMsg += "Awareness ";
     if (Math.Abs(spiritualSel) < 0.05) alertMsg += "Spiritual ";
 
-    // ✅ Show detailed summary
+    // Show detailed summary
     string summary =
         $"Date: {selectedDate.ToShortDateString()}" + "\r\n" +
         $"Physical: {Math.Round(phySel, 3)}" + "\r\n" +
@@ -119,11 +119,11 @@ namespace Biorhythm
         (alertMsg != "" ? $"CRITICAL: {alertMsg}" : "No critical cycle today");
     lblOutput.Text = summary;
 
-    // ✅ Build calendar grid & ASCII view
+    // Build calendar grid & ASCII view
     BuildMonthCalendar();
     PrintAsciiCalendar();
 
-    // ✅ Add upcoming critical days summary
+    // Add upcoming critical days summary
     lblOutput.Text += "\r\n\r\n" + GetUpcomingCriticalDays();
 }
 private void SetupChart()
@@ -178,7 +178,7 @@ private void AddTargetMarker(DateTime target)
 }
 private void BuildMonthCalendar()
 {
-    // ✅ Grab the month/year from your DateTimePicker
+    // Grab the month/year from your DateTimePicker
     DateTime baseDate = dtpTargetDate.Value;
     DateTime firstDay = new DateTime(baseDate.Year, baseDate.Month, 1);
 
@@ -186,7 +186,7 @@ private void BuildMonthCalendar()
     dgvMonth.Columns.Clear();
     dgvMonth.Rows.Clear();
 
-    // ✅ Add 7 columns for days of the week
+    // Add 7 columns for days of the week
     for (int i = 1; i <= 7; i++)
     {
         // AbbreviatedDayNames always starts at Sunday whatever the culture's first day, and (i -
@@ -202,7 +202,7 @@ private void BuildMonthCalendar()
 
     dgvMonth.RowTemplate.Height = 32;
 
-    // ✅ Figure out the weekday of the 1st
+    // Figure out the weekday of the 1st
     int startCol = (int)firstDay.DayOfWeek; // Sunday=0
     // The first row exists before the loop, and the 1st goes into the column of its weekday.
     int row = dgvMonth.Rows.Add();
@@ -214,9 +214,9 @@ private void BuildMonthCalendar()
 
     for (int day = 1; day <= daysInMonth; day++)
     {
-        // ✅ Calculate biorhythm for this date
+        // Calculate biorhythm for this date
         TimeSpan span = current - dtpBirthdate.Value.Date;
-        int n = (int)span.Days;
+        int n = span.Days;
 
         double phyVal = Math.Sin(2 * Math.PI * n / PHY_CYCLE);
         double emoVal = Math.Sin(2 * Math.PI * n / EMO_CYCLE);
@@ -230,7 +230,7 @@ private void BuildMonthCalendar()
         double spiritualVal = Math.Sin(2 * Math.PI * n / SPIRITUAL_CYCLE);
         bool spiritualAlert = Math.Abs(spiritualVal) < 0.03;
 
-        // ✅ Alert detection
+        // Alert detection
         bool phyAlert = Math.Abs(phyVal) < 0.03;
         bool emoAlert = Math.Abs(emoVal) < 0.03;
         bool intAlert = Math.Abs(intVal) < 0.03;
@@ -276,12 +276,12 @@ private void BuildMonthCalendar()
             background = Color.OrangeRed;
         }
 
-        // ✅ Assign background color to calendar cell
+        // Assign background color to calendar cell
         dgvMonth.Rows[row].Cells[col].Style.BackColor = background;
 
         // Put day number + alert icons in the cell
         dgvMonth.Rows[row].Cells[col].Value = day.ToString() + " " + emoji;
-        // ✅ Apply RAG coloring
+        // Apply RAG coloring
         dgvMonth.Rows[row].Cells[col].Style.BackColor = background;
 
         // Next column
@@ -300,7 +300,7 @@ private void BuildMonthCalendar()
 private void PrintAsciiCalendar()
 {
     // Get the birth date and the month/year from dtpTargetDate
-    DateTime baseDate = dtpBirthdate.Value.Date;
+    DateTime birthDate = dtpBirthdate.Value.Date;
     DateTime targetDate = dtpTargetDate.Value;
     DateTime firstDay = new DateTime(targetDate.Year, targetDate.Month, 1);
 
@@ -318,8 +318,8 @@ private void PrintAsciiCalendar()
 
     for (int day = 1; day <= daysInMonth; day++)
     {
-        // ✅ Calculate biorhythms for this date
-        TimeSpan span = current - baseDate;
+        // Calculate biorhythms for this date
+        TimeSpan span = current - birthDate;
         double n = span.Days;
 
         double phyVal = Math.Sin(2 * Math.PI * n / PHY_CYCLE);

@@ -105,8 +105,8 @@ namespace BioRhythmApp.Services
         public static double GetSunStatusBySignName(string signName)
         {
             EnsureLoaded();
-            if (_statusByPlanetBySign.TryGetValue("Солнце", out var by) &&
-                by.TryGetValue(signName, out var v))
+            if (_statusByPlanetBySign.TryGetValue("Солнце", out var bySign) &&
+                bySign.TryGetValue(signName, out var v))
             {
                 return v;            // уже в [0..1]
             }
@@ -115,8 +115,8 @@ namespace BioRhythmApp.Services
         public static double GetMoonStatusBySignName(string signName)
         {
             EnsureLoaded();
-            if (_statusByPlanetBySign.TryGetValue("Луна", out var by) &&
-                by.TryGetValue(signName, out var v))
+            if (_statusByPlanetBySign.TryGetValue("Луна", out var bySign) &&
+                bySign.TryGetValue(signName, out var v))
             {
                 return v;            // уже в [0..1]
             }
@@ -126,8 +126,8 @@ namespace BioRhythmApp.Services
         public static double GetPlanetStatusBySignName(string planetName, string signName)
         {
             EnsureLoaded();
-            if (_statusByPlanetBySign.TryGetValue(planetName, out var by) &&
-                by.TryGetValue(signName, out var v))
+            if (_statusByPlanetBySign.TryGetValue(planetName, out var bySign) &&
+                bySign.TryGetValue(signName, out var v))
             {
                 return v;            // уже в [0..1]
             }

@@ -120,8 +120,8 @@ namespace BioRhythmApp.Services
                 ("Сатурн", PlanetId.Saturn), ("Уран", PlanetId.Uranus), ("Нептун", PlanetId.Neptune), ("Плутон", PlanetId.Pluto)
             };
 
-            // Carrington = heliocentric longitude of the Earth (Sun seen from the opposite side).
-            bool useCarrington = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
+            // Heliocentric mode uses the heliocentric longitude of the Earth (Sun seen from the opposite side).
+            bool useHeliocentric = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
             for (int i = 0; i < count; i++)
             {
                 var tUtc = calcStart.AddDays(i);
@@ -139,7 +139,7 @@ namespace BioRhythmApp.Services
                 }
 
                 double sunLonForSeason = lonSun;
-                if (useCarrington && !SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(tUtc, (int)PlanetId.Earth, out sunLonForSeason))
+                if (useHeliocentric && !SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(tUtc, (int)PlanetId.Earth, out sunLonForSeason))
                 {
                     season[i] = 0;
                     lunarPhase[i] = 0;
@@ -152,7 +152,7 @@ namespace BioRhythmApp.Services
                 // Earth's heliocentric longitude lies 180° from the Sun's geocentric longitude.
                 // Since sin(λ+180°) = −sin λ, the minus sign gives the same sine of declination in
                 // both modes.
-                double sinDecl = useCarrington
+                double sinDecl = useHeliocentric
                     ? -System.Math.Sin(eps) * System.Math.Sin(DegToRad(sunLonForSeason))
                     : System.Math.Sin(eps) * System.Math.Sin(DegToRad(lonSun));
 
@@ -162,7 +162,7 @@ namespace BioRhythmApp.Services
 
                 // In heliocentric mode the sign is taken from Earth's longitude, so it is flipped
                 // back to the sign opposite, the one the Sun occupies as seen from Earth.
-                string sunSign = useCarrington
+                string sunSign = useHeliocentric
                     ? OppositeSign(AstroSignWeights.SignNameByLongitude(sunLonForSeason))
                     : AstroSignWeights.SignNameByLongitude(lonSun);
 
@@ -182,25 +182,25 @@ namespace BioRhythmApp.Services
                 int moonWeight = AstroSignWeights.GetMoonWeightBySignName(moonSignCurrent);
                 // Dividing by 5 puts the integer sign weight on a fractional scale before it is
                 // weighted by 0.2.
-                double moonWeightNorm = (double)moonWeight / 5.0;
+                double moonWeightNorm = moonWeight / 5.0;
                 double moonStatus = AstroSignStatus.GetMoonStatusBySignName(moonSignCurrent);
                 double moonStatusNorm = (moonStatus - 0.5) * 2.0; // [-1..+1]
 
-                // >>> Мульти-масштабирование вокруг 1.0
+                // Мульти-масштабирование вокруг 1.0
                 double lunarMod = 1.0
                                 + 0.2 * moonWeightNorm
                                 + 0.2 * moonStatusNorm;
 
-                // Близость Луны к эклиптике: ×(1 + 0.3·fullness·|cos(sep)|), вблизи узла ×(1 + 0.5·|cos(sep)|)
-                double fullness = System.Math.Exp(-System.Math.Pow(latMoon / 1.5, 2)); // близость к эклиптике по широте [0..1]
-                double abscos = System.Math.Abs(System.Math.Cos(sep));   // |cos(sep)|
-                double specNodeCase = 1.0 + 0.3 * fullness * abscos;
-                // Close to the ecliptic this replaces the fullness formula outright with a fixed
+                // Близость Луны к эклиптике: ×(1 + 0.3·nodeProximity·|cos(sep)|), вблизи узла ×(1 + 0.5·|cos(sep)|)
+                double nodeProximity = System.Math.Exp(-System.Math.Pow(latMoon / 1.5, 2)); // близость к эклиптике по широте [0..1]
+                double absCosSep = System.Math.Abs(System.Math.Cos(sep));   // |cos(sep)|
+                double eclipseBoost = 1.0 + 0.3 * nodeProximity * absCosSep;
+                // Close to the ecliptic this replaces the nodeProximity formula outright with a fixed
                 // 0.5 gain. At latMoon = 0 that gives up to ×1.5, where the formula would reach
                 // only ×1.3.
                 if (System.Math.Abs(latMoon) < 0.3)
-                    specNodeCase = 1.0 + 0.5 * abscos;
-                lunarMod *= specNodeCase;
+                    eclipseBoost = 1.0 + 0.5 * absCosSep;
+                lunarMod *= eclipseBoost;
 
                 // Применяем множитель к сырью Луны
                 lunarPhase[i] = phase * lunarMod;
@@ -219,11 +219,11 @@ namespace BioRhythmApp.Services
 
                 // In heliocentric mode aspects are measured from Earth's heliocentric longitude,
                 // not from the Sun's.
-                double refLon = useCarrington ? sunLonForSeason : lonSun;
+                double refLon = useHeliocentric ? sunLonForSeason : lonSun;
                 foreach (var (name, id) in planets)
                 {
                     double lonPlanet;
-                    bool ok = useCarrington
+                    bool ok = useHeliocentric
                         ? SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(tUtc, (int)id, out lonPlanet)
                         : SwissEphemerisService.TryGetEclipticLongitude(tUtc, (int)id, out lonPlanet);
                     // A planet whose lookup fails adds nothing to sumPlanets, so on that day the
@@ -261,16 +261,16 @@ namespace BioRhythmApp.Services
                 {
                     var dt = new System.DateTime(year, month, d);
                     int doy = dt.DayOfYear;
-                    // At day-of-year 80 the angle is 0, so c1 = 0 there and rises through the
+                    // At day-of-year 80 the angle is 0, so yearWave = 0 there and rises through the
                     // following quarter year.
-                    double ang1 = 2.0 * System.Math.PI * (doy - 80) / 365.2422; // годовой цикл от весеннего равноденствия
-                    double ang2 = 2.0 * System.Math.PI * (doy) / 29.530588;     // лунный цикл
-                    double c1 = System.Math.Sin(ang1);
-                    double c2 = System.Math.Cos(ang2);
+                    double yearAngle = 2.0 * System.Math.PI * (doy - 80) / 365.2422; // годовой цикл от весеннего равноденствия
+                    double moonAngle = 2.0 * System.Math.PI * (doy) / 29.530588;     // лунный цикл
+                    double yearWave = System.Math.Sin(yearAngle);
+                    double moonWave = System.Math.Cos(moonAngle);
                     int idx = padLeft + (d - 1);
-                    season[idx] = c1;
-                    lunarPhase[idx] = c2;
-                    lunarNode[idx] = System.Math.Abs(c2);
+                    season[idx] = yearWave;
+                    lunarPhase[idx] = moonWave;
+                    lunarNode[idx] = System.Math.Abs(moonWave);
                 }
             }
 
@@ -278,12 +278,12 @@ namespace BioRhythmApp.Services
             var sunLagged = ApplyLag(season, p.Ls);
             var moonLagged = ApplyLag(lunarPhase, p.Ll);
             // 2) Планетарный фактор (лаг 1 день)
-            var lagged = ApplyLag(planetary, 1);
+            var planetLagged = ApplyLag(planetary, 1);
 
             // 3) Комбинация: As*Солнце + Al*Луна + Am*Планеты
             var cmb = new double[count];
             for (int i = 0; i < count; i++)
-                cmb[i] = p.As * sunLagged[i] + p.Al * moonLagged[i] + p.Am * lagged[i];
+                cmb[i] = p.As * sunLagged[i] + p.Al * moonLagged[i] + p.Am * planetLagged[i];
 
             // 4) Сглаживание
             if (p.W > 1)
@@ -363,7 +363,7 @@ namespace BioRhythmApp.Services
             int count = padLeft + dim + padRight;
 
             var season = new double[count];
-            var lunarClimate = new double[count];
+            var lunarPhase = new double[count];
             var planetary = new double[count];
             var sunMod = new double[count];
             var lunarMod = new double[count];
@@ -371,9 +371,9 @@ namespace BioRhythmApp.Services
             var moonSignAt = new string[count];
             var moonWeightAt = new int[count];
             var moonStatusAt = new double[count];
-            var fullness = new double[count];
+            var nodeProximity = new double[count];
             var absCosSep = new double[count];
-            var specNodeCase = new double[count];
+            var eclipseBoost = new double[count];
 
             var planets = new (string Name, PlanetId Id)[]
             {
@@ -381,7 +381,7 @@ namespace BioRhythmApp.Services
                 ("Сатурн", PlanetId.Saturn), ("Уран", PlanetId.Uranus), ("Нептун", PlanetId.Neptune), ("Плутон", PlanetId.Pluto)
             };
 
-            bool useCarrington = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
+            bool useHeliocentric = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
 
             for (int i = 0; i < count; i++)
             {
@@ -395,14 +395,14 @@ namespace BioRhythmApp.Services
 
                 double eps = DegToRad(ObliquityDeg);
 
-                double sunLonForPattern = lonSun;
-                if (useCarrington && !SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(tUtc, (int)PlanetId.Earth, out sunLonForPattern))
+                double sunLonForSeason = lonSun;
+                if (useHeliocentric && !SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(tUtc, (int)PlanetId.Earth, out sunLonForSeason))
                     return null;
 
                 // Raw season (no multiplier)
                 double seasonRaw;
-                if (useCarrington)
-                    seasonRaw = -System.Math.Sin(eps) * System.Math.Sin(DegToRad(sunLonForPattern));
+                if (useHeliocentric)
+                    seasonRaw = -System.Math.Sin(eps) * System.Math.Sin(DegToRad(sunLonForSeason));
                 else
                     seasonRaw = System.Math.Sin(eps) * System.Math.Sin(DegToRad(lonSun));
                 // The same options as the series: day length in place of the sine, and the position in the sign.
@@ -411,8 +411,8 @@ namespace BioRhythmApp.Services
                 if (p.UseZodiacMod)
                     seasonRaw *= 0.8 + 0.2 * System.Math.Cos(lonSun % 30.0 * System.Math.PI / 30.0);
 
-                string sunSign = useCarrington
-                    ? OppositeSign(AstroSignWeights.SignNameByLongitude(sunLonForPattern))
+                string sunSign = useHeliocentric
+                    ? OppositeSign(AstroSignWeights.SignNameByLongitude(sunLonForSeason))
                     : AstroSignWeights.SignNameByLongitude(lonSun);
                 double sunStatus = AstroSignStatus.GetSunStatusBySignName(sunSign);
 
@@ -436,25 +436,25 @@ namespace BioRhythmApp.Services
                             + 0.2 * moonWeightNorm
                             + 0.2 * moonStatusNorm;
 
-                // Node proximity factor: compute fullness, absCosSep and specNodeCase explicitly
-                double fullnessVal = System.Math.Exp(-System.Math.Pow(latMoon / 1.5, 2));
+                // Node proximity factor: compute nodeProximity, absCosSep and eclipseBoost explicitly
+                double nodeProximityVal = System.Math.Exp(-System.Math.Pow(latMoon / 1.5, 2));
                 double absCosVal = System.Math.Abs(System.Math.Cos(sep));
-                double specNodeVal = 1.0 + 0.3 * fullnessVal * absCosVal;
+                double boostVal = 1.0 + 0.3 * nodeProximityVal * absCosVal;
                 if (System.Math.Abs(latMoon) < 0.3)
-                    specNodeVal = 1.0 + 0.5 * absCosVal;
+                    boostVal = 1.0 + 0.5 * absCosVal;
 
-                lunarModVal *= specNodeVal;
-                lunarClimate[i] = lunarPhaseRaw * lunarModVal;
+                lunarModVal *= boostVal;
+                lunarPhase[i] = lunarPhaseRaw * lunarModVal;
                 if (p.UsePlanetDistance)
-                    lunarClimate[i] *= 0.00257 / System.Math.Max(1e-6, distMoon);
+                    lunarPhase[i] *= 0.00257 / System.Math.Max(1e-6, distMoon);
 
                 lunarMod[i] = lunarModVal;
                 moonSignAt[i] = moonSign;
                 moonWeightAt[i] = moonWeight;
                 moonStatusAt[i] = moonStatus;
-                fullness[i] = fullnessVal;
+                nodeProximity[i] = nodeProximityVal;
                 absCosSep[i] = absCosVal;
-                specNodeCase[i] = specNodeVal;
+                eclipseBoost[i] = boostVal;
 
                 // Planetary aspects relative to the Sun
                 double sumPlanets = 0.0;
@@ -468,11 +468,11 @@ namespace BioRhythmApp.Services
                     sumPlanets += aspect * planetMod;
                 }
 
-                double refLon = useCarrington ? sunLonForPattern : lonSun;
+                double refLon = useHeliocentric ? sunLonForSeason : lonSun;
                 foreach (var (name, id) in planets)
                 {
                     double lonPlanet;
-                    bool ok = useCarrington
+                    bool ok = useHeliocentric
                         ? SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(tUtc, (int)id, out lonPlanet)
                         : SwissEphemerisService.TryGetEclipticLongitude(tUtc, (int)id, out lonPlanet);
                     if (ok)
@@ -482,13 +482,13 @@ namespace BioRhythmApp.Services
             }
 
             // Lag, select index of interest
-            var seaConverted = ApplyLag(season, p.Ls);
-            var lunConverted = ApplyLag(lunarClimate, p.Ll);
+            var sunLagged = ApplyLag(season, p.Ls);
+            var moonLagged = ApplyLag(lunarPhase, p.Ll);
             var planetLagged = ApplyLag(planetary, 1);
 
             var cmb = new double[count];
             for (int i = 0; i < count; i++)
-                cmb[i] = p.As * seaConverted[i] + p.Al * lunConverted[i] + p.Am * planetLagged[i];
+                cmb[i] = p.As * sunLagged[i] + p.Al * moonLagged[i] + p.Am * planetLagged[i];
 
             if (p.W > 1)
             {
@@ -519,18 +519,18 @@ namespace BioRhythmApp.Services
             double sunStatusVal = (seasonModVal - 1.0) / 0.4 + 0.5;
             // Dividing out the lunar multiplier recovers cos of the Sun–Moon separation (scaled by
             // the distance factor when UsePlanetDistance is on).
-            double lunarRawVal = lunarClimate[targetIndex] / System.Math.Max(1e-9, lunarMod[targetIndex]);
+            double lunarRawVal = lunarPhase[targetIndex] / System.Math.Max(1e-9, lunarMod[targetIndex]);
 
             string moonSignVal = moonSignAt[targetIndex];
             int moonWeightVal = moonWeightAt[targetIndex];
             double moonStatusVal = moonStatusAt[targetIndex];
-            double nodeProxVal = fullness[targetIndex];
+            double nodeProxVal = nodeProximity[targetIndex];
             double syzygyVal = absCosSep[targetIndex];
-            double eclipseBoostVal = specNodeCase[targetIndex];
-            double lunarModVal2 = lunarMod[targetIndex];
+            double eclipseBoostVal = eclipseBoost[targetIndex];
+            double lunarModAtTarget = lunarMod[targetIndex];
 
-            double seasonLaggedVal = seaConverted[targetIndex];
-            double lunarLaggedVal = lunConverted[targetIndex];
+            double seasonLaggedVal = sunLagged[targetIndex];
+            double lunarLaggedVal = moonLagged[targetIndex];
 
             return new DayBreakdown(
                 date: dt,
@@ -545,7 +545,7 @@ namespace BioRhythmApp.Services
                 nodeProx: nodeProxVal,
                 syzygy: syzygyVal,
                 eclipseBoost: eclipseBoostVal,
-                lunarMod: lunarModVal2,
+                lunarMod: lunarModAtTarget,
                 seasonLagged: seasonLaggedVal,
                 lunarLagged: lunarLaggedVal,
                 combined: combinedAtTarget,
@@ -747,11 +747,11 @@ namespace BioRhythmApp.Services
             // collapsing to a single dominant weight.
             double sigma = System.Math.Max(0.8, half / 2.0);
             // weights
-            var wwin = new double[2 * half + 1];
+            var kernel = new double[2 * half + 1];
             double sum = 0;
             int idx = 0;
-            for (int k = -half; k <= half; k++) { double weight = System.Math.Exp(-(k * k) / (2.0 * sigma * sigma)); wwin[idx] = weight; sum += weight; idx++; }
-            for (int i = 0; i < wwin.Length; i++) wwin[i] /= sum;
+            for (int k = -half; k <= half; k++) { double weight = System.Math.Exp(-(k * k) / (2.0 * sigma * sigma)); kernel[idx] = weight; sum += weight; idx++; }
+            for (int i = 0; i < kernel.Length; i++) kernel[i] /= sum;
             for (int i = 0; i < n; i++)
             {
                 double acc = 0; double accw = 0;
@@ -762,7 +762,7 @@ namespace BioRhythmApp.Services
                     // Samples beyond the ends repeat the edge value, so the kernel keeps its full
                     // width at the borders.
                     if (j < 0) j = 0; else if (j >= n) j = n - 1;
-                    double wt = wwin[t];
+                    double wt = kernel[t];
                     acc += src[j] * wt; accw += wt;
                     k++; t++;
                 }
@@ -781,11 +781,11 @@ namespace BioRhythmApp.Services
             // by (2/3)^120, which is negligible by the first day of the month.
             double alpha = 2.0 / (w + 1.0);
             // SMA-seeded EMA init to avoid cold start.
-            int sma_n = System.Math.Min(n, w);
+            int seedCount = System.Math.Min(n, w);
             // The state is seeded with the mean of the first min(n, w) samples rather than 0, so
             // the first outputs are not pulled toward zero.
-            double s = 0; for (int i = 0; i < sma_n; i++) s += src[i]; s /= System.Math.Max(1, sma_n);
-            double prev = s;
+            double seed = 0; for (int i = 0; i < seedCount; i++) seed += src[i]; seed /= System.Math.Max(1, seedCount);
+            double prev = seed;
             for (int i = 0; i < n; i++) { prev = alpha * src[i] + (1.0 - alpha) * prev; res[i] = prev; }
 
             return res;

@@ -348,24 +348,24 @@ namespace BioRhythmApp.Services
             try
             {
                 var text = await _httpClient.GetStringAsync($"{XrasBase}/txt/kpf_RAL5.txt");
-                var byDate = new Dictionary<DateTime, (double gtst, Dictionary<int, double> slots)>();
+                var byDate = new Dictionary<DateTime, (double dailyKp, Dictionary<int, double> slots)>();
                 var lines = text.Split('\n', StringSplitOptions.None);
                 foreach (var raw in lines)
                 {
                     var line = raw.Trim();
                     if (string.IsNullOrWhiteSpace(line) || line.StartsWith("#")) continue;
-                    var p = line.Split('|');
+                    var parts = line.Split('|');
                     // Lines with fewer than 16 fields are skipped even though only fields 0–11 are
                     // read. When a date repeats, the later line overwrites the earlier one.
-                    if (p.Length < 16) continue;
-                    var dateStr = p[0].Trim();
+                    if (parts.Length < 16) continue;
+                    var dateStr = parts[0].Trim();
                     if (!DateTime.TryParseExact(dateStr, "yyyy-MM-dd", CultureInfo.InvariantCulture,
                             DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var d))
                         continue;
 
                     // Field 3 becomes the fallback for any 3-hour slot that is blank or
                     // unparseable.
-                    double gtst = ParseKpValue(p[3]);
+                    double dailyKp = ParseKpValue(parts[3]);
                     var slots = new Dictionary<int, double>();
                     // Fields 4–11 map in order to the Moscow hours 0, 3, …, 21. A NaN slot is left
                     // out of the dictionary so the lookup below falls back to the field-3 value.
@@ -373,10 +373,10 @@ namespace BioRhythmApp.Services
                     int[] hours = { 0, 3, 6, 9, 12, 15, 18, 21 };
                     for (int k = 0; k < idx.Length; k++)
                     {
-                        var v = ParseKpValue(p[idx[k]]);
+                        var v = ParseKpValue(parts[idx[k]]);
                         if (!double.IsNaN(v)) slots[hours[k]] = v;
                     }
-                    byDate[d.Date] = (gtst, slots);
+                    byDate[d.Date] = (dailyKp, slots);
                 }
                 if (byDate.Count == 0) return false;
 
@@ -394,11 +394,11 @@ namespace BioRhythmApp.Services
                 {
                     var moscowLocal = UtcToMoscow(t);
                     var moscowDate = moscowLocal.Date;
-                    int utc3hHour = moscowLocal.Hour;
+                    int moscowHour = moscowLocal.Hour;
                     if (!byDate.TryGetValue(moscowDate, out var day))
                         continue;
-                    if (!day.slots.TryGetValue(utc3hHour, out var k) || double.IsNaN(k))
-                        k = day.gtst;
+                    if (!day.slots.TryGetValue(moscowHour, out var k) || double.IsNaN(k))
+                        k = day.dailyKp;
                     if (double.IsNaN(k)) continue;
                     k = Math.Max(0, Math.Min(9, k));
                     // Storm probability here is (Kp − 4)·18, truncated. Kp 5.0 gives 18 and Kp 9
@@ -460,12 +460,12 @@ namespace BioRhythmApp.Services
                 // Если не нашли времени, fallback — ищем последовательности времени (12:00,15:00...) и Kp.
                 if (times.Count == 0)
                 {
-                    var regex2 = new System.Text.RegularExpressions.Regex(
+                    var timeRegex = new System.Text.RegularExpressions.Regex(
                         @"\b(?<time>\d{1,2}[:\.]\d{2})\b");
-                    var regex3 = new System.Text.RegularExpressions.Regex(
+                    var kpRegex = new System.Text.RegularExpressions.Regex(
                         @"Kp\s*[:=]?\s*(?<kp>\d+(?:[\.,]\d)?)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                    var timeMatches = regex2.Matches(html).Cast<System.Text.RegularExpressions.Match>().ToList();
-                    var kpMatches = regex3.Matches(html).Cast<System.Text.RegularExpressions.Match>().ToList();
+                    var timeMatches = timeRegex.Matches(html).Cast<System.Text.RegularExpressions.Match>().ToList();
+                    var kpMatches = kpRegex.Matches(html).Cast<System.Text.RegularExpressions.Match>().ToList();
                     var count = Math.Min(timeMatches.Count, kpMatches.Count);
                     // This fallback pairs the i-th time with the i-th Kp purely by position.
                     // Surplus matches of either kind are dropped.
@@ -477,8 +477,8 @@ namespace BioRhythmApp.Services
                             double.TryParse(kpRaw, NumberStyles.Float, CultureInfo.InvariantCulture, out var kp))
                         {
                             // Страница показывает время по Москве (UTC+3) — переводим в UTC для сравнения с DateTime.UtcNow
-                            var local2 = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day, ts.Hours, ts.Minutes, 0, DateTimeKind.Unspecified);
-                            var utcTime = MoscowToUtc(local2);
+                            var local = new DateTime(DateTime.UtcNow.Year, DateTime.UtcNow.Month, DateTime.UtcNow.Day, ts.Hours, ts.Minutes, 0, DateTimeKind.Unspecified);
+                            var utcTime = MoscowToUtc(local);
                             if (utcTime <= DateTime.UtcNow) utcTime = utcTime.AddDays(1);
                             times.Add((utcTime, Math.Max(0, Math.Min(9, kp))));
                         }
@@ -595,11 +595,11 @@ namespace BioRhythmApp.Services
             data.ForecastSource = "Оценка по текущему Kp";
         }
 
-        private static DateTime? TryGetDateTime(JsonElement obj, params string[] keys)
+        private static DateTime? TryGetDateTime(JsonElement element, params string[] keys)
         {
             foreach (var key in keys)
             {
-                if (!obj.TryGetProperty(key, out var v)) continue;
+                if (!element.TryGetProperty(key, out var v)) continue;
                 // AssumeUniversal with AdjustToUniversal makes timestamps without a zone count as
                 // UTC and returns Kind Utc, so the comparisons against DateTime.UtcNow line up.
                 if (v.ValueKind == JsonValueKind.String && DateTime.TryParse(v.GetString(), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var dt))
@@ -608,11 +608,11 @@ namespace BioRhythmApp.Services
             return null;
         }
 
-        private static double? TryGetDouble(JsonElement obj, params string[] keys)
+        private static double? TryGetDouble(JsonElement element, params string[] keys)
         {
             foreach (var key in keys)
             {
-                if (!obj.TryGetProperty(key, out var v)) continue;
+                if (!element.TryGetProperty(key, out var v)) continue;
                 // Kp may arrive as a JSON number or as a numeric string. The first listed key that
                 // parses wins, and later keys are ignored.
                 if (v.ValueKind == JsonValueKind.Number && v.TryGetDouble(out var d))

@@ -72,8 +72,8 @@ namespace BioRhythmApp.Services
                         {
                             // The process bitness picks the DLL, because a 32-bit DLL cannot load
                             // into a 64-bit process.
-                            var name64 = Environment.Is64BitProcess ? "swedll64.dll" : "swedll32.dll";
-                            var p = Path.Combine(bin, "Assets", "ephe", name64);
+                            var dllName = Environment.Is64BitProcess ? "swedll64.dll" : "swedll32.dll";
+                            var p = Path.Combine(bin, "Assets", "ephe", dllName);
                             if (File.Exists(p) && NativeLibrary.TryLoad(p, out var h)) return h;
                         }
                     }
@@ -125,8 +125,8 @@ namespace BioRhythmApp.Services
                 var err = new char[256];
                 // A negative return means failure. On success, xx[0] is longitude, xx[1] latitude,
                 // xx[2] distance, and xx[3..5] are speeds requested by SEFLG_SPEED.
-                int ok = swe_calc_ut(jd, body, SEFLG_SWIEPH | SEFLG_SPEED, xx, err);
-                if (ok < 0) return false;
+                int rc = swe_calc_ut(jd, body, SEFLG_SWIEPH | SEFLG_SPEED, xx, err);
+                if (rc < 0) return false;
                 lonDeg = Normalize360(xx[0]);
                 return true;
             }
@@ -144,8 +144,8 @@ namespace BioRhythmApp.Services
                 var err = new char[256];
                 // Same call as the geocentric version, with the heliocentric flag added.
                 int iflag = SEFLG_SWIEPH | SEFLG_SPEED | SEFLG_HELCTR;
-                int ok = swe_calc_ut(jd, body, iflag, xx, err);
-                if (ok < 0) return false; // fallback
+                int rc = swe_calc_ut(jd, body, iflag, xx, err);
+                if (rc < 0) return false; // fallback
                 lonDeg = Normalize360(xx[0]);
                 return true;
             }
@@ -161,8 +161,8 @@ namespace BioRhythmApp.Services
                 double jd = ToJulianDay(utc);
                 var xx = new double[6];
                 var err = new char[256];
-                int ok = swe_calc_ut(jd, body, SEFLG_SWIEPH | SEFLG_SPEED, xx, err);
-                if (ok < 0) return false;
+                int rc = swe_calc_ut(jd, body, SEFLG_SWIEPH | SEFLG_SPEED, xx, err);
+                if (rc < 0) return false;
                 lonDeg = Normalize360(xx[0]);
                 latDeg = xx[1];
                 distanceAu = xx[2];
@@ -178,8 +178,7 @@ namespace BioRhythmApp.Services
             if (!TryGetEclipticLongitude(utc, SE_SUN, out var sun)) return false;
             if (!TryGetEclipticLongitude(utc, SE_MOON, out var moon)) return false;
             // Луна − Солнце, приведение к [0,180]
-            double d = Math.Abs(((moon - sun) % 360 + 540) % 360 - 180);
-            elongDeg = d;
+            elongDeg = Math.Abs(((moon - sun) % 360 + 540) % 360 - 180);
             return true;
         }
 
