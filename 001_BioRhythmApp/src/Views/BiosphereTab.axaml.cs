@@ -149,11 +149,11 @@ namespace BioRhythmApp.Views
             DateTime utc = dayDate.ToUniversalTime();
             double sunLon;
             // Each failed lookup returns right after the Clear above, leaving nothing drawn.
-            if (!SwissEphemerisService.TryGetEclipticLongitude(utc, 0, out sunLon)) return;
+            if (!SwissEphemerisService.TryGetEclipticLongitude(utc, SwissEphemerisService.SE_SUN, out sunLon)) return;
             double moonLon;
-            if (!SwissEphemerisService.TryGetEclipticLongitude(utc, 1, out moonLon)) return;
+            if (!SwissEphemerisService.TryGetEclipticLongitude(utc, SwissEphemerisService.SE_MOON, out moonLon)) return;
             double earthLon;
-            if (!SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(utc, 14, out earthLon)) return;
+            if (!SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(utc, SwissEphemerisService.SE_EARTH, out earthLon)) return;
 
             bool isHeliocentric = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
 
@@ -164,7 +164,7 @@ namespace BioRhythmApp.Views
             // For example, with a 320×200 area: R = 100 - 14 = 86 on screen and 76 for export. The
             // 14 leaves room for labels drawn at R + 14. R never drops below 60.
             double R = Math.Min(w, h) / 2 - 14 - margin; if (R < 60) R = 60;
-            var base_circle = new Avalonia.Controls.Shapes.Ellipse
+            var baseCircle = new Avalonia.Controls.Shapes.Ellipse
             {
                 Width = R * 2,
                 Height = R * 2,
@@ -172,9 +172,9 @@ namespace BioRhythmApp.Views
                 StrokeThickness = forExport ? 2 : 1,
                 Fill = Brushes.Transparent
             };
-            Canvas.SetLeft(base_circle, cx - R);
-            Canvas.SetTop(base_circle, cy - R);
-            canvas.Children.Add(base_circle);
+            Canvas.SetLeft(baseCircle, cx - R);
+            Canvas.SetTop(baseCircle, cy - R);
+            canvas.Children.Add(baseCircle);
 
             for (int i = 0; i < 12; i++)
             {
@@ -183,8 +183,8 @@ namespace BioRhythmApp.Views
                 // label sits 15° further on, at mid-sign 30i+15; for i = 0 that is 165°, longitude
                 // 15.
                 double ang = (150 - i * 30) * Math.PI / 180.0;
-                double x0 = cx + Math.Cos(ang) * (R - 0);
-                double y0 = cy + Math.Sin(ang) * (R - 0);
+                double x0 = cx + Math.Cos(ang) * R;
+                double y0 = cy + Math.Sin(ang) * R;
                 canvas.Children.Add(new Avalonia.Controls.Shapes.Line { StartPoint = new Point(cx, cy), EndPoint = new Point(x0, y0), Stroke = new SolidColorBrush(Avalonia.Media.Color.Parse("#33AAAAAA"), 1), StrokeThickness = forExport ? 2 : 1 });
                 double rl = R + 14;
                 double a = ang + Math.PI / 12.0;
@@ -249,9 +249,9 @@ namespace BioRhythmApp.Views
             else
             {
                 // Геоцентрическая: Солнце видимое (на конце лучика)
-                var sunMarker = new SolidColorBrush(Avalonia.Media.Color.Parse("#FFC107"), 1);
+                var sunFill = new SolidColorBrush(Avalonia.Media.Color.Parse("#FFC107"), 1);
                 // In this model Earth is the centre ellipse, so only the Sun goes on the rim.
-                var sun = PlaceZodiacMarker(sunLon, sunMarker);
+                var sun = PlaceZodiacMarker(sunLon, sunFill);
                 ToolTip.SetTip(sun, "Солнце (видимое)");
                 // Орбита Луны вокруг Земли
                 var orbit = new Avalonia.Controls.Shapes.Ellipse { Width = markerR * 2, Height = markerR * 2, Stroke = new SolidColorBrush(Avalonia.Media.Color.Parse("#22B39DDB"), 1), StrokeThickness = forExport ? 2 : 1, Fill = Brushes.Transparent };
@@ -297,9 +297,9 @@ namespace BioRhythmApp.Views
             if (label == null) return;
             var ci = new CultureInfo("ru-RU");
             var dt = new DateTime(_year, _month, 1);
-            var mn = ci.DateTimeFormat.GetMonthName(_month);
-            if (!string.IsNullOrEmpty(mn)) mn = char.ToUpper(mn[0], ci) + mn.Substring(1);
-            label.Text = $"Состояние биосферы Земли — {mn} {dt:yyyy}";
+            var monthName = ci.DateTimeFormat.GetMonthName(_month);
+            if (!string.IsNullOrEmpty(monthName)) monthName = char.ToUpper(monthName[0], ci) + monthName.Substring(1);
+            label.Text = $"Состояние биосферы Земли — {monthName} {dt:yyyy}";
         }
 
         private void UpdateDayInfo(int? dayOverride)
@@ -337,17 +337,17 @@ namespace BioRhythmApp.Views
             var lunarZodiacResult = Moon.GetLunarZodiac(dayDate, useExactTime: false);
             string moonSignStr = lunarZodiacResult.NameRu; // геоцентрический знак Луны
 
-            var sbi = new List<string>();
-            sbi.Add($"Дата: {new DateTime(_year, _month, day):dddd, dd MMMM yyyy}");
-            sbi.Add("");
-            sbi.Add("Знак Солнца (видимый, гео): " + dayInfo.Value.SunSign);
-            sbi.Add("Знак Земли (сезонный): " + earthInSign);
-            sbi.Add("Знак Луны (гео): " + moonSignStr);
-            sbi.Add("Фаза Луны: " + moonInfo.PhaseName);
+            var lines = new List<string>();
+            lines.Add($"Дата: {new DateTime(_year, _month, day):dddd, dd MMMM yyyy}");
+            lines.Add("");
+            lines.Add("Знак Солнца (видимый, гео): " + dayInfo.Value.SunSign);
+            lines.Add("Знак Земли (сезонный): " + earthInSign);
+            lines.Add("Знак Луны (гео): " + moonSignStr);
+            lines.Add("Фаза Луны: " + moonInfo.PhaseName);
             // The same 1.2 threshold is used in both exports, so all three outputs agree on when
             // the note appears.
-            if (dayInfo.Value.EclipseBoost > 1.2) sbi.Add("Примечание: влияние затмений может усиливаться.");
-            info.Text = string.Join("\n", sbi);
+            if (dayInfo.Value.EclipseBoost > 1.2) lines.Add("Примечание: влияние затмений может усиливаться.");
+            info.Text = string.Join("\n", lines);
         }
 
 /// <summary>
@@ -421,13 +421,13 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 string earthZodiac = sunSign;
                 var lunarZodiacResult = Moon.GetLunarZodiac(new DateTime(_year, _month, day), useExactTime: false);
                 string moonZodiac = lunarZodiacResult.NameRu; // геоцентрический знак Луны
-                var mi = Moon.GetInfo(new DateTime(_year, _month, day));
-                string phasesId = mi.PhaseName;
+                var moonInfo = Moon.GetInfo(new DateTime(_year, _month, day));
+                string phaseName = moonInfo.PhaseName;
 
                 sb.AppendLine($"• Знак Солнца (видимый, гео): {dayInfo.Value.SunSign}");
                 sb.AppendLine($"• Знак Земли (сезонный): {earthZodiac}");
                 sb.AppendLine($"• Знак Луны (гео): {moonZodiac}");
-                sb.AppendLine($"• Фаза Луны: {phasesId}");
+                sb.AppendLine($"• Фаза Луны: {phaseName}");
                 if (dayInfo.Value.EclipseBoost > 1.2) sb.AppendLine("• Примечание: влияние затмений может усиливаться.");
             }
             else
@@ -471,13 +471,13 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
                 string earthZodiac = sunSign;
                 var lunarZodiacResult = Moon.GetLunarZodiac(new DateTime(_year, _month, day), useExactTime: false);
                 string moonZodiac = lunarZodiacResult.NameRu;
-                var mi = Moon.GetInfo(new DateTime(_year, _month, day));
-                string phasesId = mi.PhaseName;
+                var moonInfo = Moon.GetInfo(new DateTime(_year, _month, day));
+                string phaseName = moonInfo.PhaseName;
 
                 sb.AppendLine($"<li>Знак Солнца (видимый, гео): {esc(dayInfo.Value.SunSign)}</li>");
                 sb.AppendLine($"<li>Знак Земли (сезонный): {esc(earthZodiac)}</li>");
                 sb.AppendLine($"<li>Знак Луны (гео): {esc(moonZodiac)}</li>");
-                sb.AppendLine($"<li>Фаза Луны: {esc(phasesId)}</li>");
+                sb.AppendLine($"<li>Фаза Луны: {esc(phaseName)}</li>");
                 if (dayInfo.Value.EclipseBoost > 1.2) sb.AppendLine("<li>Примечание: влияние затмений может усиливаться.</li>");
                 sb.AppendLine("<li>Подсказка: видимый знак Солнца всегда противоположен знаку Земли в тот же день.</li>");
             }
@@ -492,8 +492,7 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
 
         private async void OnMoreInfoClick(object sender, RoutedEventArgs e)
         {
-            const string overridden = "Наша планета и Космос представляют единую систему, в которой жизнь, живая материя связана в единое целое процессов, протекающих на Земле, с процессами космического происхождения.\n\nНаибольшую связь биосфера Земли с Космосом имеет через потоки излучений.\nСовременная наука не отрицает тот факт, что все излучения кроме волновой составляющей имеют и корпускулярную, то есть материальную составляющую. В соответствии с этим все излучения можно рассматривать и как потоки материи или потоки разных материй. Более того, наукой признаётся факт наличия «тёмной материи» (dark matter), потоками которой наполнена вся Вселенная.\n\nВся Вселенная наполнена потоками излучений и материи, а в силу неоднородности пространства эти потоки также имеют отличия как по количеству материи, так и по своим свойствам и качествам.\n\nПотоки космических излучений с огромной скоростью проносятся через всю Вселенную и проникают через любые физические тела. Следовательно, не только активность Солнца, но и активность других звезд и созвездий, испускающих эти потоки, также влияет на процессы земной жизни.\n\nВселенная существует потому, что вся она в целом находится в динамическом равновесии, в то время как её различные участки неоднородны.\n\nОдним из таких участков неоднородности является и Солнечная система, в которой уровень потоков, в силу опять же неоднородности пространства, постоянно меняет свои количественные и качественные показатели.\n\nСоответственно в пределах Солнечной системы протекают материально-энергетические потоки, во время которых вся земная органическая жизнь, начиная от микробов, и заканчивая человеком, отзывается на эти колебания изменениями своих физиологических свойств.\n\nЭто не мистический, а естественный процесс: изменение потоков сопровождаются соответствующими колебаниями уровня космической и солнечной радиации, электромагнитной активности, что в свою очередь вызывает изменение магнитосферы Земли, изменение  температуры окружающей среды, степени влажности воздуха, атмосферного давления и прочих физических параметров, непосредственно влияющих на живой организм. Следовательно, все эти колебания становятся причинами соответствующих колебаний в состояниях живого организма и отражаются на его общем самоощущении и поведении.\n\nОколоземное пространство и весь Космос обладают определенной статистикой колебаний своих энергетических состояний, которая показывает, что данные колебания не хаотичны, а происходят с определенной периодичностью.\n\nСоответственно, с той же периодичностью должны происходить и соответствующие колебания в состояниях земных организмов.\n\nТак, например, периодически все явления земной природы приходят в возбуждение (магнитные и электрические бури, землетрясения, смерчи, наводнения, пожары лесов и т.п.). Это также вызывает повышенную активность микробов и вирусов, из-за чего возникают болезни сельскохозяйственных растений, животных и человека, обостряются хронические заболевания, а во всех странах повышается смертность. Всё это отражается на нервной системе человека, в результате чего меняется социальное поведение людей, начинают происходить политические, экономические, социальные и другого рода изменения в обществе.";
-            var infoText = overridden;
+            const string infoText = "Наша планета и Космос представляют единую систему, в которой жизнь, живая материя связана в единое целое процессов, протекающих на Земле, с процессами космического происхождения.\n\nНаибольшую связь биосфера Земли с Космосом имеет через потоки излучений.\nСовременная наука не отрицает тот факт, что все излучения кроме волновой составляющей имеют и корпускулярную, то есть материальную составляющую. В соответствии с этим все излучения можно рассматривать и как потоки материи или потоки разных материй. Более того, наукой признаётся факт наличия «тёмной материи» (dark matter), потоками которой наполнена вся Вселенная.\n\nВся Вселенная наполнена потоками излучений и материи, а в силу неоднородности пространства эти потоки также имеют отличия как по количеству материи, так и по своим свойствам и качествам.\n\nПотоки космических излучений с огромной скоростью проносятся через всю Вселенную и проникают через любые физические тела. Следовательно, не только активность Солнца, но и активность других звезд и созвездий, испускающих эти потоки, также влияет на процессы земной жизни.\n\nВселенная существует потому, что вся она в целом находится в динамическом равновесии, в то время как её различные участки неоднородны.\n\nОдним из таких участков неоднородности является и Солнечная система, в которой уровень потоков, в силу опять же неоднородности пространства, постоянно меняет свои количественные и качественные показатели.\n\nСоответственно в пределах Солнечной системы протекают материально-энергетические потоки, во время которых вся земная органическая жизнь, начиная от микробов, и заканчивая человеком, отзывается на эти колебания изменениями своих физиологических свойств.\n\nЭто не мистический, а естественный процесс: изменение потоков сопровождаются соответствующими колебаниями уровня космической и солнечной радиации, электромагнитной активности, что в свою очередь вызывает изменение магнитосферы Земли, изменение  температуры окружающей среды, степени влажности воздуха, атмосферного давления и прочих физических параметров, непосредственно влияющих на живой организм. Следовательно, все эти колебания становятся причинами соответствующих колебаний в состояниях живого организма и отражаются на его общем самоощущении и поведении.\n\nОколоземное пространство и весь Космос обладают определенной статистикой колебаний своих энергетических состояний, которая показывает, что данные колебания не хаотичны, а происходят с определенной периодичностью.\n\nСоответственно, с той же периодичностью должны происходить и соответствующие колебания в состояниях земных организмов.\n\nТак, например, периодически все явления земной природы приходят в возбуждение (магнитные и электрические бури, землетрясения, смерчи, наводнения, пожары лесов и т.п.). Это также вызывает повышенную активность микробов и вирусов, из-за чего возникают болезни сельскохозяйственных растений, животных и человека, обостряются хронические заболевания, а во всех странах повышается смертность. Всё это отражается на нервной системе человека, в результате чего меняется социальное поведение людей, начинают происходить политические, экономические, социальные и другого рода изменения в обществе.";
 			            var win = new BiosphereInfoWindow();
             win.SetContent(infoText);
             // The dialog is modal when the tab is hosted in a Window, and a plain window
@@ -569,9 +568,9 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
             // Yv maps 4 to top, 0 to top + plotH/2 and -4 to top + plotH.
             double Yv(double v) => top + plotH - (v - minY) * (plotH / (maxY - minY));
 
-            void Line(double x1, double y1, double x2, double y2, IBrush brush, double th = 1)
+            void Line(double x1, double y1, double x2, double y2, IBrush brush, double thickness = 1)
             {
-                var l = new Avalonia.Controls.Shapes.Line { StartPoint = new Point(x1, y1), EndPoint = new Point(x2, y2), Stroke = brush, StrokeThickness = th };
+                var l = new Avalonia.Controls.Shapes.Line { StartPoint = new Point(x1, y1), EndPoint = new Point(x2, y2), Stroke = brush, StrokeThickness = thickness };
                 target.Children.Add(l);
             }
 
@@ -597,13 +596,12 @@ UpdateDayInfo(_selectedDay); DrawScheme(); }
             }
 
             
-            var ci = _ru;
             // Ticks fall on days 1, 6, 11, 16, 21, 26 and 31.
             for (int d = 1; d <= days; d += 5)
             {
                 double x = left + (d - 1) * dayW;
                 Line(x, top + plotH, x, top + plotH + 4, axisBrush, 1);
-                var lbl = new TextBlock { Text = new System.DateTime(_year, _month, d).ToString("dd.MM", ci), Foreground = Brushes.Gray, FontSize = forExport ? 12 : 11 };
+                var lbl = new TextBlock { Text = new System.DateTime(_year, _month, d).ToString("dd.MM", _ru), Foreground = Brushes.Gray, FontSize = forExport ? 12 : 11 };
                 Canvas.SetLeft(lbl, x - 18); Canvas.SetTop(lbl, top + plotH + 6);
                 target.Children.Add(lbl);
                 Line(x, top, x, top + plotH, gridBrush, 1);

@@ -277,7 +277,7 @@ namespace BioRhythmApp.Views
 
             // фаза (0..1) для якоря → для лёгкой лунной подсветки по дням
             var age = BioRhythmApp.Helpers.Moon.GetAgeDays(AnchorDate);
-            const double LunarCycle = 29.530588853;
+            const double LunarCycle = Moon.SynodicDays;
             // phase0 is the moon's age at the anchor in days, the same unit as synodic and tt.
             double phase0 = age;
             // The curve has one point per pixel of width, and never fewer than 100 points.
@@ -342,7 +342,7 @@ namespace BioRhythmApp.Views
             var fillFull = new SolidColorBrush(Color.Parse(forExport ? "#223FA9FF" : "#113FA9FF"), 1);
             // консистентная сетка луны: сидим на якоре
             double ageAnchor = Moon.GetInfo(AnchorDate).AgeDays;
-            const double synodic = 29.530588853;
+            const double synodic = Moon.SynodicDays;
 
             // phaseSeed starts at the new moon before the anchor and steps back whole cycles until
             // it is at or before startDate. The loop then runs past endDate by one cycle, so bands
@@ -476,7 +476,7 @@ namespace BioRhythmApp.Views
             if (_moonGlyph is null) return;
 
             var info = BioRhythmApp.Helpers.Moon.GetInfo(AnchorDate);
-            const double synodic = 29.530588853;
+            const double synodic = Moon.SynodicDays;
             // The age is turned into a fraction of the cycle times 2π. For example, age 14.765
             // days gives π, the full moon.
             double angleRad = 2.0 * Math.PI * (info.AgeDays / synodic);
@@ -657,7 +657,7 @@ namespace BioRhythmApp.Views
 
                 // задаём фазу (угол от новолуния)
                 var info = BioRhythmApp.Helpers.Moon.GetInfo(AnchorDate);
-                const double synodic = 29.530588853;
+                const double synodic = Moon.SynodicDays;
                 double frac = info.AgeDays / synodic;
                 double angleRad = 2.0 * Math.PI * frac;
                 // This is the same angle rule as UpdateMoonGlyph, so the exported glyph matches

@@ -116,11 +116,11 @@ namespace BioRhythmApp.Views
                 });
             }
 
-            var retroToday = Mercury.GetRetrogradeSpans(_anchorDate, 200);
+            var retroSpans = Mercury.GetRetrogradeSpans(_anchorDate, 200);
             // The anchor day counts as retrograde when it lies in any span, with both start and
             // end days included. This is set before RebindCaption so the "Подробнее" button
             // visibility refreshes.
-            IsRetrogradeNow = retroToday.Exists(r => _anchorDate >= r.Start && _anchorDate <= r.End);
+            IsRetrogradeNow = retroSpans.Exists(r => _anchorDate >= r.Start && _anchorDate <= r.End);
 
             RebindCaption();
         }
@@ -359,7 +359,7 @@ namespace BioRhythmApp.Views
                 return a;
             }
 
-            void DrawArc(double cx_, double cy_, double aStart, double aEnd, double th, Avalonia.Media.IBrush brush)
+            void DrawArc(double cx_, double cy_, double aStart, double aEnd, double radius, Avalonia.Media.IBrush brush)
             {
                 // Uses about 16 segments per radian with at least 8. A quarter turn of π/2 gives
                 // 25 segments.
@@ -373,7 +373,7 @@ namespace BioRhythmApp.Views
                 for (int i = 0; i <= steps; i++)
                 {
                     double a = aStart + (aEnd - aStart) * i / steps;
-                    poly.Points.Add(new AvPoint(cx_ + Math.Cos(a) * th, cy_ + Math.Sin(a) * th));
+                    poly.Points.Add(new AvPoint(cx_ + Math.Cos(a) * radius, cy_ + Math.Sin(a) * radius));
                 }
                 target.Children.Add(poly);
             }
@@ -403,8 +403,8 @@ namespace BioRhythmApp.Views
                 // the end of sign i. The label 15° further on screen falls at longitude 15 + 30i,
                 // the middle of that sign.
                 double a = (150 - i * 30) * Math.PI / 180;
-                double xd = cx + Math.Cos(a) * (ring - 0.0);
-                double yd = cy + Math.Sin(a) * (ring - 0.0);
+                double xd = cx + Math.Cos(a) * ring;
+                double yd = cy + Math.Sin(a) * ring;
 
                 target.Children.Add(new Avalonia.Controls.Shapes.Line
                 {
@@ -477,8 +477,8 @@ namespace BioRhythmApp.Views
 
             // If either longitude is unavailable, the method stops here, leaving sectors, orbits
             // and the Sun drawn but no planets, lines or arc.
-            if (!SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(whenUtc, 14, out double lonEarthDeg)) return;
-            if (!SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(whenUtc, 2, out double lonMercDeg)) return;
+            if (!SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(whenUtc, SwissEphemerisService.SE_EARTH, out double lonEarthDeg)) return;
+            if (!SwissEphemerisService.TryGetEclipticLongitudeHeliocentric(whenUtc, SwissEphemerisService.SE_MERCURY, out double lonMercDeg)) return;
 
             // The screen angle is 180° minus longitude, so longitude 0° points left and longitude
             // grows counterclockwise on screen because screen y points down. For example, 90°
@@ -547,13 +547,13 @@ namespace BioRhythmApp.Views
             var toSun = ((cx - ex_s), (cy - ey_s));
             var toMerc = ((mx_s - ex_s), (my_s - ey_s));
 
-            double angA = Math.Atan2(toSun.Item2, toSun.Item1);
+            double sunAngle = Math.Atan2(toSun.Item2, toSun.Item1);
             // Normalizing the difference to [−π, π] makes the arc take the shorter way from the
             // Sun direction to the Mercury direction, as seen from Earth.
-            double angB = NormalizeAngle(Math.Atan2(toMerc.Item2, toMerc.Item1) - angA);
+            double sweep = NormalizeAngle(Math.Atan2(toMerc.Item2, toMerc.Item1) - sunAngle);
 
             double arcR = forExport ? 32 : 22;
-            DrawArc(ex_s, ey_s, angA, angA + angB, arcR, new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#553FA9FF")));
+            DrawArc(ex_s, ey_s, sunAngle, sunAngle + sweep, arcR, new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse("#553FA9FF")));
         }
 
         /// <summary>

@@ -161,9 +161,9 @@ namespace BioRhythmApp.Views
                 // The file must be bundled as an Avalonia asset in this same assembly at this
                 // path.
                 var uri = new Uri($"avares://{asmName}/Assets/Text/retrograde_info_ru.txt");
-                using var s = AssetLoader.Open(uri);
-                using var r = new StreamReader(s, Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
-                ContentText = r.ReadToEnd();
+                using var stream = AssetLoader.Open(uri);
+                using var reader = new StreamReader(stream, Encoding.UTF8, detectEncodingFromByteOrderMarks: true);
+                ContentText = reader.ReadToEnd();
             }
             catch
             {

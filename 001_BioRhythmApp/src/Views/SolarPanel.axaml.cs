@@ -375,12 +375,12 @@ namespace BioRhythmApp.Views
             // The drawing never goes below 600×350, whatever size is asked for. At that minimum
             // the plot area is max(600−90, 400) = 510 wide and max(350−115, 80) = 235 high. A
             // smaller bitmap simply crops it.
-            double plotX = Math.Max(width, 600);
-            double plotY = Math.Max(height, 350);
+            double totalWidth = Math.Max(width, 600);
+            double totalHeight = Math.Max(height, 350);
 
             const double marginLeft = 60, marginRight = 30, marginTop = 35, marginBottom = 80;
-            var plotWidth = Math.Max(plotX - marginLeft - marginRight, 400);
-            var plotHeight = Math.Max(plotY - marginTop - marginBottom, 80);
+            var plotWidth = Math.Max(totalWidth - marginLeft - marginRight, 400);
+            var plotHeight = Math.Max(totalHeight - marginTop - marginBottom, 80);
 
             var grayColor = new SolidColorBrush(Color.Parse("#666666"));
             var gridColor = new SolidColorBrush(Color.Parse("#E0E0E0"));
@@ -461,8 +461,8 @@ namespace BioRhythmApp.Views
             
             // Each day gets an equal slot and the bar fills 80% of it. For example, 510 / 30 = 17
             // px slots with 13.6 px bars.
-            var barWidth = plotWidth / Math.Max(daysToShow, 1);
-            var barGap = barWidth * 0.8;
+            var slotWidth = plotWidth / Math.Max(daysToShow, 1);
+            var barWidth = slotWidth * 0.8;
             
             var currentKp = _currentData.KpIndex;
             
@@ -472,7 +472,7 @@ namespace BioRhythmApp.Views
                 // "Today" is the UTC date. Its bar shows the live Kp reading instead of the
                 // history value.
                 var isToday = currentDate.Date == today;
-                var x = plotLeft + (i + 0.5) * barWidth;
+                var x = plotLeft + (i + 0.5) * slotWidth;
                 
                 double kp;
                 if (isToday)
@@ -522,13 +522,13 @@ namespace BioRhythmApp.Views
                 {
                     var bar = new Avalonia.Controls.Shapes.Rectangle
                     {
-                        Width = barGap,
+                        Width = barWidth,
                         Height = barHeight,
                         Fill = new SolidColorBrush(barColor),
                         Stroke = new SolidColorBrush(Color.Parse("#999999")),
                         StrokeThickness = 0.5
                     };
-                    Avalonia.Controls.Canvas.SetLeft(bar, x - barGap / 2);
+                    Avalonia.Controls.Canvas.SetLeft(bar, x - barWidth / 2);
                     Avalonia.Controls.Canvas.SetTop(bar, y);
                     target.Children.Add(bar);
 
@@ -637,10 +637,10 @@ namespace BioRhythmApp.Views
                     if (line.StartsWith("#") || string.IsNullOrWhiteSpace(line)) continue;
                     var parts = line.Split('|');
                     if (parts.Length < 5) continue;
-                    var d = parts[0].Trim();
-                    var k = parts[4].Trim();
-                    if (DateTime.TryParseExact(d, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var day) &&
-                        double.TryParse(k, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var kp) && kp >= 0 && kp <= 9)
+                    var dateText = parts[0].Trim();
+                    var kpText = parts[4].Trim();
+                    if (DateTime.TryParseExact(dateText, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var day) &&
+                        double.TryParse(kpText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var kp) && kp >= 0 && kp <= 9)
                     {
                         history[day.Date] = kp;
                     }
