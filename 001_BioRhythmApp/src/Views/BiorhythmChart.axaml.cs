@@ -33,8 +33,8 @@ namespace BioRhythmApp.Views
         private string _personName = "Выбранная персона";
         private const int DaysToShow = 31;
         /// <summary>
-        /// Must stay (DaysToShow - 1) / 2. The -15 offsets in BuildChartGrid, RedrawGraphs and the
-        /// click handler assume 15 days on each side.
+        /// Must stay (DaysToShow - 1) / 2. The offsets by it in BuildChartGrid, RedrawGraphs and
+        /// the click handler assume 15 days on each side.
         /// </summary>
         private const int CenterDayIndex = 15;
         private DayInfoWindow? _infoWindow;
@@ -130,22 +130,20 @@ namespace BioRhythmApp.Views
         }
         List<int> CriticalPeriodsForDay(DateTime day)
         {
-            var list = new List<int>();
+            var criticalPeriods = new List<int>();
             // Primary mode checks AllPeriods, including 38, so a day can get up to four dots in
             // Primary and three in Secondary. This matches the four curves and the legend.
             var periodsToCheck = Mode == BiorhythmMode.Secondary ? SecondaryPeriods : AllPeriods;
 
-            foreach (var rc in periodsToCheck)
+            foreach (var period in periodsToCheck)
             {
-                if (CrossInDay_ClosedLeft(day, _personBirthDate, rc))
-                    list.Add(rc);
+                if (CrossInDay_ClosedLeft(day, _personBirthDate, period))
+                    criticalPeriods.Add(period);
             }
-            return list;
+            return criticalPeriods;
         }
         private void BuildChartGrid()
         {
-            var centerSample = _anchorDate;
-
             // Every rebuild discards all children, including the previous canvas and click layer,
             // and creates them again below.
             ChartGrid.ColumnDefinitions.Clear();
@@ -161,7 +159,7 @@ namespace BioRhythmApp.Views
             for (int i = 0; i < DaysToShow; i++)
                 ChartGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
 
-            var startDate = centerSample.AddDays(-15);
+            var startDate = _anchorDate.AddDays(-CenterDayIndex);
             // Month labels in row 0 are added before the per-day cells.
             AddMonthLabels(startDate);
 
@@ -225,9 +223,9 @@ namespace BioRhythmApp.Views
                 }
 
                 // separators: thin left edge of each column (right edge of the last column is drawn at the end)
-                var cp = new Border { BorderBrush = Brushes.Black, BorderThickness = new Thickness(1, 0, 0, 0) };
-                Grid.SetRow(cp, 1); Grid.SetRowSpan(cp, 3); Grid.SetColumn(cp, i);
-                ChartGrid.Children.Add(cp);
+                var separator = new Border { BorderBrush = Brushes.Black, BorderThickness = new Thickness(1, 0, 0, 0) };
+                Grid.SetRow(separator, 1); Grid.SetRowSpan(separator, 3); Grid.SetColumn(separator, i);
+                ChartGrid.Children.Add(separator);
             }
             // right edge
             var rightEdge = new Border { BorderBrush = Brushes.Black, BorderThickness = new Thickness(0, 0, 1, 0) };
@@ -269,9 +267,9 @@ namespace BioRhythmApp.Views
             // curves once the freshly built canvas is attached and each time layout changes its
             // bounds.
             _graphCanvas.AttachedToVisualTree += (_, __) => RedrawGraphs();
-            _graphCanvas.PropertyChanged += (_, a) =>
+            _graphCanvas.PropertyChanged += (_, e) =>
             {
-                if (a.Property == Visual.BoundsProperty) RedrawGraphs();
+                if (e.Property == Visual.BoundsProperty) RedrawGraphs();
             };
 
             // === horizontal legend at the bottom (BELOW the graphs) ===
@@ -335,7 +333,7 @@ namespace BioRhythmApp.Views
             double ToY(double value) => innerTop + innerHeight * (1.0 - ((value + 1.0) / 2.0));
             double S(DateTime d, double period) => Math.Sin(2 * Math.PI * (d - _personBirthDate).TotalDays / period);
 
-            DateTime startDate = _anchorDate.AddDays(-15);
+            DateTime startDate = _anchorDate.AddDays(-CenterDayIndex);
             // The edge points sit half a day outside the first and last columns. Day i is drawn at
             // the centre of column i, so the left edge of column 0 is half a day before startDate
             // and the right edge of column 30 is half a day after day 30. This keeps the curve's
@@ -350,30 +348,30 @@ namespace BioRhythmApp.Views
             if (Mode == BiorhythmMode.Primary)
             {
                 // Capacity 33 is 31 day points plus the two edge points.
-                var pph = new List<Avalonia.Point>(33);
-                var phys = new List<Avalonia.Point>(33);
-                var intl = new List<Avalonia.Point>(33);
-                var intu = new List<Avalonia.Point>(33);
+                var physPoints = new List<Avalonia.Point>(33);
+                var emoPoints = new List<Avalonia.Point>(33);
+                var intelPoints = new List<Avalonia.Point>(33);
+                var intuPoints = new List<Avalonia.Point>(33);
 
-                pph.Add(new Avalonia.Point(left, ToY(S(prevDate, 23))));
-                phys.Add(new Avalonia.Point(left, ToY(S(prevDate, 28))));
-                intl.Add(new Avalonia.Point(left, ToY(S(prevDate, 33))));
-                intu.Add(new Avalonia.Point(left, ToY(S(prevDate, 38))));
+                physPoints.Add(new Avalonia.Point(left, ToY(S(prevDate, 23))));
+                emoPoints.Add(new Avalonia.Point(left, ToY(S(prevDate, 28))));
+                intelPoints.Add(new Avalonia.Point(left, ToY(S(prevDate, 33))));
+                intuPoints.Add(new Avalonia.Point(left, ToY(S(prevDate, 38))));
 
                 for (int i = 0; i < DaysToShow; i++)
                 {
                     var day = startDate.AddDays(i);
-                    double a = S(day, 23), b = S(day, 28), c = S(day, 33), d = S(day, 38);
+                    double phys = S(day, 23), emo = S(day, 28), intel = S(day, 33), intu = S(day, 38);
 
                     double x = DayCenter(i); // центр столбца
 
-                    pph.Add(new Avalonia.Point(x, ToY(a)));
-                    phys.Add(new Avalonia.Point(x, ToY(b)));
-                    intl.Add(new Avalonia.Point(x, ToY(c)));
-                    intu.Add(new Avalonia.Point(x, ToY(d)));
+                    physPoints.Add(new Avalonia.Point(x, ToY(phys)));
+                    emoPoints.Add(new Avalonia.Point(x, ToY(emo)));
+                    intelPoints.Add(new Avalonia.Point(x, ToY(intel)));
+                    intuPoints.Add(new Avalonia.Point(x, ToY(intu)));
 
                     // === AVERAGE BAR GROWING UP/DOWN TOWARDS ZERO (Y INVERTED) ===
-                    double avg = (a + b + c + d) / 4.0;
+                    double avg = (phys + emo + intel + intu) / 4.0;
                     double zeroY = ZeroY();
 
                     const double barHalfHeight = 0.5;
@@ -403,7 +401,7 @@ namespace BioRhythmApp.Views
                     {
                         Width = barWidth,
                         Height = barHeight,
-                        Fill = GetBarBrushLikeSample(avg),
+                        Fill = GetBarBrush(avg),
                         RadiusX = 0,
                         RadiusY = 0,
                         Opacity = 1.0,
@@ -415,35 +413,35 @@ namespace BioRhythmApp.Views
                 }
 
                 // крайние точки для плавного правого края
-                pph.Add(new Avalonia.Point(right, ToY(S(nextDate, 23))));
-                phys.Add(new Avalonia.Point(right, ToY(S(nextDate, 28))));
-                intl.Add(new Avalonia.Point(right, ToY(S(nextDate, 33))));
-                intu.Add(new Avalonia.Point(right, ToY(S(nextDate, 38))));
+                physPoints.Add(new Avalonia.Point(right, ToY(S(nextDate, 23))));
+                emoPoints.Add(new Avalonia.Point(right, ToY(S(nextDate, 28))));
+                intelPoints.Add(new Avalonia.Point(right, ToY(S(nextDate, 33))));
+                intuPoints.Add(new Avalonia.Point(right, ToY(S(nextDate, 38))));
 
-                _graphCanvas.Children.Add(MakeSplinePolyline(pph, ChartStyle.PrimaryPhysBrush));
-                _graphCanvas.Children.Add(MakeSplinePolyline(phys, ChartStyle.PrimaryEmoBrush));
-                _graphCanvas.Children.Add(MakeSplinePolyline(intl, ChartStyle.PrimaryIntelBrush));
-                _graphCanvas.Children.Add(MakeSplinePolyline(intu, ChartStyle.PrimaryIntuiBrush));
+                _graphCanvas.Children.Add(MakeSplinePolyline(physPoints, ChartStyle.PrimaryPhysBrush));
+                _graphCanvas.Children.Add(MakeSplinePolyline(emoPoints, ChartStyle.PrimaryEmoBrush));
+                _graphCanvas.Children.Add(MakeSplinePolyline(intelPoints, ChartStyle.PrimaryIntelBrush));
+                _graphCanvas.Children.Add(MakeSplinePolyline(intuPoints, ChartStyle.PrimaryIntuiBrush));
             }
             else
             {
                 // === Secondary ===
-                var pph = new List<Avalonia.Point>(33);
-                var wrk = new List<Avalonia.Point>(33);
-                var hum = new List<Avalonia.Point>(33);
+                var m2Points = new List<Avalonia.Point>(33);
+                var m3Points = new List<Avalonia.Point>(33);
+                var m4Points = new List<Avalonia.Point>(33);
 
-                pph.Add(new Avalonia.Point(left, ToY(S(prevDate, 49))));
-                wrk.Add(new Avalonia.Point(left, ToY(S(prevDate, 74))));
-                hum.Add(new Avalonia.Point(left, ToY(S(prevDate, 110))));
+                m2Points.Add(new Avalonia.Point(left, ToY(S(prevDate, 49))));
+                m3Points.Add(new Avalonia.Point(left, ToY(S(prevDate, 74))));
+                m4Points.Add(new Avalonia.Point(left, ToY(S(prevDate, 110))));
 
                 for (int i = 0; i < DaysToShow; i++)
                 {
                     var day = startDate.AddDays(i);
                     double m2 = S(day, 49), m3 = S(day, 74), m4 = S(day, 110);
                     double x = DayCenter(i); // центр столбца
-                    pph.Add(new Avalonia.Point(x, ToY(m2)));
-                    wrk.Add(new Avalonia.Point(x, ToY(m3)));
-                    hum.Add(new Avalonia.Point(x, ToY(m4)));
+                    m2Points.Add(new Avalonia.Point(x, ToY(m2)));
+                    m3Points.Add(new Avalonia.Point(x, ToY(m3)));
+                    m4Points.Add(new Avalonia.Point(x, ToY(m4)));
 
                     // === AVERAGE BAR GROWING UP/DOWN TOWARDS ZERO (Y INVERTED) ===
                     double avg = (m2 + m3 + m4) / 3.0;
@@ -471,7 +469,7 @@ namespace BioRhythmApp.Views
                     {
                         Width = barWidth,
                         Height = barHeight,
-                        Fill = GetBarBrushLikeSample(avg),
+                        Fill = GetBarBrush(avg),
                         Opacity = 1.0,
                         Effect = UseBarShadows ? CreateShadow(avg) : null
                     };
@@ -480,17 +478,13 @@ namespace BioRhythmApp.Views
                     _graphCanvas.Children.Add(avgRect);
                 }
 
-                pph.Add(new Avalonia.Point(right, ToY(S(nextDate, 49))));
-                wrk.Add(new Avalonia.Point(right, ToY(S(nextDate, 74))));
-                hum.Add(new Avalonia.Point(right, ToY(S(nextDate, 110))));
+                m2Points.Add(new Avalonia.Point(right, ToY(S(nextDate, 49))));
+                m3Points.Add(new Avalonia.Point(right, ToY(S(nextDate, 74))));
+                m4Points.Add(new Avalonia.Point(right, ToY(S(nextDate, 110))));
 
-                var cM2 = ChartStyle.SecondaryM2Brush;
-                var cM3 = ChartStyle.SecondaryM3Brush;
-                var cM4 = ChartStyle.SecondaryM4Brush;
-
-                _graphCanvas.Children.Add(MakeSplinePolyline(pph, cM2));
-                _graphCanvas.Children.Add(MakeSplinePolyline(wrk, cM3));
-                _graphCanvas.Children.Add(MakeSplinePolyline(hum, cM4));
+                _graphCanvas.Children.Add(MakeSplinePolyline(m2Points, ChartStyle.SecondaryM2Brush));
+                _graphCanvas.Children.Add(MakeSplinePolyline(m3Points, ChartStyle.SecondaryM3Brush));
+                _graphCanvas.Children.Add(MakeSplinePolyline(m4Points, ChartStyle.SecondaryM4Brush));
             }
         }
         private static Polyline MakeSplinePolyline(IReadOnlyList<Avalonia.Point> dayPoints, IBrush stroke)
@@ -501,13 +495,12 @@ namespace BioRhythmApp.Views
             if (dayPoints.Count < 4)
             {
                 // Fallback to linear
-                var linear = new Polyline
+                return new Polyline
                 {
                     Stroke = stroke,
                     StrokeThickness = ChartStyle.LineThickness,
                     Points = new Avalonia.Points(dayPoints)
                 };
-                return linear;
             }
 
             // Catmull-Rom spline with 8 subdivisions per day interval
@@ -548,7 +541,7 @@ namespace BioRhythmApp.Views
             return pl;
         }
 
-        private IBrush GetBarBrushLikeSample(double v)
+        private IBrush GetBarBrush(double v)
         {
             var abs = Math.Abs(v);
             // Darkening applies only when |v| > 0.9, and only to the strongest shade. The cut-offs
@@ -643,8 +636,7 @@ namespace BioRhythmApp.Views
         private void AnimateScaleY(Rectangle rect, TimeSpan duration)
         {
             // Use existing ScaleTransform if present, else create with Y scale 0
-            var times = rect.RenderTransform;
-            if (times is not ScaleTransform st)
+            if (rect.RenderTransform is not ScaleTransform st)
             {
                 st = new ScaleTransform(1, 0);
                 rect.RenderTransform = st;

@@ -321,7 +321,7 @@ namespace BioRhythmApp.Views
         }
 
         // Используем утилиты из MonthChartPreview, чтобы контекст и палитра полностью совпадали
-        private static IBrush GetBarBrushLikeSample(double v)
+        private static IBrush GetBarBrush(double v)
         {
             // Эквивалент GetBarBrush из MonthChartPreview (без доступа к приватным методам)
             static Color Darken(Color c, double f)
@@ -361,10 +361,10 @@ namespace BioRhythmApp.Views
             // Определение непосредственно через diff/ceil
             int[] periods = new[] { 23, 28, 33, 38 };
             var criticalList = new System.Collections.Generic.List<int>();
-            foreach (var p in periods)
+            foreach (var period in periods)
             {
-                if (IsCriticalByHalfPeriods(date, _birthDate, p))
-                    criticalList.Add(p);
+                if (IsCriticalByHalfPeriods(date, _birthDate, period))
+                    criticalList.Add(period);
             }
             if (criticalList.Count == 0) return null;
 
@@ -387,8 +387,7 @@ namespace BioRhythmApp.Views
                 });
             }
 
-            var tooltipText = $"Критический день: {string.Join(", ", criticalList)}";
-            AttachHover(panel, tooltipText);
+            AttachHover(panel, $"Критический день: {string.Join(", ", criticalList)}");
 
             return panel;
         }
@@ -400,11 +399,11 @@ namespace BioRhythmApp.Views
             // on the birth date. Dates before birth give negative days, and the sines run
             // backwards with no special case.
             double days = (date.Date - birth.Date).TotalDays;
-            double p = Math.Sin(2 * Math.PI * days / 23.0);
-            double e = Math.Sin(2 * Math.PI * days / 28.0);
-            double i = Math.Sin(2 * Math.PI * days / 33.0);
-            double o = Math.Sin(2 * Math.PI * days / 38.0);
-            return (p, e, i, o);
+            double phys = Math.Sin(2 * Math.PI * days / 23.0);
+            double emo = Math.Sin(2 * Math.PI * days / 28.0);
+            double intel = Math.Sin(2 * Math.PI * days / 33.0);
+            double intu = Math.Sin(2 * Math.PI * days / 38.0);
+            return (phys, emo, intel, intu);
         }
 
         private static double Derivative(DateTime date, DateTime birth, int period)
@@ -442,9 +441,9 @@ namespace BioRhythmApp.Views
                 return icon;
             }
 
-            var (p, e, i, o) = Compute(date, _birthDate);
+            var (phys, emo, intel, intu) = Compute(date, _birthDate);
             // среднее по четырём ритмам, нормализация t = (avg + 1) / 2, в процентах
-            int combined = (int)Math.Round(((p + e + i + o) / 4.0 + 1.0) / 2.0 * 100.0);
+            int combined = (int)Math.Round(((phys + emo + intel + intu) / 4.0 + 1.0) / 2.0 * 100.0);
 
             string emoji;
             string tooltip;
@@ -488,7 +487,7 @@ namespace BioRhythmApp.Views
 
 
         // Однотипный вспомогательный хелпер — проверка критического дня
-        // Использует точное условие: diff = ceil(days/(P/2)), now = ceil((days+1)/(P/2)); warning = now > diff
+        // Использует точное условие: halvesToday = ceil(days/(P/2)), halvesTomorrow = ceil((days+1)/(P/2)); warning = halvesTomorrow > halvesToday
         private static bool IsCriticalByHalfPeriods(DateTime day, DateTime birth, int period)
         {
             // True on the one day per half-period when a multiple of period/2 falls in [days,
@@ -500,9 +499,9 @@ namespace BioRhythmApp.Views
             double daysToday = (day.Date - birth.Date).TotalDays;
             double daysTomorrow = daysToday + 1.0;
             double half = period / 2.0; // 11.5 / 14 / 16.5 / 19
-            long diff = (long)Math.Ceiling(daysToday / half);
-            long now = (long)Math.Ceiling(daysTomorrow / half);
-            return now > diff;
+            long halvesToday = (long)Math.Ceiling(daysToday / half);
+            long halvesTomorrow = (long)Math.Ceiling(daysTomorrow / half);
+            return halvesTomorrow > halvesToday;
         }
 
         private void OnPrevMonth(object? sender, RoutedEventArgs e)
@@ -625,15 +624,15 @@ namespace BioRhythmApp.Views
                 };
 
                 // With no name, the suggestion leaves out the person part.
-                var fileNameRaw = string.IsNullOrWhiteSpace(_personName) ? string.Empty : SanitizeFileName(_personName);
-                var suggested = string.IsNullOrWhiteSpace(fileNameRaw)
+                var safeName = string.IsNullOrWhiteSpace(_personName) ? string.Empty : SanitizeFileName(_personName);
+                var suggested = string.IsNullOrWhiteSpace(safeName)
                     ? $"Календарь — {monthLabel}.pdf"
-                    : $"Календарь {fileNameRaw} — {monthLabel}.pdf";
+                    : $"Календарь {safeName} — {monthLabel}.pdf";
 
                 // The image is already rendered at this point, so it shows the month displayed
                 // when Save was clicked. The suggested name ends in .pdf, which makes PDF the
                 // result unless the user changes the extension.
-                var dialog = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
+                var file = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
                 {
                     Title = "Сохранить календарь",
                     SuggestedFileName = suggested,
@@ -642,7 +641,7 @@ namespace BioRhythmApp.Views
 
                 // A null result means the picker was cancelled; the prepared image is removed
                 // before leaving.
-                if (dialog == null)
+                if (file == null)
                 {
                     // Чистим временный PNG при отмене
                     if (pngTemp != null && File.Exists(pngTemp))
@@ -653,7 +652,7 @@ namespace BioRhythmApp.Views
                 // The format follows the extension of the name chosen in the picker, not the
                 // filter entry. Case is ignored, and any extension other than png, pdf, html or
                 // htm falls to the text branch.
-                var ext = System.IO.Path.GetExtension(dialog.Name).ToLowerInvariant();
+                var ext = System.IO.Path.GetExtension(file.Name).ToLowerInvariant();
 
                 // PNG output needs the prepared image. Without it, the throw lands in the catch
                 // below and the error dialog is shown.
@@ -663,13 +662,13 @@ namespace BioRhythmApp.Views
                     if (pngTemp == null || !File.Exists(pngTemp))
                         throw new InvalidOperationException("Не удалось подготовить изображение календаря.");
 
-                    await using var outStream = await dialog.OpenWriteAsync();
+                    await using var outStream = await file.OpenWriteAsync();
                     await using var inStream = File.OpenRead(pngTemp);
                     await inStream.CopyToAsync(outStream);
                 }
                 else if (ext == ".pdf")
                 {
-                    await using var outStream = await dialog.OpenWriteAsync();
+                    await using var outStream = await file.OpenWriteAsync();
                     
                     // QuestPDF требует указать лицензию (Community для некоммерческого или физлица)
                     QuestPDF.Settings.License = QuestPDF.Infrastructure.LicenseType.Community;
@@ -715,7 +714,7 @@ namespace BioRhythmApp.Views
                 }
                 else if (ext == ".html" || ext == ".htm")
                 {
-                    await using var outStream = await dialog.OpenWriteAsync();
+                    await using var outStream = await file.OpenWriteAsync();
                     var sb = new StringBuilder();
                     // The title carries the person name, so it is HTML-encoded before it goes into
                     // the title tag.
@@ -749,7 +748,7 @@ namespace BioRhythmApp.Views
                 }
                 else // .txt и всё остальное по умолчанию в текст
                 {
-                    await using var outStream = await dialog.OpenWriteAsync();
+                    await using var outStream = await file.OpenWriteAsync();
                     // Same ordering as the HTML branch: the writer flushes into outStream before
                     // outStream is disposed.
                     using var writer = new StreamWriter(outStream, Encoding.UTF8, leaveOpen: true);
@@ -964,7 +963,7 @@ namespace BioRhythmApp.Views
             if (rows < 5) rows = 5;
             gridHost.Rows = rows;
 
-            int totalCells = rows * 7;
+            int totalCells = rows * columns;
             for (int i = 0; i < totalCells; i++)
             {
                 gridHost.Children.Add(BuildEmptyCell());

@@ -15,18 +15,18 @@ namespace BioRhythmApp.Views
         /// <summary>
         /// A null person leaves that side of the chart showing its earlier values.
         /// </summary>
-        public void SetPairPersons(Person? a, Person? b)
+        public void SetPairPersons(Person? personA, Person? personB)
         {
-            if (a != null)
+            if (personA != null)
             {
-                PairChart.PersonABirthDate = a.BirthDate.Date;
-                PairChart.PersonAName = a.Name;
+                PairChart.PersonABirthDate = personA.BirthDate.Date;
+                PairChart.PersonAName = personA.Name;
             }
 
-            if (b != null)
+            if (personB != null)
             {
-                PairChart.PersonBBirthDate = b.BirthDate.Date;
-                PairChart.PersonBName = b.Name;
+                PairChart.PersonBBirthDate = personB.BirthDate.Date;
+                PairChart.PersonBName = personB.Name;
             }
 
             // Sets today only while no date is set, so a date chosen earlier survives later calls.

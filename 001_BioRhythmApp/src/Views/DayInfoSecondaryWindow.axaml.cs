@@ -134,11 +134,11 @@ namespace BioRhythmApp.Views
         {
             // Смена знака синуса на границе половины цикла
             double t = (day.Date - birth.Date).TotalDays;
-            double a = Math.Sin(2.0 * Math.PI * t / period);
-            double b = Math.Sin(2.0 * Math.PI * (t + 1) / period);
-            if (Math.Abs(a) < 1e-9) return true;      // точно ноль — считаем критом
-            if (Math.Abs(b) < 1e-9) return false;     // b ~ 0 — не переход
-            return (a * b) < 0;                        // смена знака
+            double vToday = Math.Sin(2.0 * Math.PI * t / period);
+            double vNext = Math.Sin(2.0 * Math.PI * (t + 1) / period);
+            if (Math.Abs(vToday) < 1e-9) return true;      // точно ноль — считаем критом
+            if (Math.Abs(vNext) < 1e-9) return false;      // vNext ~ 0 — не переход
+            return (vToday * vNext) < 0;                   // смена знака
         }
 
         // ====== Кнопки/клавиши ======
@@ -216,9 +216,9 @@ public string BuildExportText()
 
     // The double modulo keeps days before the birth date in range: -1 day with period 49 gives (-1
     // + 49) % 49 = 48, then 49. The int cast drops any time-of-day fraction.
-    int d2  = (int)(((_currentDate - _birthDate).TotalDays % 49  + 49 ) % 49 ) + 1;
-    int d3  = (int)(((_currentDate - _birthDate).TotalDays % 74  + 74 ) % 74 ) + 1;
-    int d4  = (int)(((_currentDate - _birthDate).TotalDays % 110 + 110) % 110) + 1;
+    int day49  = (int)(((_currentDate - _birthDate).TotalDays % 49  + 49 ) % 49 ) + 1;
+    int day74  = (int)(((_currentDate - _birthDate).TotalDays % 74  + 74 ) % 74 ) + 1;
+    int day110 = (int)(((_currentDate - _birthDate).TotalDays % 110 + 110) % 110) + 1;
 
     int pct49  = Pct(v49);
     int pct74  = Pct(v74);
@@ -252,9 +252,9 @@ $@"Заголовок:
 В этот день средний уровень ментальных ритмов — {avgPct}%. Тенденция: {arrow}.
 
 Показатели:
-2-й ментальный: {pct49}%   {TrendArrow(49)}   день {d2}/49
-3-й ментальный: {pct74}%   {TrendArrow(74)}   день {d3}/74
-4-й ментальный: {pct110}%  {TrendArrow(110)}  день {d4}/110
+2-й ментальный: {pct49}%   {TrendArrow(49)}   день {day49}/49
+3-й ментальный: {pct74}%   {TrendArrow(74)}   день {day74}/74
+4-й ментальный: {pct110}%  {TrendArrow(110)}  день {day110}/110
 Среднее по ритмам: {avgPct}%   {arrow}
 
 Прожито дней:
@@ -282,7 +282,7 @@ public string BuildExportHtml()
     withColors = WrapRhythmDotsHtml(withColors);
 
     // Doubled braces emit literal CSS braces inside the interpolated string.
-    var html =
+    return
 $@"<!doctype html>
 <html lang=""ru""><meta charset=""utf-8"">
 <title>Ментальные ритмы — {System.Net.WebUtility.HtmlEncode(_personName)} — {_currentDate:yyyy-MM-dd}</title>
@@ -300,7 +300,6 @@ $@"<!doctype html>
 <p>Сводка по ментальным ритмам.</p>
 <pre class=""mono"">{withColors}</pre>
 </html>";
-    return html;
 }
 
 private void OnOpenLink(object sender, RoutedEventArgs e)
@@ -325,8 +324,7 @@ private void OnOpenLink(object sender, RoutedEventArgs e)
 private string TrendArrow(int period)
 {
     var d = Derivative(_birthDate, _currentDate, period);
-    var dv = Math.Abs(d) < 0.02 ? "→" : (d > 0 ? "▲" : "▼");
-    return dv;
+    return Math.Abs(d) < 0.02 ? "→" : (d > 0 ? "▲" : "▼");
 }
 
 

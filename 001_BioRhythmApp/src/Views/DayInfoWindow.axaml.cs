@@ -58,8 +58,8 @@ public partial class DayInfoWindow : Window
                     var uri = new Uri($"avares://BioRhythm/Assets/Zodiac/{key}.png");
                     // The stream is disposed once the Bitmap has been built from it. Any failure
                     // here, including a missing asset, leaves the image empty.
-                    using var s = AssetLoader.Open(uri);
-                    zodiacImg.Source = new Bitmap(s);
+                    using var stream = AssetLoader.Open(uri);
+                    zodiacImg.Source = new Bitmap(stream);
                 }
                 catch
                 {
@@ -130,12 +130,11 @@ public partial class DayInfoWindow : Window
 
         // The trend arrow compares tomorrow's average with today's, using the same 3- or 4-rhythm
         // choice.
-        var nextDay = _targetDate.AddDays(1);
-        var (p2, e2, i2, in2) = Compute(nextDay, _birthDate);
+        var (nextPhys, nextEmo, nextIntel, nextIntu) = Compute(_targetDate.AddDays(1), _birthDate);
 
         double nextAvg = useThree
-            ? (p2 + e2 + i2) / 3.0
-            : (p2 + e2 + i2 + in2) / 4.0;
+            ? (nextPhys + nextEmo + nextIntel) / 3.0
+            : (nextPhys + nextEmo + nextIntel + nextIntu) / 4.0;
 
         // Averages within 1e-6 count as unchanged.
         if (Math.Abs(nextAvg - avg) < 1e-6)
@@ -208,8 +207,7 @@ public partial class DayInfoWindow : Window
     {
         // The second "+ period, % period" keeps the result in 1..period even when the date is
         // before birth. For -1 day and period 23: -1 % 23 = -1, +23 = 22, so the result is day 23.
-        int d = (int)((((date.Date - birth.Date).TotalDays) % period + period) % period) + 1;
-        return d;
+        return (int)((((date.Date - birth.Date).TotalDays) % period + period) % period) + 1;
     }
 
     // Иконка тренда
@@ -292,29 +290,29 @@ public partial class DayInfoWindow : Window
         sb.AppendLine();
 
         // Плюсы ТОЛЬКО на максимуме (≥0.9); минусы — только на минимуме (≤ -0.9)
-        void maybePraise(string title, double v, string up, string down)
+        void AppendPeakOrTrough(string title, double v, string up, string down)
         {
             // Values strictly between -0.9 and 0.9 add no line for that rhythm.
             if (v >= 0.9) sb.AppendLine($"{title} максимум — {up}");
             else if (v <= -0.9) sb.AppendLine($"{title} минимум — {down}");
         }
 
-        maybePraise("Физический", phys,
+        AppendPeakOrTrough("Физический", phys,
             "двигайтесь больше: тренировки, прогулки, дела «на ногах». " +
             "Хороши силовые нагрузки и упражнения на выносливость, но без фанатизма. " +
             "Добавьте разминку в начале и спокойные упражнения в конце; пейте воду; не гонитесь за рекордами — закрепляйте форму.",
             "бережный режим. Снизьте нагрузки, избегайте подъёма тяжестей, экстремального спорта и авралов. " +
             "Дайте телу восстановиться: сон, вода, спокойные прогулки, лёгкая растяжка.");
 
-        maybePraise("Эмоциональный", emo,
+        AppendPeakOrTrough("Эмоциональный", emo,
             "вдохновение, чувство завершённости, желание творить и любить. Идеально для встреч, творчества, публичных выступлений.",
             "повышенная чувствительность — бережнее к себе и к словам, делайте паузы в спорных темах.");
 
-        maybePraise("Интеллектуальный", intel,
+        AppendPeakOrTrough("Интеллектуальный", intel,
             "сложные задачи, обучение, структурирование идей, проектирование и расчёты.",
             "не спешите с выводами — полезна двойная проверка цифр и логики.");
 
-        maybePraise("Интуитивный", intu,
+        AppendPeakOrTrough("Интуитивный", intu,
             "тонкие переговоры, стратегические решения, «видение картины целиком».",
             "опирайтесь на факты и ясные критерии, не принимайте решений «с бухты-барахты».");
 
@@ -381,13 +379,13 @@ public partial class DayInfoWindow : Window
 
         // These keys match only the state lines from StatesBox ("Физическое:" and so on), not the
         // "Физический:" labels in the indicators block.
-        var koef = E(BuildExportText())
+        var markedText = E(BuildExportText())
         .Replace("Физическое:", "<span style=\"color:#FF0000;\">●</span> Физическое:")
         .Replace("Эмоциональное:", "<span style=\"color:#228B22;\">●</span> Эмоциональное:")
         .Replace("Интеллектуальное:", "<span style=\"color:#0000FF;\">●</span> Интеллектуальное:")
         .Replace("Интуитивное:", "<span style=\"color:#C71585;\">●</span> Интуитивное:");
 
-        var text = ColorArrows(koef);
+        var text = ColorArrows(markedText);
         // Braces in the CSS are doubled because this is an interpolated string.
         return
 $@"<!DOCTYPE html>

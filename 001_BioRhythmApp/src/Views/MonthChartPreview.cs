@@ -130,8 +130,8 @@ public class MonthChartPreview : Control
         }
 
         // кривые и столбики
-        double innerTop = plot.Top + 8; // GraphPad
-        double innerBottom = plot.Bottom - 8;
+        double innerTop = plot.Top + GraphPad;
+        double innerBottom = plot.Bottom - GraphPad;
         double innerH = Math.Max(1, innerBottom - innerTop);
 
         var p23 = new List<Point>();
@@ -173,8 +173,7 @@ public class MonthChartPreview : Control
             // Positive bars rise from the axis and negative ones hang below it.
             var barTop = avg >= 0 ? (ZeroY() - barH) : (ZeroY());
 
-            var r = new Rect(barLeft, barTop, barW, barH);
-            ctx.FillRectangle(GetBarBrushLikeSample(avg), r);
+            ctx.FillRectangle(GetBarBrush(avg), new Rect(barLeft, barTop, barW, barH));
         }
 
         // сглаженные кривые
@@ -198,17 +197,16 @@ public class MonthChartPreview : Control
         // period, lies in [delta, delta + 1). For period 23 (half 11.5) that gives days 0, 11
         // (which holds 11.5) and 23.
         double delta = (day.Date - birth.Date).TotalDays;
-        double k = delta;
-        double k1 = delta + 1.0;
+        double deltaNext = delta + 1.0;
 
         double half = period / 2.0;
 
         // Ceiling counts the crossings below each bound. A larger count at delta + 1 means one
         // falls inside the day. This also works for days before the birth date.
-        long k2 = (long)System.Math.Ceiling(k / half);
-        long k3 = (long)System.Math.Ceiling(k1 / half);
+        long halvesToday = (long)System.Math.Ceiling(delta / half);
+        long halvesTomorrow = (long)System.Math.Ceiling(deltaNext / half);
 
-        return k3 > k2;
+        return halvesTomorrow > halvesToday;
     }
 
     // критические по полупериодам циклы из 23, 28, 33, 38
@@ -249,8 +247,7 @@ public class MonthChartPreview : Control
                 for (int s = 1; s <= seg; s++)
                 {
                     double t = s / (double)seg;
-                    var pt = CatmullRom(p0, p1, p2, p3, t);
-                    sgc.LineTo(pt);
+                    sgc.LineTo(CatmullRom(p0, p1, p2, p3, t));
                 }
             }
 
@@ -283,7 +280,7 @@ public class MonthChartPreview : Control
     }
 
     // цвет бара
-    private static IBrush GetBarBrushLikeSample(double v)
+    private static IBrush GetBarBrush(double v)
     {
         // при |v| > 0.9 насыщенный цвет затемняется до 85%
         static Color Darken(Color c, double f)

@@ -113,8 +113,6 @@ public partial class PairBiorhythmChart : UserControl
     {
         if (ChartGrid == null) return;
 
-        var startDate = _anchorDate;
-
         ChartGrid.ColumnDefinitions.Clear();
         ChartGrid.RowDefinitions.Clear();
         ChartGrid.Children.Clear();
@@ -130,8 +128,8 @@ public partial class PairBiorhythmChart : UserControl
         for (int i = 0; i < DaysToShow; i++)
             ChartGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
 
-        // Must equal CenterDayIndex, so that column 15 is the anchor date.
-        var startOfChart = startDate.AddDays(-15);
+        // Goes back CenterDayIndex days, so that column 15 is the anchor date.
+        var startOfChart = _anchorDate.AddDays(-CenterDayIndex);
         AddMonthLabels(startOfChart);
 
         for (int i = 0; i < DaysToShow; i++)
@@ -216,7 +214,7 @@ public partial class PairBiorhythmChart : UserControl
 
         Grid.SetRow(outerRight, 1);
         Grid.SetRowSpan(outerRight, 3);
-        Grid.SetColumn(outerRight, 30);
+        Grid.SetColumn(outerRight, DaysToShow - 1);
         ChartGrid.Children.Add(outerRight);
 
         var centerLine = new Border
@@ -275,9 +273,9 @@ public partial class PairBiorhythmChart : UserControl
         // repeated on attach and on every size change. Any redraw before that returns early with
         // an empty canvas.
         _graphCanvas.AttachedToVisualTree += (_, __) => { RedrawGraphs(); };
-        _graphCanvas.PropertyChanged += (_, a) =>
+        _graphCanvas.PropertyChanged += (_, e) =>
         {
-            if (a.Property == Visual.BoundsProperty)
+            if (e.Property == Visual.BoundsProperty)
                 RedrawGraphs();
         };
     }
@@ -289,10 +287,10 @@ public partial class PairBiorhythmChart : UserControl
         // about 1e-16, which counts as zero and marks the day.
         static bool IsZero(double v) => Math.Abs(v) < 1e-9;
 
-        double AvgPair(DateTime w, double per, DateTime a, DateTime b)
+        double AvgPair(DateTime date, double period, DateTime birthA, DateTime birthB)
         {
-            var valA = Math.Sin(2.0 * Math.PI * (w - a).TotalDays / per);
-            var valB = Math.Sin(2.0 * Math.PI * (w - b).TotalDays / per);
+            var valA = Math.Sin(2.0 * Math.PI * (date - birthA).TotalDays / period);
+            var valB = Math.Sin(2.0 * Math.PI * (date - birthB).TotalDays / period);
             return (valA + valB) / 2.0;
         }
 
@@ -365,9 +363,9 @@ public partial class PairBiorhythmChart : UserControl
     // -------------------- ГРАФИКИ --------------------
     private void RedrawGraphs()
     {
-        double S(DateTime anchor, DateTime birth, double period)
+        double S(DateTime date, DateTime birth, double period)
         {
-            double days = (anchor - birth).TotalDays;
+            double days = (date - birth).TotalDays;
             return Math.Sin(2.0 * Math.PI * days / period);
         }
 
@@ -393,13 +391,12 @@ public partial class PairBiorhythmChart : UserControl
         if (ChartGrid.ColumnDefinitions.Count < DaysToShow)
             return;
 
-        var colsLocal = ChartGrid.ColumnDefinitions;
         // Prefix sums of the column widths: column i spans cum[i] to cum[i+1]. This only lines up
         // because the canvas spans all columns starting at column 0.
         var cum = new double[DaysToShow + 1];
         cum[0] = 0;
         for (int i = 0; i < DaysToShow; i++)
-            cum[i + 1] = cum[i] + colsLocal[i].ActualWidth;
+            cum[i + 1] = cum[i] + ChartGrid.ColumnDefinitions[i].ActualWidth;
 
         double DayLeft(int col) => cum[col];
         double DayRight(int col) => cum[col + 1];
@@ -409,7 +406,7 @@ public partial class PairBiorhythmChart : UserControl
         // = 138.
         double ToY(double v) => top + innerHeight * (1 - (v + 1) / 2.0);
 
-        var startOfChart = _anchorDate.AddDays(-15);
+        var startOfChart = _anchorDate.AddDays(-CenterDayIndex);
 
         var ptsPhys = new List<Point>();
         var ptsEmo = new List<Point>();

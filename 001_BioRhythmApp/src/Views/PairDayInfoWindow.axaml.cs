@@ -66,23 +66,23 @@ namespace BioRhythmApp.Views
             double v38 = Value(_date, 38.0);
 
             // Считаем фазы каждого партнёра
-            double t = (_date.Date - _dobA.Date).TotalDays + 0.5;
-            double u = (_date.Date - _dobB.Date).TotalDays + 0.5;
+            double daysA = (_date.Date - _dobA.Date).TotalDays + 0.5;
+            double daysB = (_date.Date - _dobB.Date).TotalDays + 0.5;
 
-            double a23 = Math.Sin(2 * Math.PI * t / 23.0);
-            double b23 = Math.Sin(2 * Math.PI * u / 23.0);
-            double a28 = Math.Sin(2 * Math.PI * t / 28.0);
-            double b28 = Math.Sin(2 * Math.PI * u / 28.0);
-            double a33 = Math.Sin(2 * Math.PI * t / 33.0);
-            double b33 = Math.Sin(2 * Math.PI * u / 33.0);
-            double a38 = Math.Sin(2 * Math.PI * t / 38.0);
-            double b38 = Math.Sin(2 * Math.PI * u / 38.0);
+            double a23 = Math.Sin(2 * Math.PI * daysA / 23.0);
+            double b23 = Math.Sin(2 * Math.PI * daysB / 23.0);
+            double a28 = Math.Sin(2 * Math.PI * daysA / 28.0);
+            double b28 = Math.Sin(2 * Math.PI * daysB / 28.0);
+            double a33 = Math.Sin(2 * Math.PI * daysA / 33.0);
+            double b33 = Math.Sin(2 * Math.PI * daysB / 33.0);
+            double a38 = Math.Sin(2 * Math.PI * daysA / 38.0);
+            double b38 = Math.Sin(2 * Math.PI * daysB / 38.0);
 
             // Отмечаем критические переходы
-            bool crit23 = IsChange(_date, 23.0);
-            bool crit28 = IsChange(_date, 28.0);
-            bool crit33 = IsChange(_date, 33.0);
-            bool crit38 = IsChange(_date, 38.0);
+            bool crit23 = IsCriticalDay(_date, 23.0);
+            bool crit28 = IsCriticalDay(_date, 28.0);
+            bool crit33 = IsCriticalDay(_date, 33.0);
+            bool crit38 = IsCriticalDay(_date, 38.0);
 
             _overview.Text = BuildOverviewText();
 
@@ -100,17 +100,16 @@ namespace BioRhythmApp.Views
             _overallArrow.Text = overallArrow;
             _overallArrow.Foreground = new SolidColorBrush(overallArrow == "▲" ? Colors.ForestGreen : overallArrow == "▼" ? Colors.IndianRed : Colors.Gray);
 
-            string states =
+            _states.Text =
               $"Физическое: {StateWord(v23)}\n" +
               $"Эмоциональное: {StateWord(v28)}\n" +
               $"Интеллектуальное: {StateWord(v33)}\n" +
               $"Интуитивное: {StateWord(v38)}";
-            _states.Text = states;
 
-            string a23s = ArrowFor(_date, 23.0);
-            string a28s = ArrowFor(_date, 28.0);
-            string a33s = ArrowFor(_date, 33.0);
-            string a38s = ArrowFor(_date, 38.0);
+            string trend23 = ArrowFor(_date, 23.0);
+            string trend28 = ArrowFor(_date, 28.0);
+            string trend33 = ArrowFor(_date, 33.0);
+            string trend38 = ArrowFor(_date, 38.0);
 
             string tips =
               AddTrend("Физический", "подъём — можно планировать совместные активные дела.",
@@ -158,7 +157,7 @@ namespace BioRhythmApp.Views
                     {
                         // The falling-arrow wording is chosen only when the partners agree in sign
                         // and are within 0.6 of each other.
-                        tips += a28s == "▼" ? "— Эмоциональный: перепады — больше мягкости и пауз в диалоге.\n" :
+                        tips += trend28 == "▼" ? "— Эмоциональный: перепады — больше мягкости и пауз в диалоге.\n" :
                                               "— Эмоциональный: возможны перепады настроения — говорите мягче, делайте паузы, не обостряйте спорные темы.\n";
                     }
                 }
@@ -174,7 +173,7 @@ namespace BioRhythmApp.Views
                     }
                     else
                     {
-                        tips += a33s == "▼" ? "— Интеллектуальный: идеи могут быть «сырыми» — договоритесь о простых шагах.\n" :
+                        tips += trend33 == "▼" ? "— Интеллектуальный: идеи могут быть «сырыми» — договоритесь о простых шагах.\n" :
                                               "— Интеллектуальный: идеи могут расходиться — проверяйте расчёты и формулировки, ищите консенсус по шагам.\n";
                     }
                 }
@@ -190,7 +189,7 @@ namespace BioRhythmApp.Views
                     }
                     else
                     {
-                        tips += a38s == "▼" ? "— Интуитивный: неопределённость — держитесь фактов и критериев.\n" :
+                        tips += trend38 == "▼" ? "— Интуитивный: неопределённость — держитесь фактов и критериев.\n" :
                                               "— Интуитивный: растёт неопределённость — опирайтесь на факты и прозрачные критерии, избегайте «срывов на ощущениях».\n";
                     }
                 }
@@ -201,24 +200,24 @@ namespace BioRhythmApp.Views
         }
 
         // Среднее значение ритма пары
-        private double Value(DateTime d, double per)
+        private double Value(DateTime d, double period)
         {
-            // The +0.5 samples the middle of the day. On the birth date itself with period 23, t =
-            // 0.5 and sin(2π·0.5/23) ≈ 0.136.
-            double t = (d.Date - _dobA.Date).TotalDays + 0.5;    // фаза партнёра A
-            double u = (d.Date - _dobB.Date).TotalDays + 0.5;    // фаза партнёра B
-            double v1 = Math.Sin(2 * Math.PI * t / per);
-            double v2 = Math.Sin(2 * Math.PI * u / per);
-            return (v1 + v2) / 2.0;
+            // The +0.5 samples the middle of the day. On the birth date itself with period 23, daysA
+            // = 0.5 and sin(2π·0.5/23) ≈ 0.136.
+            double daysA = (d.Date - _dobA.Date).TotalDays + 0.5;    // фаза партнёра A
+            double daysB = (d.Date - _dobB.Date).TotalDays + 0.5;    // фаза партнёра B
+            double valueA = Math.Sin(2 * Math.PI * daysA / period);
+            double valueB = Math.Sin(2 * Math.PI * daysB / period);
+            return (valueA + valueB) / 2.0;
         }
         // преобразует значение ритма в процент (0-100%)
         internal static string ToPercentString(double v) => $"{((v + 1) / 2.0) * 100:0}%";
 
         // Направление изменения ритма пары к следующему дню
-        private string ArrowFor(DateTime d, double per)
+        private string ArrowFor(DateTime d, double period)
         {
-            double y = Value(d, per);
-            double yNext = Value(d.AddDays(1), per);
+            double y = Value(d, period);
+            double yNext = Value(d.AddDays(1), period);
             // Changes under 1e-6 count as flat, so float noise between two nearly equal days never
             // shows a rising or falling arrow.
             if (Math.Abs(yNext - y) < 1e-6) return "↔";
@@ -229,7 +228,7 @@ namespace BioRhythmApp.Views
         {
             double overall = (Value(_date, 23.0) + Value(_date, 28.0) + Value(_date, 33.0) + Value(_date, 38.0)) / 4.0;
 
-            bool hasCrit = IsChange(_date, 23.0) || IsChange(_date, 28.0) || IsChange(_date, 33.0) || IsChange(_date, 38.0);
+            bool hasCrit = IsCriticalDay(_date, 23.0) || IsCriticalDay(_date, 28.0) || IsCriticalDay(_date, 33.0) || IsCriticalDay(_date, 38.0);
 
             double nextOverall = (Value(_date.AddDays(1), 23.0) + Value(_date.AddDays(1), 28.0) + Value(_date.AddDays(1), 33.0) + Value(_date.AddDays(1), 38.0)) / 4.0;
             double diff = Math.Abs(nextOverall - overall);
@@ -248,53 +247,52 @@ namespace BioRhythmApp.Views
             return "Нейтральная совместимость: ориентируйтесь на средние значения пары и индивидуальные ритмы.";
         }
         // Функция определения, является ли день критическим переходом: значение около нуля сегодня или смена знака между этим и следующим днём.
-        private bool IsChange(DateTime day, double period)
+        private bool IsCriticalDay(DateTime day, double period)
         {
             // Значения в начале дня, в середине дня и на следующий день.
-            double a = CombinedValueAtDate(day, period, _dobA, _dobB);
+            double vStart = CombinedValueAtDate(day, period, _dobA, _dobB);
             // CombinedValueAtDate uses only the date part, so this midday sample lands on the same
-            // date as a and has the same value; it matters only in the all-near-zero check below.
-            double b = CombinedValueAtDate(day.AddHours(12), period, _dobA, _dobB);
-            double c = CombinedValueAtDate(day.AddDays(1), period, _dobA, _dobB);
+            // date as vStart and has the same value; it matters only in the all-near-zero check below.
+            double vNoon = CombinedValueAtDate(day.AddHours(12), period, _dobA, _dobB);
+            double vNext = CombinedValueAtDate(day.AddDays(1), period, _dobA, _dobB);
 
             // Если все значения около нуля, переходом не считаем.
-            if (Math.Abs(a) < 0.001 && Math.Abs(b) < 0.001 && Math.Abs(c) < 0.001) return false;
+            if (Math.Abs(vStart) < 0.001 && Math.Abs(vNoon) < 0.001 && Math.Abs(vNext) < 0.001) return false;
 
             // Если сегодня значение близко к нулю, считаем день критическим.
-            if (Math.Abs(a) < 0.001) return true;
+            if (Math.Abs(vStart) < 0.001) return true;
             // When tomorrow is the near-zero day, today is not marked, so the crossing is flagged
             // once, on the day whose start value is near zero.
-            if (Math.Abs(c) < 0.001) return false;
+            if (Math.Abs(vNext) < 0.001) return false;
 
             // Смена знака между сегодняшним и следующим днём — критический день.
-            return (a * c) < 0;
+            return (vStart * vNext) < 0;
         }
         // рассчитывает значение для одного цикла (23/28/33/38) для пары, с учётом того, что синусоида начинается с "0" (в начале цикла)
-        internal static double CombinedValueAtDate(DateTime d, double per, DateTime a, DateTime b)
+        internal static double CombinedValueAtDate(DateTime d, double period, DateTime birthA, DateTime birthB)
         {
             // Critical days are sampled at the start of the day with no +0.5 offset. The percents
             // and arrows come from Value, which samples mid-day, so the dot and the percent can
             // disagree on which side of zero the day is.
-            double t = (d.Date - a.Date).TotalDays;    // начало каждого цикла = 0, без сдвига +0.5
-            double u = (d.Date - b.Date).TotalDays;
-            double v1 = Math.Sin(2 * Math.PI * t / per);
-            double v2 = Math.Sin(2 * Math.PI * u / per);
-            return (v1 + v2) / 2.0;
+            double daysA = (d.Date - birthA.Date).TotalDays;    // начало каждого цикла = 0, без сдвига +0.5
+            double daysB = (d.Date - birthB.Date).TotalDays;
+            double valueA = Math.Sin(2 * Math.PI * daysA / period);
+            double valueB = Math.Sin(2 * Math.PI * daysB / period);
+            return (valueA + valueB) / 2.0;
         }
 
-        private void UpdateRow(double v, double per, TextBlock percent, TextBlock arrow, TextBlock critDot)
+        private void UpdateRow(double v, double period, TextBlock percent, TextBlock arrow, TextBlock critDot)
         {
             percent.Text = ToPercentString(v);
-            string a = ArrowFor(_date, per);
-            arrow.Text = a;
-            arrow.Foreground = new SolidColorBrush(a == "▲" ? Colors.ForestGreen : a == "▼" ? Colors.IndianRed : Colors.Gray);
+            string trend = ArrowFor(_date, period);
+            arrow.Text = trend;
+            arrow.Foreground = new SolidColorBrush(trend == "▲" ? Colors.ForestGreen : trend == "▼" ? Colors.IndianRed : Colors.Gray);
             // Only the four known periods can light the dot, and each one checks only its own
             // period. The exact double comparison works because callers pass the same literals.
-            bool isCrit = (per == 23.0 && IsChange(_date, 23.0))
-                     || (per == 28.0 && IsChange(_date, 28.0))
-                     || (per == 33.0 && IsChange(_date, 33.0))
-                     || (per == 38.0 && IsChange(_date, 38.0));
-            critDot.IsVisible = isCrit;
+            critDot.IsVisible = (period == 23.0 && IsCriticalDay(_date, 23.0))
+                     || (period == 28.0 && IsCriticalDay(_date, 28.0))
+                     || (period == 33.0 && IsCriticalDay(_date, 33.0))
+                     || (period == 38.0 && IsCriticalDay(_date, 38.0));
         }
 
         internal static string StateWord(double v) => v >= 0 ? "положительное" : "отрицательное";

@@ -80,8 +80,7 @@ namespace BioRhythmApp.Views
         public override void Render(DrawingContext ctx)
         {
             base.Render(ctx);
-            var b = Bounds;
-            var baseRect = new Rect(b.Size);
+            var baseRect = new Rect(Bounds.Size);
             // Below 10 px nothing is drawn and the previous plot rect and day range stay in effect
             // for clicks.
             if (baseRect.Width < 10 || baseRect.Height < 10) return;
@@ -101,21 +100,21 @@ namespace BioRhythmApp.Views
             const double yMin = -4.0, yMax = +4.0;
 
             // mriežka Y
-            var grid = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")));
+            var gridPen = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")));
             // The zero line is skipped here because a black axis is drawn at zero afterwards.
             for (int v = (int)Math.Ceiling(yMin); v <= (int)Math.Floor(yMax); v++)
             {
                 double y = MapY(v, yMin, yMax, _plotRect);
-                if (v != 0) ctx.DrawLine(grid, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
+                if (v != 0) ctx.DrawLine(gridPen, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
 
-                var t = new FormattedText(
+                var label = new FormattedText(
                     v.ToString("+0;-0;0"), CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
                     new Typeface(FontFamily.Default, weight: FontWeight.SemiBold),
                     13, Brushes.Gray)
                 { TextAlignment = TextAlignment.Right };
                 // trochu posuň vyššie/nižšie od mriežky, nech nekrýva čiaru
                 double dy = Math.Abs(v - yMin) < 1e-9 ? 12 : 6;
-                ctx.DrawText(t, new Point(_plotRect.Left - 18, y - dy));
+                ctx.DrawText(label, new Point(_plotRect.Left - 18, y - dy));
             }
             var vgrid = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);   // jemné riadky
             var vgridAxis = new Pen(Brushes.Black, 2);                             // hlavná os X
@@ -170,7 +169,7 @@ namespace BioRhythmApp.Views
                     double x = _plotRect.Left + (d - _minDay) * _plotRect.Width / Math.Max(1, _maxDay - _minDay);
                     // Heavier lines fall on calendar days divisible by 5, not on every fifth day
                     // from the start.
-                    var dayPen = (d % 5 == 0) ? vgridMajor : vgridMinor;
+                    var dayPen = (d % stepDays == 0) ? vgridMajor : vgridMinor;
                     ctx.DrawLine(dayPen, new Point(x, _plotRect.Top), new Point(x, _plotRect.Bottom));
                 }
 
@@ -208,7 +207,7 @@ namespace BioRhythmApp.Views
                     // clamping.
                     double textX = x - 22;
                     // klamp do plotu, ale „prilep“ k ľavej/pravej hrane, nie k zarovnaniu do stredu
-                    double minX = _plotRect.Left + 0;                        // 44 = šírka textu
+                    double minX = _plotRect.Left;                            // 44 = šírka textu
                     double maxX = _plotRect.Right - 44 - 1;                  // 1px rezerva, nech sa nedotkne osi
                     if (textX < minX) textX = minX;
                     if (textX > maxX) textX = maxX;
@@ -217,8 +216,7 @@ namespace BioRhythmApp.Views
                 }
                 // === VYHLADENÁ KRIVKA RYTMU ===
                 // (použijeme tvoje Xs v dňoch a Y = Value, 0 je +90°)
-                var brush = Brushes.DodgerBlue;
-                var pen = new Pen(brush, 2); // farbu a hrúbku zachováme
+                var pen = new Pen(Brushes.DodgerBlue, 2);
 
                 // masov upsampling: steps = počet segmentov medzi bodmi (8 je živé, zmäkčí ostré zalomenia)
                 DrawSmoothLine(ctx, _plotRect, xsDay, ysVal, yMin, yMax, pen, stepsPerSeg: 8);
@@ -260,8 +258,8 @@ namespace BioRhythmApp.Views
                         ctx.DrawLine(guide, new Point(sx, _plotRect.Top), new Point(sx, _plotRect.Bottom));
 
                         // bod
-                        var redPen = new Pen(Brushes.White, 1.5);
-                        ctx.DrawEllipse(Brushes.Red, redPen, new Point(sx, sy), 4, 4);
+                        var outlinePen = new Pen(Brushes.White, 1.5);
+                        ctx.DrawEllipse(Brushes.Red, outlinePen, new Point(sx, sy), 4, 4);
                     }
                 }
 
@@ -282,12 +280,12 @@ namespace BioRhythmApp.Views
                 for (int v = (int)Math.Ceiling(yMin); v <= (int)Math.Floor(yMax); v++)
                 {
                     double ys = MapY(v, yMin, yMax, _plotRect);
-                    var tt = new FormattedText(
+                    var label = new FormattedText(
                         v.ToString("+0;-0;0"), CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
                         new Typeface(FontFamily.Default, weight: FontWeight.SemiBold), 13, Brushes.Gray)
                     { TextAlignment = TextAlignment.Right };
                     double dy = Math.Abs(v - yMin) < 1e-9 ? 12 : 6;
-                    ctx.DrawText(tt, new Point(_plotRect.Left - 18, ys - dy));
+                    ctx.DrawText(label, new Point(_plotRect.Left - 18, ys - dy));
                 }
             }
 
@@ -348,7 +346,7 @@ namespace BioRhythmApp.Views
                     for (int i = 0; i < n - 1; i++)
                     {
                         // vyberieme štyri body okolo: (prev, i, i+1), pre koncové pochopenie okrajov duplikujeme
-                        var p0 = (i + 0) == 0 ? pts[0] : pts[i - 1];
+                        var p0 = i == 0 ? pts[0] : pts[i - 1];
                         var p1 = pts[i];
                         var p2 = pts[i + 1];
                         var p3 = (i + 2) < n ? pts[i + 2] : pts[i + 1];
@@ -358,8 +356,7 @@ namespace BioRhythmApp.Views
                         for (int s = 1; s <= stepsPerSeg; s++)
                         {
                             double t = (double)s / stepsPerSeg;
-                            var pt = CatmullRom(p0, p1, p2, p3, t);
-                            gctx.LineTo(pt);
+                            gctx.LineTo(CatmullRom(p0, p1, p2, p3, t));
                         }
                     }
 
