@@ -116,8 +116,7 @@ namespace BioRhythmApp
                     {
                         var asm = System.Reflection.Assembly.GetExecutingAssembly();
                         var infoAttr = (System.Reflection.AssemblyInformationalVersionAttribute?)Attribute.GetCustomAttribute(asm, typeof(System.Reflection.AssemblyInformationalVersionAttribute));
-                        var asmVersion = new Version(asm.GetName().Version?.ToString() ?? "0.0.0.0");
-                        var currentVersion = asmVersion;
+                        var currentVersion = new Version(asm.GetName().Version?.ToString() ?? "0.0.0.0");
                         if (!string.IsNullOrWhiteSpace(infoAttr?.InformationalVersion))
                         {
                             var infoVer = UpdateService.TryParseVersionForUi(infoAttr!.InformationalVersion);
@@ -187,10 +186,10 @@ namespace BioRhythmApp
             {
                 // The assembly name in this URI must match the one the asset is packaged under,
                 // otherwise Open throws and the window keeps its default icon.
-                using var s = Avalonia.Platform.AssetLoader.Open(new Uri("avares://BioRhythm/Assets/Icon/base.png"));
+                using var asset = Avalonia.Platform.AssetLoader.Open(new Uri("avares://BioRhythm/Assets/Icon/base.png"));
                 // Создаем свою копию потока на случай нескольких использований (например, Dock icon)
                 using var ms = new MemoryStream();
-                s.CopyTo(ms);
+                asset.CopyTo(ms);
                 var bytes = ms.ToArray();
                 // The icon gets its own stream over the copied bytes, so the same array can also
                 // go to the Dock icon without a second asset read.

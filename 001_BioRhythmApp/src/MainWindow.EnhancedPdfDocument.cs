@@ -32,11 +32,11 @@ namespace BioRhythmApp
         private static IDocument GenerateEnhancedPdfReport(
             DateTime anchorDate, DateTime birthDate,
             string title, string summary,
-            bool crit23, double p,
-            bool crit28, double e,
-            bool crit33, double i,
-            bool crit38, double n,
-            string chartImagePath, string peaks)
+            bool crit23, double phys,
+            bool crit28, double emo,
+            bool crit33, double intel,
+            bool crit38, double intu,
+            string chartImagePath, string recommendations)
         {
             return QuestPDF.Fluent.Document.Create(doc => doc.Page(page =>
             {
@@ -86,7 +86,7 @@ namespace BioRhythmApp
                                // The table has five columns and cells fill them in order, so every
                                // Row must add exactly five cells. The empty cell for a missing
                                // dayText keeps later rows aligned.
-                               void Row(string name, bool isCrit, double val, string dir, string dayText)
+                               void Row(string name, bool isCrit, double val, string arrow, string dayText)
                                {
                                    table.Cell().PaddingVertical(2)
                                         .Text(name + (isCrit ? " (критический)" : ""));
@@ -101,7 +101,7 @@ namespace BioRhythmApp
                                    // keeps a dot as the decimal separator whatever the system
                                    // locale.
                                    table.Cell().Text(val.ToString("+0.000;-0.000;0.000", CultureInfo.InvariantCulture));
-                                   table.Cell().AlignCenter().Text(dir).Bold().FontSize(12);
+                                   table.Cell().AlignCenter().Text(arrow).Bold().FontSize(12);
 
                                    if (!string.IsNullOrEmpty(dayText))
                                        table.Cell().Text(t => { t.Span("("); t.Span(dayText).Bold(); t.Span(")"); });
@@ -111,7 +111,7 @@ namespace BioRhythmApp
 
                                // A slope under 0.02 in magnitude counts as flat and shows a
                                // horizontal arrow. Otherwise the sign picks up or down.
-                               string dir(int period) =>
+                               string trend(int period) =>
                                    Math.Abs(Derivative(anchorDate, birthDate, period)) < 0.02
                                    ? "→"
                                    : (Derivative(anchorDate, birthDate, period) > 0 ? "▲" : "▼");
@@ -123,10 +123,10 @@ namespace BioRhythmApp
                                int cycleDay(int period) =>
                                    (int)((((anchorDate.Date - birthDate.Date).TotalDays % period) + period) % period) + 1;
 
-                               Row("Физический", crit23, NormalizeValue(p), dir(23), $"день {cycleDay(23)}/23");
-                               Row("Эмоциональный", crit28, NormalizeValue(e), dir(28), $"день {cycleDay(28)}/28");
-                               Row("Интеллектуальный", crit33, NormalizeValue(i), dir(33), $"день {cycleDay(33)}/33");
-                               Row("Интуитивный", crit38, NormalizeValue(n), dir(38), $"день {cycleDay(38)}/38");
+                               Row("Физический", crit23, NormalizeValue(phys), trend(23), $"день {cycleDay(23)}/23");
+                               Row("Эмоциональный", crit28, NormalizeValue(emo), trend(28), $"день {cycleDay(28)}/28");
+                               Row("Интеллектуальный", crit33, NormalizeValue(intel), trend(33), $"день {cycleDay(33)}/33");
+                               Row("Интуитивный", crit38, NormalizeValue(intu), trend(38), $"день {cycleDay(38)}/38");
                            });
                        });
 
@@ -154,18 +154,18 @@ namespace BioRhythmApp
                            cc.Item().Text("Состояния").SemiBold().FontSize(12);
                            // The state uses the raw value passed in, not NormalizeValue, and only
                            // its sign. Exactly 0 reads as "around average".
-                           void S(string name, double v, string color)
+                           void AddState(string name, double v, string color)
                            {
-                               var st = v > 0 ? "↑ выше среднего" : (v < 0 ? "↓ ниже среднего" : "→ около среднего");
-                               cc.Item().Text(t => { t.Span(name + ": "); t.Span(st).FontColor(color).Bold(); });
+                               var state = v > 0 ? "↑ выше среднего" : (v < 0 ? "↓ ниже среднего" : "→ около среднего");
+                               cc.Item().Text(t => { t.Span(name + ": "); t.Span(state).FontColor(color).Bold(); });
                            }
-                           S("Физическое", p, "#FF0000");
-                           S("Эмоциональное", e, "#228B22");
-                           S("Интеллектуальное", i, "#59B8FF");
-                           S("Интуитивное", n, "#C71585");
+                           AddState("Физическое", phys, "#FF0000");
+                           AddState("Эмоциональное", emo, "#228B22");
+                           AddState("Интеллектуальное", intel, "#59B8FF");
+                           AddState("Интуитивное", intu, "#C71585");
                        });
 
-                    if (!string.IsNullOrWhiteSpace(peaks))
+                    if (!string.IsNullOrWhiteSpace(recommendations))
                     {
                         col.Item()
                            .PaddingTop(12)
@@ -174,7 +174,7 @@ namespace BioRhythmApp
                            .Column(cc =>
                            {
                                cc.Item().Text("Рекомендации").SemiBold().FontSize(12);
-                               cc.Item().PaddingTop(4).Text(peaks.Trim()).FontSize(10);
+                               cc.Item().PaddingTop(4).Text(recommendations.Trim()).FontSize(10);
                            });
                     }
                 });

@@ -50,8 +50,8 @@ namespace BioRhythmApp
         
         private static bool IsCriticalByHalfPeriods(DateTime day, DateTime birth, int period)
         {
-            var daysFromOne = (day.Date - birth.Date).TotalDays;     // дней от даты рождения
-            var daysFromTwo = daysFromOne + 1.0;              // то же для следующего дня
+            var daysToday = (day.Date - birth.Date).TotalDays;     // дней от даты рождения
+            var daysTomorrow = daysToday + 1.0;              // то же для следующего дня
 
             double halfPeriod = period / 2.0;
 
@@ -59,10 +59,10 @@ namespace BioRhythmApp
             // period 23, half 11.5: day 23 gives ceil(2)=2 and ceil(2.087)=3, so it counts; day 22
             // gives 2 and 2, so it does not. A crossing exactly at the next midnight belongs to
             // the next day.
-            long p1 = (long)Math.Ceiling(daysFromOne / halfPeriod);
-            long p2 = (long)Math.Ceiling(daysFromTwo / halfPeriod);
+            long halvesToday = (long)Math.Ceiling(daysToday / halfPeriod);
+            long halvesTomorrow = (long)Math.Ceiling(daysTomorrow / halfPeriod);
 
-            return p2 > p1;
+            return halvesTomorrow > halvesToday;
         }
 
         // ----- HTML-ХЕЛПЕРЫ -----
@@ -169,8 +169,8 @@ namespace BioRhythmApp
         }
 
         
-        internal static double PairAverage(DateTime d, int per, DateTime a, DateTime b)
-            => (Math.Sin(2*Math.PI*(d.Date - a.Date).TotalDays/per) + Math.Sin(2*Math.PI*(d.Date - b.Date).TotalDays/per)) / 2.0;
+        internal static double PairAverage(DateTime d, int period, DateTime a, DateTime b)
+            => (Math.Sin(2*Math.PI*(d.Date - a.Date).TotalDays/period) + Math.Sin(2*Math.PI*(d.Date - b.Date).TotalDays/period)) / 2.0;
         
 
 
@@ -220,12 +220,12 @@ namespace BioRhythmApp
 
         internal static int CompatToPercent(double v) => (int)Math.Round((v + 1.0) / 2.0 * 100.0); // 0…100
         
-        internal static void SetTabButtonState(Button? b, bool isActive)
+        internal static void SetTabButtonState(Button? button, bool isActive)
         {
             // A null button is ignored. A new brush is created on each call.
-            if (b == null) return;
-            b.Background = new SolidColorBrush(Color.Parse(isActive ? "#DDE8FF" : "#F0F0F0"));
-            b.Foreground  = Brushes.Black;
+            if (button == null) return;
+            button.Background = new SolidColorBrush(Color.Parse(isActive ? "#DDE8FF" : "#F0F0F0"));
+            button.Foreground  = Brushes.Black;
         }
         
         // Возвращает стрелку из строки или null
@@ -246,14 +246,14 @@ namespace BioRhythmApp
         };
 
         // Рисует обычный текст; если встречает стрелку — красит её цветом
-        internal static void TextWithColoredArrow(IContainer c, string text)
+        internal static void TextWithColoredArrow(IContainer container, string text)
         {
             // FindArrow checks ▲, then ▼, then →, so with several arrows the first by that order
             // is coloured, not the first by position. In "→ x ▲" only ▲ is coloured.
             var arrow = FindArrow(text);
             if (arrow is null)
             {
-                c.Text(text);
+                container.Text(text);
                 return;
             }
 
@@ -261,7 +261,7 @@ namespace BioRhythmApp
             var before = text[..i];
             var after  = text[(i + arrow.Length)..];
 
-            c.Text(t =>
+            container.Text(t =>
             {
                 t.Span(before);
                 t.Span(arrow).FontColor(ArrowColor(arrow));
@@ -305,7 +305,7 @@ namespace BioRhythmApp
         }
         
         // Цвет для стрелочки (единый с HTML)
-        internal static string ArrowColorHex(string a) => a switch
+        internal static string ArrowColorHex(string arrow) => arrow switch
         {
             "▲" => "#228B22",
             "▼" => "#CD5C5C",
@@ -345,9 +345,9 @@ namespace BioRhythmApp
 
         // ===== КОМПАТИБИЛИТИ: PDF-РУЧНЫЕ КОМПОНЕНТЫ =====
 
-        private static void AddCompatDotRow(string title, double v, string colorHex, ColumnDescriptor cc)
+        private static void AddCompatDotRow(string title, double v, string colorHex, ColumnDescriptor column)
         {
-            cc.Item().Row(r =>
+            column.Item().Row(r =>
             {
                 // Zero is shown as positive.
                 r.ConstantItem(16).PaddingRight(2).Text("●").FontColor(colorHex).FontSize(9);
@@ -399,9 +399,9 @@ namespace BioRhythmApp
         
         
         // PDF: компактная строка совместимости
-        private static void AddCompatibilityLine(string title, double v, string colorHex, ColumnDescriptor cc)
+        private static void AddCompatibilityLine(string title, double v, string colorHex, ColumnDescriptor column)
         {
-            cc.Item().Row(r =>
+            column.Item().Row(r =>
             {
                 r.ConstantItem(16).PaddingRight(2).Text("●").FontColor(colorHex)
                     .FontSize(9);
@@ -411,7 +411,7 @@ namespace BioRhythmApp
         }
         
         // Цвет стрелки «вверх/вниз/плато»
-        internal static string TrendArrowColor(string a) => a switch
+        internal static string TrendArrowColor(string arrow) => arrow switch
         {
             "▲" => "#228B22",
             "▼" => "#CD5C5C",
@@ -428,8 +428,8 @@ namespace BioRhythmApp
             const double eps = 0.001; double y1=PairAverageValue(day,period,a,b), y2=PairAverageValue(day.AddHours(12),period,a,b), y3=PairAverageValue(day.AddDays(1),period,a,b); if (Math.Abs(y1)<eps && Math.Abs(y2)<eps && Math.Abs(y3)<eps) return false; if (Math.Abs(y1)<eps) return true; if (Math.Abs(y3)<eps) return false; return y1*y3<0;
         }
 
-        internal static double PairAverageValue(DateTime d, int per, DateTime aa, DateTime bb)
-            => (Math.Sin(2*Math.PI*(d.Date - aa.Date).TotalDays/per) + Math.Sin(2*Math.PI*(d.Date - bb.Date).TotalDays/per))/2.0;
+        internal static double PairAverageValue(DateTime d, int period, DateTime a, DateTime b)
+            => (Math.Sin(2*Math.PI*(d.Date - a.Date).TotalDays/period) + Math.Sin(2*Math.PI*(d.Date - b.Date).TotalDays/period))/2.0;
 
         // Идентичный построчный текст для HTML/PDF
         internal static string CompatibilityLineText(string title, string tUp, string tDown, string tFlat, string arrow, double level)

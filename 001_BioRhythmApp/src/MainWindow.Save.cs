@@ -36,8 +36,8 @@ namespace BioRhythmApp
             if (chart is null) return;
 
             // Сбор актуального текста/HTML
-            string personNameLocal = chart.PersonName;
-            DateTime personBirthLocal = chart.PersonBirthDate;
+            string personName = chart.PersonName;
+            DateTime birthDate = chart.PersonBirthDate;
             DateTime anchor = chart.AnchorDate;
             // Weekday and month names in the titles are Russian whatever the system culture.
             var ru = new CultureInfo("ru-RU");
@@ -50,28 +50,28 @@ namespace BioRhythmApp
             // biosphere, then the chart mode. The file-name, image and PDF chains below check them
             // in a different order, and all four must settle on the same panel for one export.
             if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive &&
-                AstronomyPanel.Mercury is MercuryView mv)
+                AstronomyPanel.Mercury is MercuryView mercury)
             {
                 // The panel is moved to the chart's anchor date before export, so the report
                 // matches the chart and not the panel's own date.
-                mv.SetAnchorDate(DateOnly.FromDateTime(anchor));
-                textAll = mv.BuildExportText();
-                htmlAll = mv.BuildExportHtml();
+                mercury.SetAnchorDate(DateOnly.FromDateTime(anchor));
+                textAll = mercury.BuildExportText();
+                htmlAll = mercury.BuildExportHtml();
                 // Removing commas drops the one after the weekday name in the title. It also drops
                 // any comma in text spliced into the same string.
                 titleForPdf = $"Меркурий — {anchor.ToString("dddd, dd MMMM yyyy", ru)}".Replace(",", "");
             }
             else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive &&
-                     AstronomyPanel.Solar is SolarPanel sp)
+                     AstronomyPanel.Solar is SolarPanel solar)
             {
-                sp.SetDate(anchor);
-                textAll = sp.BuildExportText();
-                htmlAll = sp.BuildExportHtml();
+                solar.SetDate(anchor);
+                textAll = solar.BuildExportText();
+                htmlAll = solar.BuildExportHtml();
                 titleForPdf = $"Солнце — {anchor.ToString("dddd, dd MMMM yyyy", ru)}".Replace(",", "");
             }
             else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
             {
-                var prof = AstrologyHelper.CalculateProfile(personBirthLocal);
+                var prof = AstrologyHelper.CalculateProfile(birthDate);
 
                 // Both the zodiac and compatibility tabs give the combined zodiac report; any
                 // other astrology tab is treated as druids.
@@ -91,7 +91,7 @@ namespace BioRhythmApp
                                         HtmlParagraphs(compatBody ?? string.Empty);
 
                     htmlAll = "<html><head><meta charset=\"utf-8\"></head><body>" + zodiacHtml + compatHtml + "</body></html>";
-                    titleForPdf = "Зодиак и совместимость — " + personNameLocal;
+                    titleForPdf = "Зодиак и совместимость — " + personName;
                 }
                 else
                 {
@@ -100,7 +100,7 @@ namespace BioRhythmApp
                                         HtmlParagraphs(prof.TreeDescription ?? string.Empty);
 
                     htmlAll = "<html><head><meta charset=\"utf-8\"></head><body>" + druidsHtml + "</body></html>";
-                    titleForPdf = "Друиды — " + personNameLocal;
+                    titleForPdf = "Друиды — " + personName;
                 }
             }
             else if (CompatibilityPanel != null && CompatibilityPanel.IsVisible)
@@ -114,8 +114,6 @@ namespace BioRhythmApp
                 // IsPairCritical below reads them with the anchor and the period.
                 this.aDob = pair?.PersonABirthDate ?? DateTime.MinValue;
                 this.bDob = pair?.PersonBBirthDate ?? DateTime.MinValue;
-
-                var ic = new CultureInfo("ru-RU");
 
                 // Each rhythm is the mean of the two partners' values. For example, 0.8 and 0.2
                 // give 0.5, which becomes 75% below.
@@ -149,14 +147,14 @@ namespace BioRhythmApp
                 double tB = (anchor.Date - this.bDob.Date).TotalDays + 0.5;
                 // Each partner's phase is kept separately here, because averaging would hide that
                 // the two partners are on opposite sides.
-                double ph23 = Math.Sin(2 * Math.PI * tA / 23.0);
-                double pB23 = Math.Sin(2 * Math.PI * tB / 23.0);
-                double ph28 = Math.Sin(2 * Math.PI * tA / 28.0);
-                double pB28 = Math.Sin(2 * Math.PI * tB / 28.0);
-                double ph33 = Math.Sin(2 * Math.PI * tA / 33.0);
-                double pB33 = Math.Sin(2 * Math.PI * tB / 33.0);
-                double ph38 = Math.Sin(2 * Math.PI * tA / 38.0);
-                double pB38 = Math.Sin(2 * Math.PI * tB / 38.0);
+                double phA23 = Math.Sin(2 * Math.PI * tA / 23.0);
+                double phB23 = Math.Sin(2 * Math.PI * tB / 23.0);
+                double phA28 = Math.Sin(2 * Math.PI * tA / 28.0);
+                double phB28 = Math.Sin(2 * Math.PI * tB / 28.0);
+                double phA33 = Math.Sin(2 * Math.PI * tA / 33.0);
+                double phB33 = Math.Sin(2 * Math.PI * tB / 33.0);
+                double phA38 = Math.Sin(2 * Math.PI * tA / 38.0);
+                double phB38 = Math.Sin(2 * Math.PI * tB / 38.0);
 
                 bool c23 = IsPairCritical(anchor, 23, this.aDob, this.bDob);
                 bool c28 = IsPairCritical(anchor, 28, this.aDob, this.bDob);
@@ -180,21 +178,21 @@ namespace BioRhythmApp
                         // Partners diverge when their phases have opposite signs (zero counts as
                         // positive), or when the gap is at least 0.6 on the same side. For
                         // example, 0.7 and 0.05 differ by 0.65 and get the divergence text.
-                        bool diff = (ph23 >= 0) != (pB23 >= 0);
-                        bool aggDiff = Math.Abs(ph23 - pB23) >= 0.6;
-                        recText += diff || aggDiff
+                        bool signMismatch = (phA23 >= 0) != (phB23 >= 0);
+                        bool bigGap = Math.Abs(phA23 - phB23) >= 0.6;
+                        recText += signMismatch || bigGap
                             ? "— Физический: уровни у партнёров расходятся — согласуйте темп и вид активности, избегайте перегрузок и соревновательности.\n"
                             : "— Физический: возможна смена полупериода — планируйте осторожно совместную активность.\n";
                     }
 
                     if (c28)
                     {
-                        bool diff = (ph28 >= 0) != (pB28 >= 0);
-                        bool aggDiff = Math.Abs(ph28 - pB28) >= 0.6;
+                        bool signMismatch = (phA28 >= 0) != (phB28 >= 0);
+                        bool bigGap = Math.Abs(phA28 - phB28) >= 0.6;
 
                         // The shorter wording is chosen by comparing with the literal "▼", so it
-                        // depends on TrendGlyph returning exactly that glyph for a falling trend.
-                        recText += diff || aggDiff
+                        // depends on CompatTrendArrow returning exactly that glyph for a falling trend.
+                        recText += signMismatch || bigGap
                             ? "— Эмоциональный: уровни у партнёров расходятся — один на подъёме, другой на спаде. Больше терпения, мягкости и пауз; важные решения — без спешки.\n"
                             : (s28 == "▼"
                                 ? "— Эмоциональный: перепады — больше мягкости и пауз в диалоге.\n"
@@ -203,10 +201,10 @@ namespace BioRhythmApp
 
                     if (c33)
                     {
-                        bool diff = (ph33 >= 0) != (pB33 >= 0);
-                        bool aggDiff = Math.Abs(ph33 - pB33) >= 0.6;
+                        bool signMismatch = (phA33 >= 0) != (phB33 >= 0);
+                        bool bigGap = Math.Abs(phA33 - phB33) >= 0.6;
 
-                        recText += diff || aggDiff
+                        recText += signMismatch || bigGap
                             ? "— Интеллектуальный: расхождение концентрации — синхронизируйте план, договоритесь о простых общих шагах и проверках.\n"
                             : (s33 == "▼"
                                 ? "— Интеллектуальный: идеи могут быть «сырыми» — договоритесь о простых шагах.\n"
@@ -215,10 +213,10 @@ namespace BioRhythmApp
 
                     if (c38)
                     {
-                        bool diff = (ph38 >= 0) != (pB38 >= 0);
-                        bool aggDiff = Math.Abs(ph38 - pB38) >= 0.6;
+                        bool signMismatch = (phA38 >= 0) != (phB38 >= 0);
+                        bool bigGap = Math.Abs(phA38 - phB38) >= 0.6;
 
-                        recText += diff || aggDiff
+                        recText += signMismatch || bigGap
                             ? "— Интуитивный: различается «чутьё» — согласуйте критерии успеха, фиксируйте договорённости и проверяйте предположения фактами.\n"
                             : (s38 == "▼"
                                 ? "— Интуитивный: неопределённость — держитесь фактов и критериев.\n"
@@ -255,7 +253,7 @@ namespace BioRhythmApp
                     $"<h2>Рекомендации</h2>{CompatHtmlParagraphs(recText)}";
 
                 htmlAll = $"<html><head><meta charset=\"utf-8\"></head><body>{htmlOverview}</body></html>";
-                titleForPdf = $"Согласованность — {aName} + {bName} — " + anchor.ToString("dddd, dd MMMM yyyy", ic).Replace(",", "");
+                titleForPdf = $"Согласованность — {aName} + {bName} — " + anchor.ToString("dddd, dd MMMM yyyy", ru).Replace(",", "");
             }
             else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive &&
                      AstronomyPanel.Lunar is LunarPanel lunar)
@@ -279,18 +277,18 @@ namespace BioRhythmApp
             {
                 // The window is created only to build the export content and is never shown.
                 var dayInfo = new DayInfoSecondaryWindow();
-                dayInfo.LoadDayInfo(personNameLocal, personBirthLocal, anchor);
+                dayInfo.LoadDayInfo(personName, birthDate, anchor);
                 textAll = dayInfo.BuildExportText();
                 htmlAll = dayInfo.BuildExportHtml();
-                titleForPdf = $"Ментальные ритмы — {anchor.ToString("dddd, dd MMMM yyyy", ru)} — {personNameLocal}".Replace(",", "");
+                titleForPdf = $"Ментальные ритмы — {anchor.ToString("dddd, dd MMMM yyyy", ru)} — {personName}".Replace(",", "");
             }
             else
             {
                 var dayInfo = new DayInfoWindow();
-                dayInfo.LoadDayInfo(personNameLocal, personBirthLocal, anchor);
+                dayInfo.LoadDayInfo(personName, birthDate, anchor);
                 textAll = dayInfo.BuildExportText();
                 htmlAll = dayInfo.BuildExportHtml();
-                titleForPdf = $"{anchor.ToString("dddd, dd MMMM yyyy", ru)} — {personNameLocal}".Replace(",", "");
+                titleForPdf = $"{anchor.ToString("dddd, dd MMMM yyyy", ru)} — {personName}".Replace(",", "");
             }
 
             // The filter the user picks does not decide the format. Only the extension of the name
@@ -304,7 +302,7 @@ namespace BioRhythmApp
 
             // The suggested name always ends in .pdf, and the user can change it. Dates here use
             // yyyy-MM-dd, unlike the titles.
-            string suggestedAll =
+            string suggestedFileName =
                 (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive)
                     ? $"Меркурий — {anchor:yyyy-MM-dd}.pdf"
                     : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive)
@@ -314,13 +312,13 @@ namespace BioRhythmApp
                             : ((AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive)
                                 ? $"Солнце — {anchor:yyyy-MM-dd}.pdf"
                                 : ((AstrologyPanel != null && AstrologyPanel.IsVisible)
-                                    ? (AstrologyPanel.IsDruidsActive ? $"Друиды — {personNameLocal}.pdf" : $"Зодиак и совместимость — {personNameLocal}.pdf")
+                                    ? (AstrologyPanel.IsDruidsActive ? $"Друиды — {personName}.pdf" : $"Зодиак и совместимость — {personName}.pdf")
                                     : ((CompatibilityPanel != null && CompatibilityPanel.IsVisible)
                                         ? $"Согласованность — {anchor:yyyy-MM-dd} — {(compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart")?.PersonAName ?? "Персона A")} + " +
                                           $"{(compatibilityPanel?.FindControl<PairBiorhythmChart>("PairChart")?.PersonBName ?? "Персона B")}.pdf"
                                         : ((chart != null && chart.Mode == BiorhythmChart.BiorhythmMode.Secondary)
-                                            ? $"Ментальные ритмы — {anchor:yyyy-MM-dd} — {personNameLocal}.pdf"
-                                            : $"Биоритмы — {anchor:yyyy-MM-dd} — {personNameLocal}.pdf"))))));
+                                            ? $"Ментальные ритмы — {anchor:yyyy-MM-dd} — {personName}.pdf"
+                                            : $"Биоритмы — {anchor:yyyy-MM-dd} — {personName}.pdf"))))));
 
             // If the configured folder is empty, unknown or fails to resolve, it is left null and
             // the picker chooses its own start location.
@@ -334,7 +332,7 @@ namespace BioRhythmApp
             {
                 Title = "Сохранить отчёт",
                 FileTypeChoices = fileTypes,
-                SuggestedFileName = suggestedAll,
+                SuggestedFileName = suggestedFileName,
                 SuggestedStartLocation = defaultFolder
             });
             // Cancelling returns before any temp image exists, so nothing needs cleaning up.
@@ -351,36 +349,35 @@ namespace BioRhythmApp
             try
             {
                 if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMercuryTabActive &&
-                    AstronomyPanel.Mercury is MercuryView mer)
+                    AstronomyPanel.Mercury is MercuryView mercuryView)
                 {
                     // Sizes are pixel width and height of the offscreen render.
-                    mainPath = mer.SavePlotPngTempOffscreen(1600, 360);
-                    mercuryPath = mer.SaveSchemePngTempOffscreen(1400, 280);
+                    mainPath = mercuryView.SavePlotPngTempOffscreen(1600, 360);
+                    mercuryPath = mercuryView.SaveSchemePngTempOffscreen(1400, 280);
                 }
                 else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsMoonTabActive &&
-                         AstronomyPanel.Lunar is LunarPanel lp)
+                         AstronomyPanel.Lunar is LunarPanel lunarPanel)
                 {
-                    mainPath = lp.SavePlotPngTempOffscreen(1600, 360);
-                    moonPath = lp.SaveGlyphPngTempOffscreen(96, 96);
+                    mainPath = lunarPanel.SavePlotPngTempOffscreen(1600, 360);
+                    moonPath = lunarPanel.SaveGlyphPngTempOffscreen(96, 96);
                 }
                 else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsBioTabActive &&
-                         AstronomyPanel.Biosphere is BiosphereTab bt)
+                         AstronomyPanel.Biosphere is BiosphereTab biosphereTab)
                 {
-                    mainPath = bt.SavePlotPngTempOffscreen(1600, 360);
-                    mercuryPath = bt.SaveSchemePngTempOffscreen(1100, 260);
+                    mainPath = biosphereTab.SavePlotPngTempOffscreen(1600, 360);
+                    mercuryPath = biosphereTab.SaveSchemePngTempOffscreen(1100, 260);
                 }
                 else if (AstronomyPanel != null && AstronomyPanel.IsVisible && AstronomyPanel.IsSolarTabActive &&
-                         AstronomyPanel.Solar is SolarPanel spi)
+                         AstronomyPanel.Solar is SolarPanel solarPanel)
                 {
-                    mainPath = spi.SaveChartPngTempOffscreen(1600, 560);
+                    mainPath = solarPanel.SaveChartPngTempOffscreen(1600, 560);
                 }
                 else if (AstrologyPanel != null && AstrologyPanel.IsVisible)
                 {
                     {
                         // The zodiac icon is rendered on the druids tab too, where the PDF call
                         // below does not use it.
-                        var z = AstrologyHelper.GetZodiacByDate(personBirthLocal);
-                        zodiacPath = SaveZodiacIconPngTemp(z, 96);
+                        zodiacPath = SaveZodiacIconPngTemp(AstrologyHelper.GetZodiacByDate(birthDate), 96);
                     }
                 }
                 else if (CompatibilityPanel != null && CompatibilityPanel.IsVisible)
@@ -427,7 +424,7 @@ namespace BioRhythmApp
                         {
                             // The zodiac PDF is built from fresh helper calls on the birth date,
                             // not from the text assembled earlier.
-                            string zodiacName = AstrologyHelper.GetZodiacByDate(personBirthLocal);
+                            string zodiacName = AstrologyHelper.GetZodiacByDate(birthDate);
                             string zodiacDesc = AstrologyHelper.GetZodiacDescription(zodiacName);
 
                             string baseTemperament = AstrologyHelper.GetTemperamentByZodiac(zodiacName);
@@ -441,14 +438,14 @@ namespace BioRhythmApp
 
                             if (AstrologyPanel.IsDruidsActive)
                             {
-                                string tree = AstrologyHelper.GetDruidTreeByDate(personBirthLocal);
+                                string tree = AstrologyHelper.GetDruidTreeByDate(birthDate);
                                 string treeDesc = AstrologyHelper.GetTreeDescription(tree);
 
                                 GenerateAstrologyDruidsPdfReport(
                                     stream,
                                     titleForPdf,
-                                    personNameLocal,
-                                    personBirthLocal,
+                                    personName,
+                                    birthDate,
                                     tree,
                                     treeDesc);
                             }
@@ -459,8 +456,8 @@ namespace BioRhythmApp
                                 GenerateAstrologyZodiacPdfReport(
                                     stream,
                                     titleForPdf,
-                                    personNameLocal,
-                                    personBirthLocal,
+                                    personName,
+                                    birthDate,
                                     zodiacName,
                                     zodiacTemperament,
                                     zodiacPsyche,
@@ -515,7 +512,7 @@ namespace BioRhythmApp
                         {
                             // The main biorhythm report receives the name, birth date and anchor
                             // directly and does not use titleForPdf.
-                            GenerateEnhancedPdfReport(stream, personNameLocal, personBirthLocal, anchor, textAll, mainPath);
+                            GenerateEnhancedPdfReport(stream, personName, birthDate, anchor, textAll, mainPath);
                         }
                     }
                     else if (ext is ".html" or ".htm")

@@ -100,7 +100,7 @@ namespace BioRhythmApp
                                 c2.Item().Text("Показатели").FontSize(12).SemiBold();
                                 c2.Item().Table(table =>
                                 {
-                                    // Five columns: dot marker, name, value, zone and advice.
+                                    // Five columns: dot marker, name, percent, arrow and day.
                                     // Every accepted measure line must add exactly five cells, or
                                     // later rows would shift across columns.
                                     table.ColumnsDefinition(c =>
@@ -113,18 +113,18 @@ namespace BioRhythmApp
                                     });
                                     foreach (var raw in measures.ReplaceLineEndings("\n").Split('\n'))
                                     {
-                                        // Lines that TryApartMeasure rejects add no cells at all,
+                                        // Lines that TryParseCycleLine rejects add no cells at all,
                                         // which keeps the row alignment intact.
-                                        if (TryParseCycleLine(raw, out var name, out var valStr, out var zone, out var advice))
+                                        if (TryParseCycleLine(raw, out var name, out var pct, out var arrow, out var day))
                                         {
                                             table.Cell().Element(CellCenter).Text("●").FontColor(PeriodDotColor(name)).FontSize(9);
                                             table.Cell().Element(Cell).Text(name);
-                                            table.Cell().Element(CellRight).Text(valStr);
-                                            // Blank zone and advice values still produce a cell,
+                                            table.Cell().Element(CellRight).Text(pct);
+                                            // Blank arrow and day values still produce a cell,
                                             // holding a single space, so the row keeps all five of
                                             // its cells.
-                                            table.Cell().Element(CellCenter).Text(string.IsNullOrWhiteSpace(zone) ? " " : zone).FontColor(ArrowColorHex(zone));
-                                            table.Cell().Element(Cell).Text(string.IsNullOrWhiteSpace(advice) ? " " : advice);
+                                            table.Cell().Element(CellCenter).Text(string.IsNullOrWhiteSpace(arrow) ? " " : arrow).FontColor(ArrowColorHex(arrow));
+                                            table.Cell().Element(Cell).Text(string.IsNullOrWhiteSpace(day) ? " " : day);
                                         }
                                     }
                                 });
@@ -159,21 +159,21 @@ namespace BioRhythmApp
                         // state bars from its "2-й", "3-й" and "4-й" lines.
                         if (!string.IsNullOrWhiteSpace(measures))
                         {
-                            double? b2 = null, b3 = null, b4 = null;
+                            double? parsed2 = null, parsed3 = null, parsed4 = null;
                             foreach (var raw in measures.ReplaceLineEndings("\n").Split('\n'))
                             {
                                 var t = raw.Trim();
                                 // Matching is ordinal and case-sensitive after trimming. If
                                 // several lines share a prefix, the last one wins.
-                                if (t.StartsWith("2-й", StringComparison.Ordinal)) b2 = ParsePercentValue(t);
-                                else if (t.StartsWith("3-й", StringComparison.Ordinal)) b3 = ParsePercentValue(t);
-                                else if (t.StartsWith("4-й", StringComparison.Ordinal)) b4 = ParsePercentValue(t);
+                                if (t.StartsWith("2-й", StringComparison.Ordinal)) parsed2 = ParsePercentValue(t);
+                                else if (t.StartsWith("3-й", StringComparison.Ordinal)) parsed3 = ParsePercentValue(t);
+                                else if (t.StartsWith("4-й", StringComparison.Ordinal)) parsed4 = ParsePercentValue(t);
                             }
                             // A cycle with no matching line is drawn at 0, so all three bars
                             // always appear once measures is non-blank.
-                            double val2 = b2.GetValueOrDefault();
-                            double val3 = b3.GetValueOrDefault();
-                            double val4 = b4.GetValueOrDefault();
+                            double val2 = parsed2.GetValueOrDefault();
+                            double val3 = parsed3.GetValueOrDefault();
+                            double val4 = parsed4.GetValueOrDefault();
 
                             col.Item().PaddingTop(12).Border(1).BorderColor(Colors.Grey.Lighten2).Padding(8).Column(cc =>
                             {

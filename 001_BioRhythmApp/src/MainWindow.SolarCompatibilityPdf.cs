@@ -162,7 +162,7 @@ namespace BioRhythmApp
 
             // Percent bands: 67 and above is high, 34–66 is moderate, below 34 is low. So 66 gives
             // moderate and 33 gives low.
-            string ki4(int pct) => pct >= 67 ? "высокая" : (pct >= 34 ? "умеренная" : "низкая");
+            string levelWord(int pct) => pct >= 67 ? "высокая" : (pct >= 34 ? "умеренная" : "низкая");
             double rad(int pct) => pct / 100.0 * 2.0 * Math.PI;
             // A cycle counts as critical for the pair when the two partners' sine values lie on
             // opposite sides of zero or differ by at least 0.6. Example for period 23: d1 = 0.5
@@ -236,7 +236,7 @@ namespace BioRhythmApp
                                 // The table fills cells row by row. Each call must add exactly
                                 // three cells, in column order (name, percent, arrow), or every
                                 // later row shifts.
-                                void kr(string name, int pct, string arrow)
+                                void addRow(string name, int pct, string arrow)
                                 {
                                     table.Cell().Element(e => e.Text(name).Bold());
                                     table.Cell().Element(e => e.AlignRight().Text(pct + "%").SemiBold());
@@ -250,10 +250,10 @@ namespace BioRhythmApp
                                 // The numbers in the labels are the cycle periods in days passed
                                 // to crit below (23, 28, 33, 38). Keep the labels and those calls
                                 // in sync.
-                                kr("Физический (23)", physPct, physArrow);
-                                kr("Эмоциональный (28)", emoPct, emoArrow);
-                                kr("Интеллектуальный (33)", intelPct, intelArrow);
-                                kr("Интуитивный (38)", intuPct, intuArrow);
+                                addRow("Физический (23)", physPct, physArrow);
+                                addRow("Эмоциональный (28)", emoPct, emoArrow);
+                                addRow("Интеллектуальный (33)", intelPct, intelArrow);
+                                addRow("Интуитивный (38)", intuPct, intuArrow);
                             });
                         });
 
@@ -271,10 +271,10 @@ namespace BioRhythmApp
                         col.Item().PaddingTop(10).Border(1).BorderColor(PdfColors.Grey.Lighten2).Padding(8).Column(c2 =>
                         {
                             c2.Item().Text("Состояния").SemiBold().FontSize(12);
-                            c2.Item().Text("Физический: " + ki4(physPct));
-                            c2.Item().Text("Эмоциональный: " + ki4(emoPct));
-                            c2.Item().Text("Интеллектуальный: " + ki4(intelPct));
-                            c2.Item().Text("Интуитивный: " + ki4(intuPct));
+                            c2.Item().Text("Физический: " + levelWord(physPct));
+                            c2.Item().Text("Эмоциональный: " + levelWord(emoPct));
+                            c2.Item().Text("Интеллектуальный: " + levelWord(intelPct));
+                            c2.Item().Text("Интуитивный: " + levelWord(intuPct));
                         });
 
                         // рекомендации и «Критические переходы…»
@@ -285,10 +285,10 @@ namespace BioRhythmApp
 
                         bool critPhys = crit(anchorDate, 23, personADob, personBDob);
                         bool critEmo = crit(anchorDate, 28, personADob, personBDob);
-                        bool critInt = crit(anchorDate, 33, personADob, personBDob);
-                        bool critInu = crit(anchorDate, 38, personADob, personBDob);
+                        bool critIntel = crit(anchorDate, 33, personADob, personBDob);
+                        bool critIntu = crit(anchorDate, 38, personADob, personBDob);
 
-                        string tipFis = tip(
+                        string tipPhys = tip(
                             "Физический",
                             "подъём — можно планировать совместные активные дела.",
                             "спад — снизьте общую нагрузку и избегайте перегрузок.",
@@ -302,14 +302,14 @@ namespace BioRhythmApp
                             "ровно — решайте рутину спокойно, обсуждая важное без спешки.",
                             emoArrow, emoRad);
 
-                        string tipInt = tip(
+                        string tipIntel = tip(
                             "Интеллектуальный",
                             "подъём — беритесь за совместный анализ и сложные задачи.",
                             "спад — оставьте сложное на другой день, проверяйте расчёты и формулировки вдвоём.",
                             "ровно — подойдут привычные дела и уточнения деталей.",
                             intelArrow, intelRad);
 
-                        string tipInu = tip(
+                        string tipIntu = tip(
                             "Интуитивный",
                             "подъём — полезны совместные стратегические решения и тонкие переговоры.",
                             "спад — ориентируйтесь на факты и понятные критерии для обоих.",
@@ -326,16 +326,16 @@ namespace BioRhythmApp
                         double sPhys2 = Math.Sin(2 * Math.PI * d2 / 23.0);
                         double sEmo1 = Math.Sin(2 * Math.PI * d1 / 28.0);
                         double sEmo2 = Math.Sin(2 * Math.PI * d2 / 28.0);
-                        double sInt1 = Math.Sin(2 * Math.PI * d1 / 33.0);
-                        double sInt2 = Math.Sin(2 * Math.PI * d2 / 33.0);
-                        double sInu1 = Math.Sin(2 * Math.PI * d1 / 38.0);
-                        double sInu2 = Math.Sin(2 * Math.PI * d2 / 38.0);
+                        double sIntel1 = Math.Sin(2 * Math.PI * d1 / 33.0);
+                        double sIntel2 = Math.Sin(2 * Math.PI * d2 / 33.0);
+                        double sIntu1 = Math.Sin(2 * Math.PI * d1 / 38.0);
+                        double sIntu2 = Math.Sin(2 * Math.PI * d2 / 38.0);
 
                         // The four per-cycle tips always come first. The critical-transition
                         // heading and its lines are appended only when at least one cycle is
                         // flagged.
-                        var tipsList = new List<string> { tipFis, tipEmo, tipInt, tipInu };
-                        if (critPhys || critEmo || critInt || critInu)
+                        var tipsList = new List<string> { tipPhys, tipEmo, tipIntel, tipIntu };
+                        if (critPhys || critEmo || critIntel || critIntu)
                         {
                             tipsList.Add("⚠️ Критические переходы:");
                             if (critPhys)
@@ -354,19 +354,19 @@ namespace BioRhythmApp
                                     "— Эмоциональный: уровни у партнёров расходятся — один на подъёме, другой на спаде. Больше терпения, мягкости и пауз; важные решения — без спешки." :
                                     (emoArrow == "▼" ? "— Эмоциональный: перепады — больше мягкости и пауз в диалоге." : "— Эмоциональный: возможны перепады настроения — говорите мягче, делайте паузы, не обостряйте спорные темы."));
                             }
-                            if (critInt)
+                            if (critIntel)
                             {
-                                bool signMismatch = (sInt1 >= 0) != (sInt2 >= 0);
-                                bool bigGap = Math.Abs(sInt1 - sInt2) >= 0.6;
+                                bool signMismatch = (sIntel1 >= 0) != (sIntel2 >= 0);
+                                bool bigGap = Math.Abs(sIntel1 - sIntel2) >= 0.6;
                                 tipsList.Add((signMismatch || bigGap) ?
                                     "— Интеллектуальный: расхождение концентрации — синхронизируйте план, договоритесь о простых общих шагах и проверках." :
                                     (intelArrow == "▼" ? "— Интеллектуальный: идеи могут быть «сырыми» — договоритесь о простых шагах." :
                                     "— Интеллектуальный: идеи могут расходиться — проверяйте расчёты и формулировки, ищите консенсус по шагам."));
                             }
-                            if (critInu)
+                            if (critIntu)
                             {
-                                bool signMismatch = (sInu1 >= 0) != (sInu2 >= 0);
-                                bool bigGap = Math.Abs(sInu1 - sInu2) >= 0.6;
+                                bool signMismatch = (sIntu1 >= 0) != (sIntu2 >= 0);
+                                bool bigGap = Math.Abs(sIntu1 - sIntu2) >= 0.6;
                                 tipsList.Add((signMismatch || bigGap) ?
                                     "— Интуитивный: различается «чутьё» — согласуйте критерии успеха, фиксируйте договорённости и проверяйте предположения фактами." :
                                     (intuArrow == "▼" ? "— Интуитивный: неопределённость — держитесь фактов и критериев." :
@@ -407,7 +407,7 @@ namespace BioRhythmApp
                 // Matching ignores case and surrounding spaces. Unknown names pass through
                 // unchanged, so an English name such as "Leo" still resolves to "leo".
                 string key = zodiacRu.Trim().ToLowerInvariant();
-                string en = key switch
+                string englishName = key switch
                 {
                     "овен" => "aries",
                     "телец" => "taurus",
@@ -426,15 +426,15 @@ namespace BioRhythmApp
 
                 // Icons are looked up as embedded Avalonia resources of the BioRhythm assembly. A
                 // missing asset throws, and the catch below handles it.
-                var uri = new Uri($"avares://BioRhythm/Assets/Zodiac/{en}.png");
-                using var s = Avalonia.Platform.AssetLoader.Open(uri);
+                var uri = new Uri($"avares://BioRhythm/Assets/Zodiac/{englishName}.png");
+                using var asset = Avalonia.Platform.AssetLoader.Open(uri);
                 // The GUID gives every call its own temp file, so repeated exports never collide.
                 // Nothing here deletes the file; the caller owns it.
-                var path = Path.Combine(Path.GetTempPath(), $"zodiac_{en}_{Guid.NewGuid():N}.png");
+                var path = Path.Combine(Path.GetTempPath(), $"zodiac_{englishName}_{Guid.NewGuid():N}.png");
                 // Both streams are disposed when the method returns, so the file is closed before
                 // the caller uses the path.
                 using var file = File.Create(path);
-                s.CopyTo(file);
+                asset.CopyTo(file);
                 return path;
             }
             catch

@@ -271,18 +271,17 @@ namespace BioRhythmApp
             // Everything is read by reflection: a missing CurrentPerson property or a null value
             // leaves the chart unchanged.
             if (selPanel == null || chartControl == null) return;
-            var t = selPanel.GetType();
-            var pi = t.GetProperty("CurrentPerson");
-            var current = pi?.GetValue(selPanel);
+            var panelType = selPanel.GetType();
+            var currentProperty = panelType.GetProperty("CurrentPerson");
+            var current = currentProperty?.GetValue(selPanel);
             if (current == null) return;
 
-            var pt = current.GetType();
-            DateTime birth = DateTime.MinValue;
-            var bPi = pt.GetProperty("BirthDate");
-            var birthObj = bPi?.GetValue(current);
+            var personType = current.GetType();
+            var birthProperty = personType.GetProperty("BirthDate");
+            var birthObj = birthProperty?.GetValue(current);
             // The chart's birth date changes only when BirthDate is a DateTime; otherwise it keeps
             // its previous value, while the name below is always replaced.
-            if (birthObj is DateTime dt) { birth = dt; chartControl.PersonBirthDate = birth; }
+            if (birthObj is DateTime birth) { chartControl.PersonBirthDate = birth; }
 
             chartControl.PersonName = GetPersonName(current);
         }
@@ -293,17 +292,17 @@ namespace BioRhythmApp
         /// </summary>
         private static string GetPersonName(object person)
         {
-            var pt = person.GetType();
-            string? fullName = pt.GetProperty("FullName")?.GetValue(person) as string;
+            var personType = person.GetType();
+            string? fullName = personType.GetProperty("FullName")?.GetValue(person) as string;
             if (!string.IsNullOrWhiteSpace(fullName)) return fullName!;
 
-            string? name = pt.GetProperty("Name")?.GetValue(person) as string;
+            string? name = personType.GetProperty("Name")?.GetValue(person) as string;
             if (!string.IsNullOrWhiteSpace(name)) return name!;
 
-            string? display = pt.GetProperty("DisplayName")?.GetValue(person) as string;
+            string? display = personType.GetProperty("DisplayName")?.GetValue(person) as string;
             if (!string.IsNullOrWhiteSpace(display)) return display!;
 
-            string? title = pt.GetProperty("Title")?.GetValue(person) as string;
+            string? title = personType.GetProperty("Title")?.GetValue(person) as string;
             if (!string.IsNullOrWhiteSpace(title)) return title!;
 
             return person.ToString() ?? "Выбранная персона";
@@ -494,7 +493,7 @@ namespace BioRhythmApp
         {
             // Every tab handler hides all content panels first and then shows its own, so at most
             // one content panel stays visible after a switch.
-            HideAllPanels();   // <<< КЛЮЧ
+            HideAllPanels();
 
             if (chart != null)
             {
@@ -511,7 +510,7 @@ namespace BioRhythmApp
 
         private void OnSecondaryTabClick(object sender, RoutedEventArgs e)
         {
-            HideAllPanels();   // <<< КЛЮЧ
+            HideAllPanels();
 
             if (chart != null)
             {
@@ -531,7 +530,7 @@ namespace BioRhythmApp
 
         private void OnAdditionalTabClick(object sender, RoutedEventArgs e)
         {
-            HideAllPanels();   // <<< КЛЮЧ
+            HideAllPanels();
             // This tab leaves the selection and date panels as they were; while the solar tab is
             // active, the SolarTabActiveChanged handler hides them.
             if (astronomyPanel != null) astronomyPanel.IsVisible = true;
@@ -544,7 +543,7 @@ namespace BioRhythmApp
 
         private void OnAstrologyTabClick(object sender, RoutedEventArgs e)
         {
-            HideAllPanels();   // <<< КЛЮЧ
+            HideAllPanels();
 
             if (AstrologyPanel != null) AstrologyPanel.IsVisible = true;
 
@@ -623,7 +622,7 @@ namespace BioRhythmApp
 
         private void OnCompatibilityTabClick(object sender, RoutedEventArgs e)
         {
-            HideAllPanels();   // <<< КЛЮЧ
+            HideAllPanels();
 
             if (CompatibilityPanel != null) CompatibilityPanel.IsVisible = true;
 

@@ -113,9 +113,9 @@ internal static class Program
             var points = Biosphere.ComputeSeries(new DateOnly(year, month, 1), days, Biosphere.Weights.Default);
             var mine = new List<double>(days);
             foreach (var p in points) mine.Add(p.B);
-            var json = Biosphere.LoadDailyCsv(csv);
+            var staticPoints = Biosphere.LoadDailyCsv(csv);
             var staticVals = new List<double>(days);
-            for (int i = 0; i < json.Count; i++) staticVals.Add(json[i].y);
+            for (int i = 0; i < staticPoints.Count; i++) staticVals.Add(staticPoints[i].y);
             var (rmse, corr) = Biosphere.Compare(mine, staticVals);
             Console.WriteLine($"{Path.GetFileName(csv)} => RMSE={rmse:0.0}, corr={corr:0.000}");
         }
@@ -157,8 +157,8 @@ internal static class Program
         var assets = Path.Combine(appDir, "Assets");
         if (!Directory.Exists(assets)) { Console.Error.WriteLine("Assets not found"); return; }
 
-        var jsons = Directory.GetFiles(assets, "*_daily.csv");
-        if (jsons.Length == 0) { Console.WriteLine("No *_daily.csv found."); return; }
+        var csvFiles = Directory.GetFiles(assets, "*_daily.csv");
+        if (csvFiles.Length == 0) { Console.WriteLine("No *_daily.csv found."); return; }
 
         // These names are looked up as keys in the raw driver map. A missing or empty driver is
         // skipped.
@@ -166,28 +166,28 @@ internal static class Program
 
         // The output is semicolon-separated, with one row per file and driver.
         Console.WriteLine("Файл;Драйвер;corr;corr(flip)");
-        foreach (var jsonPath in jsons)
+        foreach (var csvPath in csvFiles)
         {
-            var name = Path.GetFileName(jsonPath);
-            ParseMonthYear(Path.GetFileNameWithoutExtension(jsonPath).Replace("_daily",""), out int year, out int month);
+            var name = Path.GetFileName(csvPath);
+            ParseMonthYear(Path.GetFileNameWithoutExtension(csvPath).Replace("_daily",""), out int year, out int month);
             int days = DateTime.DaysInMonth(year, month);
             var first = new DateOnly(year, month, 1);
-            var static1 = Biosphere.LoadDailyCsv(jsonPath);
+            var staticPoints = Biosphere.LoadDailyCsv(csvPath);
             var staticVals = new List<double>(days);
             // Uses at most one value per day of the month, even if the CSV has more rows.
-            for (int i = 0; i < Math.Min(days, static1.Count); i++) staticVals.Add(static1[i].y);
+            for (int i = 0; i < Math.Min(days, staticPoints.Count); i++) staticVals.Add(staticPoints[i].y);
 
             var raw = Biosphere.ComputeRawDrivers(first, days);
-            foreach (var dname in driverNames)
+            foreach (var driverName in driverNames)
             {
-                if (!raw.TryGetValue(dname, out var arr) || arr.Count == 0) continue;
-                var res = Biosphere.Compare(arr, staticVals);
-                var flip = new List<double>(arr.Count);
+                if (!raw.TryGetValue(driverName, out var series) || series.Count == 0) continue;
+                var result = Biosphere.Compare(series, staticVals);
+                var flip = new List<double>(series.Count);
                 // Negates each value so the correlation of the inverted driver is reported
                 // alongside the original.
-                foreach (var v in arr) flip.Add(-v);
-                var resF = Biosphere.Compare(flip, staticVals);
-                Console.WriteLine($"{name};{dname};{res.correlation:0.000};{resF.correlation:0.000}");
+                foreach (var v in series) flip.Add(-v);
+                var flipResult = Biosphere.Compare(flip, staticVals);
+                Console.WriteLine($"{name};{driverName};{result.correlation:0.000};{flipResult.correlation:0.000}");
             }
         }
     }

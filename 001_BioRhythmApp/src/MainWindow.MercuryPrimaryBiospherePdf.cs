@@ -192,7 +192,7 @@ public partial class MainWindow : Window
         QuestPDF.Settings.License = LicenseType.Community;
 
         // 1) Базовые расчёты
-        var (p, e, i, n) = Compute(anchorDate, birthDate);
+        var (phys, emo, intel, bio) = Compute(anchorDate, birthDate);
 
         // 2) Рубежи
         bool crit23 = IsCriticalByHalfPeriods(anchorDate, birthDate, 23);
@@ -207,7 +207,7 @@ public partial class MainWindow : Window
         // Text under "Показатели:" serves only as the end marker for the summary and is never
         // printed. The indicator block below recomputes its values from the dates instead.
         string states = ExtractSection(plainExport, "Состояния:", "Рекомендации:");
-        string peaks = ExtractSection(plainExport, "Рекомендации:", null);
+        string recommendations = ExtractSection(plainExport, "Рекомендации:", null);
 
         // 4) Заголовок
         var ru = new System.Globalization.CultureInfo("ru-RU");
@@ -261,10 +261,10 @@ public partial class MainWindow : Window
                             r.RelativeItem().Column(left =>
                             {
                                 // ToPercent maps each value from -1..1 to a whole percent from 0 to 100.
-                                left.Item().Text($"Физический: {ToPercent(p)}%  {(crit23 ? " (критический день)" : "")}");
-                                left.Item().Text($"Эмоциональный: {ToPercent(e)}%   {(crit28 ? " (критический день)" : "")}");
-                                left.Item().Text($"Интеллектуальный: {ToPercent(i)}%  {(crit33 ? " (критический день)" : "")}");
-                                left.Item().Text($"Биологический: {ToPercent(n)}%  {(crit38 ? " (критический день)" : "")}");
+                                left.Item().Text($"Физический: {ToPercent(phys)}%  {(crit23 ? " (критический день)" : "")}");
+                                left.Item().Text($"Эмоциональный: {ToPercent(emo)}%   {(crit28 ? " (критический день)" : "")}");
+                                left.Item().Text($"Интеллектуальный: {ToPercent(intel)}%  {(crit33 ? " (критический день)" : "")}");
+                                left.Item().Text($"Биологический: {ToPercent(bio)}%  {(crit38 ? " (критический день)" : "")}");
                             });
                         });
                     });
@@ -272,12 +272,12 @@ public partial class MainWindow : Window
                     
 
                     // Рекомендации
-                    if (!string.IsNullOrWhiteSpace(peaks))
+                    if (!string.IsNullOrWhiteSpace(recommendations))
                     {
                         col.Item().PaddingTop(10).Border(1).BorderColor(Colors.Grey.Lighten2).Padding(8).Column(c =>
                         {
                             c.Item().Text("Рекомендации для дат").FontSize(12).SemiBold();
-                            foreach (var line in peaks.ReplaceLineEndings("\n").Split('\n'))
+                            foreach (var line in recommendations.ReplaceLineEndings("\n").Split('\n'))
                             {
                                 var t = line.TrimStart('•', ' ', '\t');
                                 if (!string.IsNullOrWhiteSpace(t))
@@ -311,7 +311,9 @@ public partial class MainWindow : Window
     });
 });
         }).GeneratePdf(output);
-    }        private static void GenerateBiospherePdfReport(
+    }
+
+    private static void GenerateBiospherePdfReport(
             Stream output,
             string title,
             string exportPlain,
