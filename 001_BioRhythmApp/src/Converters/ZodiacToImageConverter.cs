@@ -35,11 +35,11 @@ namespace BioRhythmApp.Converters
                 var key = s.Trim();
                 // Unmapped names, including English ones, are used as the file name in lower case.
                 // So "Aries" gives aries.png, and any other text gives a path of the same form.
-                if (!RuToEn.TryGetValue(key, out var en))
-                    en = key.ToLowerInvariant();
+                if (!RuToEn.TryGetValue(key, out var fileName))
+                    fileName = key.ToLowerInvariant();
 
                 // The result is a URI string, not a loaded image.
-                return $"avares://BioRhythm/Assets/Zodiac/{en}.png";
+                return $"avares://BioRhythm/Assets/Zodiac/{fileName}.png";
             }
             // Non-string values, null included, leave the binding target unchanged.
             return BindingOperations.DoNothing;

@@ -213,11 +213,11 @@ namespace BioRhythmApp.Views
 
             if (!string.IsNullOrWhiteSpace(value))
             {
-                var val = new Run(value)
+                var valueRun = new Run(value)
                 {
                     FontStyle = FontStyle.Italic
                 };
-                inlines.Add(val);
+                inlines.Add(valueRun);
             }
         }
 
@@ -323,12 +323,12 @@ namespace BioRhythmApp.Views
         /// Every call allocates new brushes, and Foreground is forced to black whether the tab is
         /// active or not.
         /// </summary>
-        internal static void SetTabButtonActive(Avalonia.Controls.Button b, bool isActive)
+        internal static void SetTabButtonActive(Avalonia.Controls.Button button, bool isActive)
         {
-            b.Background = isActive
+            button.Background = isActive
                 ? new SolidColorBrush(Color.Parse("#DDE8FF"))
                 : new SolidColorBrush(Color.Parse("#F0F0F0"));
-            b.Foreground = Brushes.Black;
+            button.Foreground = Brushes.Black;
         }
 
         /// <summary>
@@ -458,9 +458,9 @@ namespace BioRhythmApp.Views
         /// </summary>
         private static (string Title, string Text) BuildCompatibilityForZodiac(string? zodiac)
         {
-            var z = (zodiac ?? string.Empty).Trim().ToLowerInvariant();
+            var key = (zodiac ?? string.Empty).Trim().ToLowerInvariant();
 
-            switch (z)
+            switch (key)
             {
                 case "скорпион":
                     return (
@@ -591,14 +591,14 @@ namespace BioRhythmApp.Views
         /// </summary>
         public (string Title, string Text) GetCompatibilityForCurrentZodiac()
         {
-            var z = ZodiacNameText?.Text?.Replace("Знак Зодиака:", string.Empty).Trim() ?? string.Empty;
-            if (string.IsNullOrWhiteSpace(z) && _lastPersonBirthDate.HasValue)
+            var zodiac = ZodiacNameText?.Text?.Replace("Знак Зодиака:", string.Empty).Trim() ?? string.Empty;
+            if (string.IsNullOrWhiteSpace(zodiac) && _lastPersonBirthDate.HasValue)
             {
                 var prof = AstrologyHelper.CalculateProfile(_lastPersonBirthDate.Value);
-                z = prof.Zodiac;
+                zodiac = prof.Zodiac;
             }
 
-            return BuildCompatibilityForZodiac(z);
+            return BuildCompatibilityForZodiac(zodiac);
         }
     }
 }

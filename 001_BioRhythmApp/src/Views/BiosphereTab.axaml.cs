@@ -350,12 +350,12 @@ namespace BioRhythmApp.Views
             info.Text = string.Join("\n", lines);
         }
 
-/// <summary>
-/// The anchor also becomes the selected day. The model and chart are rebuilt only when the month
-/// changes; otherwise only the chart's SelectedDay is moved.
-/// </summary>
-public void SetAnchorDate(DateOnly d)
-{
+        /// <summary>
+        /// The anchor also becomes the selected day. The model and chart are rebuilt only when the month
+        /// changes; otherwise only the chart's SelectedDay is moved.
+        /// </summary>
+        public void SetAnchorDate(DateOnly d)
+        {
             int prevY = _year, prevM = _month;
             _anchorDate = d;
             _year = d.Year; _month = d.Month;
@@ -365,7 +365,8 @@ public void SetAnchorDate(DateOnly d)
             if (monthChanged) { RebuildModel(); RenderChart(); }
             var chart = this.FindControl<SimpleChart>("Chart");
             if (chart != null) chart.SelectedDay = _selectedDay;
-UpdateDayInfo(_selectedDay); DrawScheme(); }
+            UpdateDayInfo(_selectedDay); DrawScheme();
+        }
         /// <summary>
         /// This re-syncs the combo to the stored setting. The equality check in OnModelComboChanged
         /// stops it from saving again.

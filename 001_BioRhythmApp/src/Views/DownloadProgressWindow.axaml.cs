@@ -23,9 +23,9 @@ public partial class DownloadProgressWindow : Window
         {
             // Clamped so a download that overruns its reported size still shows 100; 512 of 2048
             // bytes gives 25.
-            var pct = Math.Clamp((int)(downloaded * 100 / total.Value), 0, 100);
-            bar.Value = pct;
-            status.Text = $"Скачано {FormatBytes(downloaded)} из {FormatBytes(total.Value)} ({pct}%)";
+            var percent = Math.Clamp((int)(downloaded * 100 / total.Value), 0, 100);
+            bar.Value = percent;
+            status.Text = $"Скачано {FormatBytes(downloaded)} из {FormatBytes(total.Value)} ({percent}%)";
         }
         else
         {
@@ -37,13 +37,13 @@ public partial class DownloadProgressWindow : Window
     private static string FormatBytes(long bytes)
     {
         const string units = "Б КБ МБ ГБ";
-        double v = bytes; int i = 0;
+        double value = bytes; int i = 0;
         // Stops at the largest unit, so 1536 prints as 1.5 КБ and larger sizes stay in ГБ.
-        while (v >= 1024 && i < units.Split(' ').Length - 1)
+        while (value >= 1024 && i < units.Split(' ').Length - 1)
         {
-            v /= 1024; i++;
+            value /= 1024; i++;
         }
-        return $"{v:0.##} {units.Split(' ')[i]}";
+        return $"{value:0.##} {units.Split(' ')[i]}";
     }
 
     private void OnCancelClick(object? sender, RoutedEventArgs e)

@@ -154,7 +154,7 @@ namespace BioRhythmApp.Views
                 return;
             }
 
-            // По-прежнему показываем ТОЛЬКО исходный текст, без морфологии.
+            // Показываем ТОЛЬКО исходный текст, без морфологии.
             // Добавляем курсив/жирный для пояснений/интересных фраз.
             var rx = new Regex(@"(Важное пояснение:|Пояснение по типам темперамента:|Эфирное тело|Астральное тело|\b[GF]\b|(?:Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?)", RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
 
@@ -178,7 +178,7 @@ namespace BioRhythmApp.Views
                 bool isHeader = string.Equals(value.Trim(), "Важное пояснение:", StringComparison.OrdinalIgnoreCase) || string.Equals(value.Trim(), "Пояснение по типам темперамента:", StringComparison.OrdinalIgnoreCase);
                 // The value is not trimmed here because the pattern itself allows trailing
                 // whitespace and an arrow that the regex may have captured.
-                bool isEnneagramType = Regex.IsMatch(value, @"^(Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?$", RegexOptions.IgnoreCase);
+                bool isTemperamentName = Regex.IsMatch(value, @"^(Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?$", RegexOptions.IgnoreCase);
                 bool isBodyLabel = Regex.IsMatch(value.Trim(), @"^(Эфирное тело|Астральное тело|[GF])$", RegexOptions.IgnoreCase);
 
                 // Header phrases are never italic, even inside a list item. Temperament names and
@@ -187,7 +187,7 @@ namespace BioRhythmApp.Views
                 {
                     Text = value,
                     FontStyle = (forceItalic && !isHeader) ? FontStyle.Italic : FontStyle.Normal,
-                    FontWeight = (forceBold || isHeader || isEnneagramType || isBodyLabel) ? FontWeight.Bold : FontWeight.Normal
+                    FontWeight = (forceBold || isHeader || isTemperamentName || isBodyLabel) ? FontWeight.Bold : FontWeight.Normal
                 });
 
                 last = m.Index + m.Length;
@@ -372,11 +372,11 @@ namespace BioRhythmApp.Views
                     // само совпадение
                     var matchValue = m.Value;
                     bool isHeader = string.Equals(matchValue.Trim(), "Важное пояснение:", StringComparison.OrdinalIgnoreCase) || string.Equals(matchValue.Trim(), "Пояснение по типам темперамента:", StringComparison.OrdinalIgnoreCase);
-                    bool isEnneagramType = Regex.IsMatch(matchValue, @"^(Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?$", RegexOptions.IgnoreCase);
+                    bool isTemperamentName = Regex.IsMatch(matchValue, @"^(Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?$", RegexOptions.IgnoreCase);
                     bool isBodyLabel = Regex.IsMatch(matchValue.Trim(), @"^(Эфирное тело|Астральное тело|[GF])$", RegexOptions.IgnoreCase);
-                    var span2 = t.Span(matchValue);
-                    if (forceItalic && !isHeader) span2.Italic();
-                    if (forceBold || isHeader || isEnneagramType || isBodyLabel) span2.Bold();
+                    var matchSpan = t.Span(matchValue);
+                    if (forceItalic && !isHeader) matchSpan.Italic();
+                    if (forceBold || isHeader || isTemperamentName || isBodyLabel) matchSpan.Bold();
 
                     last = m.Index + m.Length;
                 }
@@ -439,11 +439,11 @@ namespace BioRhythmApp.Views
 
                         var rawMatch = m.Value;
                         bool isHeaderMatch = string.Equals(rawMatch.Trim(), "Важное пояснение:", StringComparison.OrdinalIgnoreCase) || string.Equals(rawMatch.Trim(), "Пояснение по типам темперамента:", StringComparison.OrdinalIgnoreCase);
-                        bool isEnneagramTypeMatch = Regex.IsMatch(rawMatch, @"^(Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?$", RegexOptions.IgnoreCase);
+                        bool isTemperamentNameMatch = Regex.IsMatch(rawMatch, @"^(Сангвиник|Флегматик|Меланхолик|Холерик)\s*→?$", RegexOptions.IgnoreCase);
                         bool isBodyLabelMatch = Regex.IsMatch(rawMatch.Trim(), @"^(Эфирное тело|Астральное тело|[GF])$", RegexOptions.IgnoreCase);
                         var encoded = WebUtility.HtmlEncode(rawMatch);
                         bool matchItalic = forceItalic && !isHeaderMatch;
-                        bool matchBold = forceBold || isHeaderMatch || isEnneagramTypeMatch || isBodyLabelMatch;
+                        bool matchBold = forceBold || isHeaderMatch || isTemperamentNameMatch || isBodyLabelMatch;
 
                         if (matchItalic && matchBold) sb.Append($"<em><strong>{encoded}</strong></em>");
                         else if (matchBold) sb.Append($"<strong>{encoded}</strong>");

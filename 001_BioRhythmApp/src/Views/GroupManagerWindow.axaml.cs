@@ -37,10 +37,9 @@ namespace BioRhythmApp.Views
 
         private void LoadGroups(int? keepGroupId = null)
         {
-            var all = DatabaseService.GetAllGroups();
             // Id breaks ties between equal SortOrder values, so the list order, and therefore the
             // move indices, stay stable from one reload to the next.
-            _groups = all.OrderBy(g => g.SortOrder).ThenBy(g => g.Id).ToList();
+            _groups = DatabaseService.GetAllGroups().OrderBy(g => g.SortOrder).ThenBy(g => g.Id).ToList();
             _groupById = _groups.ToDictionary(g => g.Id);
 
             GroupListBox.ItemsSource = _groups;
@@ -59,9 +58,9 @@ namespace BioRhythmApp.Views
             else
                 GroupListBox.SelectedIndex = 0;
 
-            if (GroupListBox.SelectedItem is Group sel)
+            if (GroupListBox.SelectedItem is Group selectedGroup)
             {
-                LoadPersonsForGroup(sel.Id);
+                LoadPersonsForGroup(selectedGroup.Id);
             }
             else
             {
@@ -81,9 +80,9 @@ namespace BioRhythmApp.Views
 
         private void OnGroupSelectionChanged(object? sender, SelectionChangedEventArgs e)
         {
-            if (GroupListBox.SelectedItem is Group sel)
+            if (GroupListBox.SelectedItem is Group selectedGroup)
             {
-                LoadPersonsForGroup(sel.Id);
+                LoadPersonsForGroup(selectedGroup.Id);
             }
             else
             {
@@ -367,8 +366,7 @@ namespace BioRhythmApp.Views
         {
             // Reloads while keeping the current selection before closing. Nothing is undone,
             // because all writes are already saved.
-            int? keepId = (GroupListBox.SelectedItem as Group)?.Id;
-            LoadGroups(keepId);
+            LoadGroups((GroupListBox.SelectedItem as Group)?.Id);
             Close();
         }
 

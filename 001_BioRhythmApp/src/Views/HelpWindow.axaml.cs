@@ -45,11 +45,11 @@ namespace BioRhythmApp.Views
                         @"src=""[^""]*/Assets/", 
                         "src=\"Assets/");
                     
-                    var text = this.FindControl<TextBlock>("HelpText");
-                    if (text != null)
+                    var helpText = this.FindControl<TextBlock>("HelpText");
+                    if (helpText != null)
                     {
                         // Парсим и отображаем HTML с интерактивными ссылками
-                        LightHtmlRenderer.RenderInto(text, html, OnAnchorClick);
+                        LightHtmlRenderer.RenderInto(helpText, html, OnAnchorClick);
                     }
                 }
                 else
@@ -62,10 +62,10 @@ namespace BioRhythmApp.Views
                         using var stream = Avalonia.Platform.AssetLoader.Open(new Uri("avares://BioRhythm/Assets/Text/Help.html"));
                         using var reader = new StreamReader(stream);
                         string html = reader.ReadToEnd();
-                        var text = this.FindControl<TextBlock>("HelpText");
-                        if (text != null)
+                        var helpText = this.FindControl<TextBlock>("HelpText");
+                        if (helpText != null)
                         {
-                            LightHtmlRenderer.RenderInto(text, html, OnAnchorClick);
+                            LightHtmlRenderer.RenderInto(helpText, html, OnAnchorClick);
                         }
                         // Any exception in this block, including one thrown while rendering, ends
                         // in the not-found message rather than the outer error message.
@@ -73,17 +73,17 @@ namespace BioRhythmApp.Views
                     }
                     catch 
                     { 
-                        var text = this.FindControl<TextBlock>("HelpText");
-                        if (text != null)
-                            text.Text = "Файл справки не найден. Убедитесь, что Assets/Text/Help.html включён в сборку."; 
+                        var helpText = this.FindControl<TextBlock>("HelpText");
+                        if (helpText != null)
+                            helpText.Text = "Файл справки не найден. Убедитесь, что Assets/Text/Help.html включён в сборку."; 
                     }
                 }
             }
             catch (Exception ex)
             {
-                var text = this.FindControl<TextBlock>("HelpText");
-                if (text != null)
-                    text.Text = $"Не удалось загрузить справку: {ex.Message}";
+                var helpText = this.FindControl<TextBlock>("HelpText");
+                if (helpText != null)
+                    helpText.Text = $"Не удалось загрузить справку: {ex.Message}";
             }
         }
 
@@ -122,8 +122,8 @@ namespace BioRhythmApp.Views
                     {
                         if (child is Control c)
                         {
-                            var r = FindByTag(c, tag);
-                            if (r != null) return r;
+                            var match = FindByTag(c, tag);
+                            if (match != null) return match;
                         }
                     }
                     break;

@@ -24,16 +24,16 @@ namespace BioRhythmApp.Views
             try
             {
                 // Путь к файлу с полным текстом
-                string txtPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Text", "Любовь.html");
+                string htmlPath = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "Text", "Любовь.html");
                 
                 // The path is relative to the app's base folder, so the HTML must be copied there
                 // under Assets/Text.
-                if (System.IO.File.Exists(txtPath))
+                if (System.IO.File.Exists(htmlPath))
                 {
                     // Открываем файл в браузере или текстовом редакторе
                     System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo
                     {
-                        FileName = txtPath,
+                        FileName = htmlPath,
                         UseShellExecute = true
                     });
                 }

@@ -136,7 +136,7 @@ public partial class NatureOfLoveWindow : Window
                         var line = l.TrimEnd();
                         if (!firstLine && !string.IsNullOrWhiteSpace(line))
                         {
-                            sbPlain.AppendLine($"{line} Подробнее: https://books.example/library/volume1/index.html#p=107");
+                            sbPlain.AppendLine($"{line} Подробнее: {moreUrl}");
                             firstLine = true;
                         }
                         else
@@ -159,10 +159,10 @@ public partial class NatureOfLoveWindow : Window
 
             // HTML версия
             var sbHtml = new StringBuilder();
-            sbHtml.Append("<html><head><meta charset=\"utf-8\"><title>").Append(Htmlenc(title)).Append("</title>");
+            sbHtml.Append("<html><head><meta charset=\"utf-8\"><title>").Append(HtmlEncode(title)).Append("</title>");
             sbHtml.Append("<style>body{font-family:sans-serif;line-height:1.55} main{max-width:820px;margin:0 auto} h2{text-align:center} h3{margin:14px 0 8px} p{margin:0 0 10px}</style></head><body>");
             sbHtml.Append("<main>");
-            sbHtml.Append("<h2>").Append(Htmlenc(title)).Append("</h2>");
+            sbHtml.Append("<h2>").Append(HtmlEncode(title)).Append("</h2>");
             // The flag is reset so the HTML gets its own link on the first paragraph.
             firstContent = false;
             foreach (var (isHeader, text) in blocks)
@@ -173,7 +173,7 @@ public partial class NatureOfLoveWindow : Window
                 var lines = text.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n');
                 if (isHeader)
                 {
-                    sbHtml.Append("<h3>").Append(Htmlenc(text.Trim())).Append("</h3>");
+                    sbHtml.Append("<h3>").Append(HtmlEncode(text.Trim())).Append("</h3>");
                 }
                 else
                 {
@@ -184,14 +184,14 @@ public partial class NatureOfLoveWindow : Window
                         if (!firstContent)
                         {
                             sbHtml.Append("<p>")
-                                  .Append(Htmlenc(line)).Append(" ")
-                                  .Append("<a href=\"").Append(Htmlenc("https://books.example/library/volume1/index.html#p=107")).Append("\" target=\"_blank\">Подробнее…</a>")
+                                  .Append(HtmlEncode(line)).Append(" ")
+                                  .Append("<a href=\"").Append(HtmlEncode(moreUrl)).Append("\" target=\"_blank\">Подробнее…</a>")
                                   .Append("</p>");
                             firstContent = true;
                         }
                         else
                         {
-                            sbHtml.Append("<p>").Append(Htmlenc(line)).Append("</p>");
+                            sbHtml.Append("<p>").Append(HtmlEncode(line)).Append("</p>");
                         }
                     }
                 }
@@ -263,12 +263,12 @@ public partial class NatureOfLoveWindow : Window
                                 }
 
                                 var lines = text.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n');
-                                var first = false;
+                                var firstLine = false;
                                 foreach (var l in lines)
                                 {
                                     var line = l.TrimEnd();
                                     if (string.IsNullOrWhiteSpace(line)) continue;
-                                    if (!firstContent && !first)
+                                    if (!firstContent && !firstLine)
                                     {
                                         col.Item().Hyperlink(moreUrl).Text(t =>
                                         {
@@ -276,7 +276,7 @@ public partial class NatureOfLoveWindow : Window
                                             t.Span(" ");
                                             t.Span("Подробнее…").FontColor(QuestPDF.Helpers.Colors.Blue.Medium);
                                         });
-                                        first = true;
+                                        firstLine = true;
                                         firstContent = true;
                                     }
                                     else
@@ -327,17 +327,17 @@ public partial class NatureOfLoveWindow : Window
         if (tb.Inlines is not null && tb.Inlines.Count > 0)
         {
             var sb = new System.Text.StringBuilder();
-            foreach (var il in tb.Inlines)
+            foreach (var inline in tb.Inlines)
             {
-                switch (il)
+                switch (inline)
                 {
                     case Run r:
                         sb.Append(r.Text);
                         break;
                     // Only direct Run children of a Bold are read.
                     case Bold b:
-                        foreach (var bi in b.Inlines)
-                            if (bi is Run br) sb.Append(br.Text);
+                        foreach (var boldInline in b.Inlines)
+                            if (boldInline is Run boldRun) sb.Append(boldRun.Text);
                         break;
                     case LineBreak:
                         sb.Append('\n');
@@ -346,8 +346,8 @@ public partial class NatureOfLoveWindow : Window
                     {
                         // For other inline types, a public string Text property is read via
                         // reflection if one exists. Otherwise the inline adds nothing.
-                        var t = il.GetType().GetProperty("Text")?.GetValue(il) as string;
-                        if (!string.IsNullOrEmpty(t)) sb.Append(t);
+                        var text = inline.GetType().GetProperty("Text")?.GetValue(inline) as string;
+                        if (!string.IsNullOrEmpty(text)) sb.Append(text);
                         break;
                     }
                 }
@@ -360,6 +360,6 @@ public partial class NatureOfLoveWindow : Window
         return string.Empty;
     }
 
-    private static string Htmlenc(string t)
-        => WebUtility.HtmlEncode(t);
+    private static string HtmlEncode(string text)
+        => WebUtility.HtmlEncode(text);
 }

@@ -27,16 +27,17 @@ public partial class NewPersonWindow : Window
 
         // Установка выбранного пола
         bool found = false;
-        foreach (object obj in GenderComboBox.Items)
+        foreach (object entry in GenderComboBox.Items)
         {
             // Matching is exact and case-sensitive against the displayed text, so gender must be
             // passed as shown in the list.
-            if (obj is ComboBoxItem item &&
+            if (entry is ComboBoxItem item &&
                 string.Equals(item.Content?.ToString(), gender, System.StringComparison.Ordinal))
             {
                 GenderComboBox.SelectedItem = item;
                 found = true;
-                break;            }
+                break;
+            }
         }
         // An unmatched gender falls back to the first item, so a selection always exists when the
         // list has items.

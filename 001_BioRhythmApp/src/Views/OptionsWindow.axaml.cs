@@ -91,7 +91,7 @@ namespace BioRhythmApp.Views
                 // read back as a folder path.
                 _exportFolderText.Text = string.IsNullOrWhiteSpace(settings.DefaultExportFolder) ? "(не выбрана)" : settings.DefaultExportFolder;
             }
-if (_accentCombo != null)
+            if (_accentCombo != null)
             {
                 // These indices follow the item order in AccentCombo; reordering the XAML items
                 // means changing this map too.
@@ -127,13 +127,13 @@ if (_accentCombo != null)
             var sourceItem = _solarSourceCombo?.SelectedItem as ComboBoxItem;
             var solarSource = SolarIndexSource.Noaa;
             // Compared case-insensitively, so "xras" and "XRAS" both select XRAS.
-            if (sourceItem?.Tag is string sTag && sTag.ToUpperInvariant() == "XRAS") solarSource = SolarIndexSource.Xras;
+            if (sourceItem?.Tag is string sourceTag && sourceTag.ToUpperInvariant() == "XRAS") solarSource = SolarIndexSource.Xras;
 
             var periodItem = _solarUpdateCombo?.SelectedItem as ComboBoxItem;
             var solarPeriod = SolarUpdatePeriod.OneHour;
-            if (periodItem?.Tag is string pTag)
+            if (periodItem?.Tag is string periodTag)
             {
-                solarPeriod = pTag.ToLowerInvariant() switch
+                solarPeriod = periodTag.ToLowerInvariant() switch
                 {
                     "15m" => SolarUpdatePeriod.FifteenMinutes,
                     "30m" => SolarUpdatePeriod.ThirtyMinutes,
@@ -146,9 +146,9 @@ if (_accentCombo != null)
 
             var modelItem = _biosphereModelCombo?.SelectedItem as ComboBoxItem;
             var biosphereModel = AppSettings.BiosphereModel.Heliocentric;
-            if (modelItem?.Tag is string m)
+            if (modelItem?.Tag is string modelTag)
             {
-                biosphereModel = m.ToLowerInvariant() == "geo" ? AppSettings.BiosphereModel.Geocentric : AppSettings.BiosphereModel.Heliocentric;
+                biosphereModel = modelTag.ToLowerInvariant() == "geo" ? AppSettings.BiosphereModel.Geocentric : AppSettings.BiosphereModel.Heliocentric;
             }
 
             string? exportFolder = null;
@@ -157,11 +157,11 @@ if (_accentCombo != null)
             {
                 exportFolder = _exportFolderText.Text.Trim();
             }
-var accentItem = _accentCombo?.SelectedItem as ComboBoxItem;
+            var accentItem = _accentCombo?.SelectedItem as ComboBoxItem;
             var accent = AppSettings.ButtonAccent.Purple;
-            if (accentItem?.Tag is string aTag)
+            if (accentItem?.Tag is string accentTag)
             {
-                accent = aTag.ToLowerInvariant() switch
+                accent = accentTag.ToLowerInvariant() switch
                 {
                     "blue" => AppSettings.ButtonAccent.Blue,
                     "green" => AppSettings.ButtonAccent.Green,
@@ -184,9 +184,9 @@ var accentItem = _accentCombo?.SelectedItem as ComboBoxItem;
         {
             bool isCustom = false;
             var accentItem = _accentCombo?.SelectedItem as ComboBoxItem;
-            if (accentItem?.Tag is string t)
+            if (accentItem?.Tag is string accentTag)
             {
-                isCustom = t.ToLowerInvariant() == "custom";
+                isCustom = accentTag.ToLowerInvariant() == "custom";
             }
             if (_accentHexRow != null) _accentHexRow.IsVisible = isCustom;
             if (_accentHexError != null)
@@ -225,7 +225,7 @@ var accentItem = _accentCombo?.SelectedItem as ComboBoxItem;
             }
             return true;
         }
-private void OnOkClick(object? sender, RoutedEventArgs e)
+        private void OnOkClick(object? sender, RoutedEventArgs e)
         {
             var settings = ReadSettings();
             // The accent is applied before closing so it takes effect at once. Close(settings)
@@ -298,21 +298,20 @@ private void OnOkClick(object? sender, RoutedEventArgs e)
                 await resultDlg.ShowDialogAsync(owner);
             }
         }
-/// <summary>
-/// Any picker exception is swallowed and the folder text is left unchanged. A cancelled picker
-/// returns no items and changes nothing.
-/// </summary>
-private async void OnChooseExportFolderClick(object? sender, RoutedEventArgs e)
+        /// <summary>
+        /// Any picker exception is swallowed and the folder text is left unchanged. A cancelled picker
+        /// returns no items and changes nothing.
+        /// </summary>
+        private async void OnChooseExportFolderClick(object? sender, RoutedEventArgs e)
         {
             try
             {
-                var provider = StorageProvider;
                 var options = new Avalonia.Platform.Storage.FolderPickerOpenOptions
                 {
                     Title = "Выбор папки для сохранения отчётов",
                     AllowMultiple = false
                 };
-                var result = await provider.OpenFolderPickerAsync(options);
+                var result = await StorageProvider.OpenFolderPickerAsync(options);
                 if (result != null && result.Count > 0)
                 {
                     // LocalPath turns the picker's file URI into a plain OS path.
@@ -351,17 +350,17 @@ private async void OnChooseExportFolderClick(object? sender, RoutedEventArgs e)
         /// </summary>
         private static bool IsInsideComboOrPopup(object? source)
         {
-            var cur = source as Control;
-            while (cur != null)
+            var current = source as Control;
+            while (current != null)
             {
-                if (cur is ComboBox)
+                if (current is ComboBox)
                     return true;
-                var typeName = cur.GetType().Name;
+                var typeName = current.GetType().Name;
                 // Popup content is matched by type name, so any control whose type name contains
                 // "Popup" counts as inside.
                 if (typeName.Contains("PopupRoot") || typeName.Contains("Popup"))
                     return true;
-                cur = cur.Parent as Control;
+                current = current.Parent as Control;
             }
             return false;
         }

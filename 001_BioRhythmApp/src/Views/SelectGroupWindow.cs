@@ -20,7 +20,7 @@ public partial class SelectGroupWindow : Window
     public SelectGroupWindow(IEnumerable<string> groupNames)
     {
         InitializeComponent();
-        GroupComboBox.ItemsSource = (System.Collections.IEnumerable)groupNames;
+        GroupComboBox.ItemsSource = groupNames;
         // Only a non-empty IList gets its first name preselected; other sequences start
         // unselected.
         if (groupNames is IList<string> list && list.Count > 0)

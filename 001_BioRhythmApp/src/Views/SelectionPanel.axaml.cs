@@ -191,11 +191,11 @@ public partial class SelectionPanel : UserControl
         // Если есть группы — не пытаемся открывать менеджер по пустой области
         if (_groups.Count > 0) return;
         // Before the panel is attached to a window, no manager opens.
-        var win = TopLevel.GetTopLevel(this) as Window;
-        if (win is null) return;
-        var gm = new GroupManagerWindow();
-        await gm.ShowDialog(win);
-        if (gm.DataChanged)
+        var window = TopLevel.GetTopLevel(this) as Window;
+        if (window is null) return;
+        var manager = new GroupManagerWindow();
+        await manager.ShowDialog(window);
+        if (manager.DataChanged)
         {
             // Reload restores the saved selection, not the one on screen.
             ReloadFromDatabase();
@@ -209,11 +209,11 @@ public partial class SelectionPanel : UserControl
         // Opens the manager only when the chosen group has no persons.
         if (PersonComboBox.ItemCount > 0) return;
 
-        var win = TopLevel.GetTopLevel(this) as Window;
-        if (win is null) return;
-        var gm = new GroupManagerWindow();
-        await gm.ShowDialog(win);
-        if (gm.DataChanged)
+        var window = TopLevel.GetTopLevel(this) as Window;
+        if (window is null) return;
+        var manager = new GroupManagerWindow();
+        await manager.ShowDialog(window);
+        if (manager.DataChanged)
         {
             ReloadFromDatabase();
         }
@@ -265,12 +265,11 @@ public partial class SelectionPanel : UserControl
                 var group = _groups[groupIndex];
                 LoadPersons(group.Id);
                 // После загрузки пытаемся выбрать сохраненную персону
-                var personsObj = PersonComboBox.ItemsSource as IEnumerable<Person> ?? Enumerable.Empty<Person>();
-                var persons = personsObj.ToList();
-                var pIndex = persons.FindIndex(p => p.Id == data.PersonId);
+                var persons = (PersonComboBox.ItemsSource as IEnumerable<Person> ?? Enumerable.Empty<Person>()).ToList();
+                var personIndex = persons.FindIndex(p => p.Id == data.PersonId);
                 // The saved person may have been deleted or removed by the gender or age filter;
                 // then take the first person, or none when the list is empty.
-                PersonComboBox.SelectedIndex = pIndex >= 0 ? pIndex : (persons.Count > 0 ? 0 : -1);
+                PersonComboBox.SelectedIndex = personIndex >= 0 ? personIndex : (persons.Count > 0 ? 0 : -1);
             }
             else if (_groups.Count > 0)
             {
@@ -280,11 +279,11 @@ public partial class SelectionPanel : UserControl
             }
 
             // старт: объявляем CurrentPerson для любых подписчиков
-            var p2 = PersonComboBox?.SelectedItem as Person;
-            if (p2 != null)
+            var restoredPerson = PersonComboBox?.SelectedItem as Person;
+            if (restoredPerson != null)
             {
-                CurrentPerson = p2;
-                PersonChanged?.Invoke(this, p2);
+                CurrentPerson = restoredPerson;
+                PersonChanged?.Invoke(this, restoredPerson);
             }
         }
         catch { }

@@ -12,10 +12,10 @@ namespace BioRhythmApp.Views
         {
             InitializeComponent();
 
-            var btn = this.FindControl<Button>("CloseButton");
-            if (btn != null)
+            var closeButton = this.FindControl<Button>("CloseButton");
+            if (closeButton != null)
             {
-                btn.Click += (_, __) => Close();
+                closeButton.Click += (_, __) => Close();
             }
 
             // Must follow InitializeComponent, because HtmlHost is found by name in the loaded
@@ -33,9 +33,9 @@ namespace BioRhythmApp.Views
                 // The avares path starts with the assembly name, and the file must be bundled as
                 // an Avalonia resource.
                 var uri = new Uri("avares://BioRhythm/Assets/astro/temperament.html");
-                using var s = Avalonia.Platform.AssetLoader.Open(uri);
-                using var sr = new StreamReader(s);
-                var html = sr.ReadToEnd();
+                using var stream = Avalonia.Platform.AssetLoader.Open(uri);
+                using var reader = new StreamReader(stream);
+                var html = reader.ReadToEnd();
 
                 var host = this.FindControl<TextBlock>("HtmlHost");
                 if (host != null)

@@ -36,12 +36,12 @@ namespace BioRhythmApp.Views.Controls
             if (_birthDate == DateTime.MinValue) return;
 
             string id = GetZodiacId(_birthDate);
-            using var s = AssetLoader.Open(new Uri($"avares://BioRhythm/Assets/Zodiac/{id}.png"));
-            Img.Source = new Bitmap(s);
+            using var stream = AssetLoader.Open(new Uri($"avares://BioRhythm/Assets/Zodiac/{id}.png"));
+            Img.Source = new Bitmap(stream);
 
-            string ru = GetZodiacRuName(id);
+            string ruName = GetZodiacRuName(id);
             // Uses PersonName as it is at the moment BirthDate is assigned.
-            ToolTip.SetTip(this, string.IsNullOrWhiteSpace(PersonName) ? ru : $"{PersonName}: {ru}");
+            ToolTip.SetTip(this, string.IsNullOrWhiteSpace(PersonName) ? ruName : $"{PersonName}: {ruName}");
         }
 
         
