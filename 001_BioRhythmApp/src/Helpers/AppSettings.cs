@@ -20,7 +20,7 @@ namespace BioRhythmApp.Helpers
         public static SolarIndexSource SolarIndexSource { get; set; } = SolarIndexSource.Noaa;
         public static SolarUpdatePeriod SolarUpdatePeriod { get; set; } = SolarUpdatePeriod.OneHour;
 
-        // 3.3 accent button
+        // accent button
         public static ButtonAccent ButtonAccentColor { get; set; } = ButtonAccent.Purple;
         public static string? CustomAccentHex { get; set; }
 
@@ -70,7 +70,7 @@ namespace BioRhythmApp.Helpers
                     SolarUpdatePeriod = SolarUpdatePeriod,
                     BiosphereCalculationModel = BiosphereCalculationModel,
                     DefaultExportFolder = DefaultExportFolder,
-                    // 3.6 save accent
+                    // save accent
                     ButtonAccentColor = ButtonAccentColor,
                     CustomAccentHex = CustomAccentHex
                 };

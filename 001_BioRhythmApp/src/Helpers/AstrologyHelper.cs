@@ -45,8 +45,7 @@ namespace BioRhythmApp.Helpers
                 using var stream = AssetLoader.Open(new Uri("avares://BioRhythm/Assets/astro/zodiac_texts.json"));
                 // A file holding the JSON literal null deserializes to null and is treated like an
                 // empty file.
-                var map = JsonSerializer.Deserialize<Dictionary<string, string>>(stream) ?? new Dictionary<string, string>();
-                _zodiacLongTexts = map;
+                _zodiacLongTexts = JsonSerializer.Deserialize<Dictionary<string, string>>(stream) ?? new Dictionary<string, string>();
             }
             catch
             {
@@ -161,7 +160,7 @@ namespace BioRhythmApp.Helpers
         public static string BuildAnalyticalSummary(string zodiac)
         {
             // An asset list replaces the built-in stems entirely rather than adding to them.
-            List<string> L(string key, string[] fallback)
+            List<string> LexiconStems(string key, string[] fallback)
             {
                 // A JSON null for a key gives a null list, which is treated like a missing key.
                 if (_analyticalLexicon != null && _analyticalLexicon.TryGetValue(key, out var list) && list != null && list.Count > 0)
@@ -178,7 +177,7 @@ namespace BioRhythmApp.Helpers
                 return false;
             }
 
-            // This has to run before the first call to L below. Otherwise L sees a null lexicon
+            // This has to run before the first call to LexiconStems below. Otherwise LexiconStems sees a null lexicon
             // and every flag uses the built-in stems.
             EnsureAnalyticalConfigLoaded();
 
@@ -191,22 +190,22 @@ namespace BioRhythmApp.Helpers
             var desc = GetZodiacDescription(zodiac).ToLowerInvariant();
             // Entries are word stems, so inflected forms match: "терпени" finds "терпением" and
             // "упорств" finds "упорством".
-            bool hasWill = ContainsAny(desc, L("will", new[] { "вынослив", "терпени", "дисциплин", "упорств", "цель", "шаг за шагом", "ответствен", "воля" }));
-            bool hasEmotion = ContainsAny(desc, L("emotion", new[] { "чувствител", "эмоцион", "обидчив", "радост", "страсть", "пережив" }));
+            bool hasWill = ContainsAny(desc, LexiconStems("will", new[] { "вынослив", "терпени", "дисциплин", "упорств", "цель", "шаг за шагом", "ответствен", "воля" }));
+            bool hasEmotion = ContainsAny(desc, LexiconStems("emotion", new[] { "чувствител", "эмоцион", "обидчив", "радост", "страсть", "пережив" }));
             // The trailing space in "ум " stops the stem from matching words that merely begin
             // with those letters, such as "умеет". It also means "ум" directly before punctuation
             // does not match.
-            bool hasMind = ContainsAny(desc, L("mind", new[] { "ум ", "интеллект", "логик", "структур", "планир", "стратег", "рационал" }));
-            bool hasIntro = ContainsAny(desc, L("intro", new[] { "замкнут", "сдержан", "уединен", "интроверт", "скрытн" }));
-            bool hasExtra = ContainsAny(desc, L("extra", new[] { "впечатлен", "общител", "экстраверт", "ярк", "креатив", "коммуник" }));
-            bool hasPublicRole = ContainsAny(desc, L("publicRole", new[] { "государствен", "политик", "администратор", "управлен", "деятель", "госслуж", "официальн" }));
+            bool hasMind = ContainsAny(desc, LexiconStems("mind", new[] { "ум ", "интеллект", "логик", "структур", "планир", "стратег", "рационал" }));
+            bool hasIntro = ContainsAny(desc, LexiconStems("intro", new[] { "замкнут", "сдержан", "уединен", "интроверт", "скрытн" }));
+            bool hasExtra = ContainsAny(desc, LexiconStems("extra", new[] { "впечатлен", "общител", "экстраверт", "ярк", "креатив", "коммуник" }));
+            bool hasPublicRole = ContainsAny(desc, LexiconStems("publicRole", new[] { "государствен", "политик", "администратор", "управлен", "деятель", "госслуж", "официальн" }));
 
             // Maps the foundation back to a base temperament. "G" is a substring of "GF", so the
             // first test must exclude GF, and the Флегматик test relies on the Сангвиник test
             // coming before it. With the four foundation pairs this reproduces the sign's own
             // temperament. An unknown sign gets the Эфирное тело/G default and so becomes
             // Флегматик, not "Смешанный".
-            string baseT = stage.Contains("G") && !stage.Contains("GF") && string.Equals(dominant, "Астральное тело", StringComparison.Ordinal) ? "Меланхолик" : stage.Contains("GF") && string.Equals(dominant, "Астральное тело", StringComparison.Ordinal) ? "Холерик" : stage.Contains("GF") && string.Equals(dominant, "Эфирное тело", StringComparison.Ordinal) ? "Сангвиник" : stage.Contains("G") && string.Equals(dominant, "Эфирное тело", StringComparison.Ordinal) ? "Флегматик" : GetTemperamentByZodiac(zodiac);
+            string baseTemperament = stage.Contains("G") && !stage.Contains("GF") && string.Equals(dominant, "Астральное тело", StringComparison.Ordinal) ? "Меланхолик" : stage.Contains("GF") && string.Equals(dominant, "Астральное тело", StringComparison.Ordinal) ? "Холерик" : stage.Contains("GF") && string.Equals(dominant, "Эфирное тело", StringComparison.Ordinal) ? "Сангвиник" : stage.Contains("G") && string.Equals(dominant, "Эфирное тело", StringComparison.Ordinal) ? "Флегматик" : GetTemperamentByZodiac(zodiac);
 
             // By-sign lexicon-derived notes/overrides
             try
@@ -222,9 +221,9 @@ namespace BioRhythmApp.Helpers
                     {
                         // Items are applied in order. Each matching item may set the base type and
                         // add a note, so a later matching setBase wins.
-                        if (signRule.TryGetProperty("overrideBaseTypeWhen", out var overArr) && overArr.ValueKind == JsonValueKind.Array)
+                        if (signRule.TryGetProperty("overrideBaseTypeWhen", out var overrides) && overrides.ValueKind == JsonValueKind.Array)
                         {
-                            foreach (var item in overArr.EnumerateArray())
+                            foreach (var item in overrides.EnumerateArray())
                             {
                                 // An item without an allOf array matches unconditionally.
                                 bool ok = true;
@@ -255,12 +254,12 @@ namespace BioRhythmApp.Helpers
                                 }
                                 // The value is not checked against the four temperament names. Any
                                 // other text is printed as is and gets no accent below.
-                                if (ok && item.TryGetProperty("setBase", out var sb) && sb.ValueKind == JsonValueKind.String)
-                                    baseT = sb.GetString() ?? baseT;
+                                if (ok && item.TryGetProperty("setBase", out var setBase) && setBase.ValueKind == JsonValueKind.String)
+                                    baseTemperament = setBase.GetString() ?? baseTemperament;
                                 // A null string is added as empty and dropped later by the
                                 // whitespace check.
-                                if (ok && item.TryGetProperty("addNote", out var an) && an.ValueKind == JsonValueKind.String)
-                                    notes.Add(an.GetString() ?? string.Empty);
+                                if (ok && item.TryGetProperty("addNote", out var addNote) && addNote.ValueKind == JsonValueKind.String)
+                                    notes.Add(addNote.GetString() ?? string.Empty);
                             }
                         }
                     }
@@ -270,27 +269,27 @@ namespace BioRhythmApp.Helpers
 
             // Natural accent by base temperament
             string? accent = null;
-            // Uses baseT after rule overrides. The chosen word is placed between "с" and
+            // Uses baseTemperament after rule overrides. The chosen word is placed between "с" and
             // "акцентом" in the first paragraph; without an accent the shorter form is used.
-            if (string.Equals(baseT, "Меланхолик", StringComparison.Ordinal))
+            if (string.Equals(baseTemperament, "Меланхолик", StringComparison.Ordinal))
             {
                 // Will takes priority over extraversion.
                 if (hasWill) accent = "флегматическому"; else if (hasExtra) accent = "сангвиническому";
             }
-            else if (string.Equals(baseT, "Сангвиник", StringComparison.Ordinal))
+            else if (string.Equals(baseTemperament, "Сангвиник", StringComparison.Ordinal))
             {
                 // For known signs Сангвиник comes only from Эфирное тело. The second test can
                 // therefore hold only when a rule has set Сангвиник for a Холерик sign (Астральное
                 // тело, GF).
                 if (hasMind && !hasExtra) accent = "флегматическому"; else if (stage.Contains("GF") && string.Equals(dominant, "Астральное тело", StringComparison.Ordinal)) accent = "холерическому";
             }
-            else if (string.Equals(baseT, "Флегматик", StringComparison.Ordinal))
+            else if (string.Equals(baseTemperament, "Флегматик", StringComparison.Ordinal))
             {
                 // Флегматик signs have stage G, so the GF test holds only when a rule has set
                 // Флегматик for a Сангвиник or Холерик sign.
                 if (hasEmotion) accent = "меланхолическому"; else if (stage.Contains("GF")) accent = "сангвиническому";
             }
-            else if (string.Equals(baseT, "Холерик", StringComparison.Ordinal))
+            else if (string.Equals(baseTemperament, "Холерик", StringComparison.Ordinal))
             {
                 if (hasWill) accent = "флегматическому"; else if (hasMind) accent = "сангвиническому";
             }
@@ -310,15 +309,15 @@ namespace BioRhythmApp.Helpers
                 if (_analyticalRules.HasValue)
                 {
                     var root = _analyticalRules.Value;
-                    if (root.TryGetProperty("global", out var g) && g.ValueKind == JsonValueKind.Object &&
-                        g.TryGetProperty("volitionDominatesWhen", out var rule) && rule.ValueKind == JsonValueKind.Object)
+                    if (root.TryGetProperty("global", out var globalRules) && globalRules.ValueKind == JsonValueKind.Object &&
+                        globalRules.TryGetProperty("volitionDominatesWhen", out var rule) && rule.ValueKind == JsonValueKind.Object)
                     {
                         // When a foundation array is present, it must list the dominant body
                         // exactly. An empty array never matches.
-                        bool foundOk = !rule.TryGetProperty("foundation", out var fEl) || fEl.ValueKind != JsonValueKind.Array || fEl.EnumerateArray().Any(e => string.Equals(e.GetString(), dominant, StringComparison.Ordinal));
+                        bool foundationOk = !rule.TryGetProperty("foundation", out var foundationList) || foundationList.ValueKind != JsonValueKind.Array || foundationList.EnumerateArray().Any(e => string.Equals(e.GetString(), dominant, StringComparison.Ordinal));
                         // Only "will" and "mind" can satisfy this. Other names and an empty array
                         // never do.
-                        bool textOk = !rule.TryGetProperty("textFlags", out var tEl) || tEl.ValueKind != JsonValueKind.Array || tEl.EnumerateArray().Any(e =>
+                        bool textOk = !rule.TryGetProperty("textFlags", out var textFlagList) || textFlagList.ValueKind != JsonValueKind.Array || textFlagList.EnumerateArray().Any(e =>
                         {
                             var s = e.GetString();
                             // GetString throws on a non-string element; the catch then clears
@@ -327,10 +326,10 @@ namespace BioRhythmApp.Helpers
                         });
                         // Only a JSON true enables the block. It then fires on any GF stage,
                         // whatever the dominant body.
-                        bool blockOnGF = rule.TryGetProperty("forbidWhenAstralGF", out var fGfEl) && fGfEl.ValueKind == JsonValueKind.True;
+                        bool blockOnGF = rule.TryGetProperty("forbidWhenAstralGF", out var forbidFlag) && forbidFlag.ValueKind == JsonValueKind.True;
                         // All three conditions must hold. With no rule object at all,
                         // applyVolition stays false.
-                        if (foundOk && textOk && !(blockOnGF && foundationHasGF)) applyVolition = true;
+                        if (foundationOk && textOk && !(blockOnGF && foundationHasGF)) applyVolition = true;
                     }
                 }
             }
@@ -369,7 +368,7 @@ namespace BioRhythmApp.Helpers
             // then rule notes.
             var paragraphs = new List<string>();
             // 1) Basic formula (single-line)
-            paragraphs.Add(accent != null ? $"Обобщённо: {baseT} с {accent} акцентом." : $"Обобщённо: {baseT}.");
+            paragraphs.Add(accent != null ? $"Обобщённо: {baseTemperament} с {accent} акцентом." : $"Обобщённо: {baseTemperament}.");
 
             // 2) Then concise lines
             if (!string.IsNullOrWhiteSpace(volitionLine)) paragraphs.Add(volitionLine);
@@ -382,10 +381,10 @@ namespace BioRhythmApp.Helpers
             {
                 // The suffix depends on intro stems. Example: the built-in Козерог text hits both
                 // publicRole and intro, so the longer line is used.
-                var comm = hasIntro ? "Коммуникация: высокая (официальная), при внутренней сдержанности." : "Коммуникация: высокая (официальная).";
+                var communicationLine = hasIntro ? "Коммуникация: высокая (официальная), при внутренней сдержанности." : "Коммуникация: высокая (официальная).";
                 // If a rule note has exactly this text, it is left to the note loop. It then
                 // appears once, after the other lines, instead of here.
-                if (!notes.Contains(comm)) paragraphs.Add(comm);
+                if (!notes.Contains(communicationLine)) paragraphs.Add(communicationLine);
             }
 
             // 4) Add any remaining notes from overrides

@@ -4,7 +4,7 @@ public static class Biosphere
 {
     private static readonly DateOnly J2000 = new DateOnly(2000, 1, 1);
     private const double ObliquityDeg = 23.4393; // obliquity of the ecliptic (deg)
-    private const double R27_PeriodDays = 27.2753; // 27-day recurrence period (days)
+    private const double R27PeriodDays = 27.2753; // 27-day recurrence period (days)
     public const double DefaultR27PhaseDays = 24.0;
     private static readonly double[] ZodiacSignEnergy = new[]
     {
@@ -54,7 +54,7 @@ public static class Biosphere
         // With the default 24-day phase, the J2000 day gives t = 0.5 - 24 = -23.5, which is -0.86
         // of a cycle, so sin ≈ 0.76.
         double t = DaysSinceJ2000(d) - phaseDays; // shift phase to match measured peaks
-        return Math.Sin(2 * Math.PI * (t / R27_PeriodDays));
+        return Math.Sin(2 * Math.PI * (t / R27PeriodDays));
     }
 
     private static double MercuryDriver(DateOnly d)
@@ -89,10 +89,9 @@ public static class Biosphere
         var useHelio = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
         double sunLon = useHelio ? Planets.GetHeliocentricLongitude(d, Planets.Planet.Earth) : Planets.GetSunGeocentricLongitude(d);
         double marsLon = useHelio ? Planets.GetHeliocentricLongitude(d, Planets.Planet.Mars) : Planets.GetGeocentricLongitude(d, Planets.Planet.Mars);
-        double abs = Math.Abs(Norm180(marsLon - sunLon)); // 0..180
+        double elongation = Math.Abs(Norm180(marsLon - sunLon)); // 0..180
         // Example: 90 deg of elongation gives 0.
-        double val = -Math.Cos(abs * Math.PI / 180.0); // 0 -> -1, 180 -> 1
-        return val;
+        return -Math.Cos(elongation * Math.PI / 180.0); // 0 -> -1, 180 -> 1
     }
 
     private static double OuterPlanetDriver(DateOnly d, Planets.Planet p)
@@ -101,9 +100,8 @@ public static class Biosphere
         var useHelio = AppSettings.BiosphereCalculationModel == AppSettings.BiosphereModel.Heliocentric;
         double sunLon = useHelio ? Planets.GetHeliocentricLongitude(d, Planets.Planet.Earth) : Planets.GetSunGeocentricLongitude(d);
         double lon = useHelio ? Planets.GetHeliocentricLongitude(d, p) : Planets.GetGeocentricLongitude(d, p);
-        double abs = Math.Abs(Norm180(lon - sunLon)); // 0..180
-        double val = -Math.Cos(abs * Math.PI / 180.0); // 0 -> -1, 180 -> 1
-        return val;
+        double elongation = Math.Abs(Norm180(lon - sunLon)); // 0..180
+        return -Math.Cos(elongation * Math.PI / 180.0); // 0 -> -1, 180 -> 1
     }
 
     private static int GetZodiacIndex(double lonDeg)
@@ -117,25 +115,25 @@ public static class Biosphere
 
     private static double ZodiacEnvironmentDriver(DateOnly d)
     {
-        Planets.Planet[] ps = new[] {
+        Planets.Planet[] planets = new[] {
             Planets.Planet.Mercury, Planets.Planet.Venus, Planets.Planet.Mars,
             Planets.Planet.Jupiter, Planets.Planet.Saturn,
             Planets.Planet.Uranus, Planets.Planet.Neptune, Planets.Planet.Pluto
         };
         double sum = 0;
-        int cnt = 0;
-        foreach (var p in ps)
+        int count = 0;
+        foreach (var p in planets)
         {
             // Always geocentric, regardless of the model setting.
             double lon = Planets.GetGeocentricLongitude(d, p);
             int idx = GetZodiacIndex(lon);
             sum += ZodiacSignEnergy[idx];
-            cnt++;
+            count++;
         }
-        // The list above always has eight planets, so cnt is 8 here.
-        if (cnt == 0) return 0.0;
+        // The list above always has eight planets, so count is 8 here.
+        if (count == 0) return 0.0;
         // 平均値を正規化して-1.0~1.0の範囲に調整 (入力の範囲が-0.6~0.8なので、0.8で割って正規化)
-        return (sum / cnt) / 0.8;
+        return (sum / count) / 0.8;
     }
 
     /// <summary>
@@ -260,7 +258,7 @@ public static class Biosphere
     public static Dictionary<string, List<double>> ComputeRawDrivers(
         DateOnly start, int days, double r27PhaseDays = DefaultR27PhaseDays)
     {
-        var dict = new Dictionary<string, List<double>>
+        var drivers = new Dictionary<string, List<double>>
         {
             ["S"] = new List<double>(),
             ["L"] = new List<double>(),
@@ -295,21 +293,21 @@ public static class Biosphere
             double Pluto = OuterPlanetDriver(d, Planets.Planet.Pluto);
             double ZodiacEnv = ZodiacEnvironmentDriver(d);
 
-            dict["S"].Add(S * 100);
-            dict["L"].Add(L * 100);
-            dict["R27"].Add(R27 * 100);
-            dict["M"].Add(M * 100);
-            dict["D"].Add(D * 100);
-            dict["Venus"].Add(Venus * 100);
-            dict["Mars"].Add(Mars * 100);
-            dict["Jupiter"].Add(Jupiter * 100);
-            dict["Saturn"].Add(Saturn * 100);
-            dict["Uranus"].Add(Uranus * 100);
-            dict["Neptune"].Add(Neptune * 100);
-            dict["Pluto"].Add(Pluto * 100);
-            dict["ZodiacEnv"].Add(ZodiacEnv * 100);
+            drivers["S"].Add(S * 100);
+            drivers["L"].Add(L * 100);
+            drivers["R27"].Add(R27 * 100);
+            drivers["M"].Add(M * 100);
+            drivers["D"].Add(D * 100);
+            drivers["Venus"].Add(Venus * 100);
+            drivers["Mars"].Add(Mars * 100);
+            drivers["Jupiter"].Add(Jupiter * 100);
+            drivers["Saturn"].Add(Saturn * 100);
+            drivers["Uranus"].Add(Uranus * 100);
+            drivers["Neptune"].Add(Neptune * 100);
+            drivers["Pluto"].Add(Pluto * 100);
+            drivers["ZodiacEnv"].Add(ZodiacEnv * 100);
         }
-        return dict;
+        return drivers;
     }
 
     public static List<DailyPoint> ComputeSeries(DateOnly start, int days,
@@ -322,7 +320,7 @@ public static class Biosphere
 
         // A negative days makes this constructor throw ArgumentOutOfRangeException; zero returns
         // an empty list.
-        var list = new List<DailyPoint>(days);
+        var points = new List<DailyPoint>(days);
 
         // Fetched once for the whole range. The window is at least 200 days, or days + 120 when
         // longer, so every date in the loop is checked against the same list.
@@ -363,10 +361,10 @@ public static class Biosphere
 
             // The stored components carry their flips and are scaled ×100 but are not weighted.
             // The planet and zodiac drivers are not kept.
-            list.Add(new DailyPoint(d, S * 100, L * 100, R27 * 100, M * 100, D * 100, value));
+            points.Add(new DailyPoint(d, S * 100, L * 100, R27 * 100, M * 100, D * 100, value));
         }
 
-        return list;
+        return points;
     }
 
     /// <summary>

@@ -45,21 +45,21 @@ namespace BioRhythmApp.Helpers
             {
                 // Fallback: якщо блоків немає, просто розбиваємо по </p>
                 var fallbackBlocks = System.Text.RegularExpressions.Regex.Split(html, "</p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                bool first2 = true;
-                foreach (var bLock in fallbackBlocks)
+                bool firstBlock = true;
+                foreach (var rawBlock in fallbackBlocks)
                 {
-                    var block = bLock.Trim();
+                    var block = rawBlock.Trim();
                     if (string.IsNullOrEmpty(block)) continue;
                     // The opening <p ...> tags are removed here because the split above consumed
                     // only the closing ones.
                     block = System.Text.RegularExpressions.Regex.Replace(block, @"<p[^>]*>", string.Empty, System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     block = NormalizeHtmlText(block);
                     // Blocks are separated by one blank line, never before the first block.
-                    if (!first2 && inlines != null)
+                    if (!firstBlock && inlines != null)
                     {
                         inlines.Add(new Run("\n\n"));
                     }
-                    first2 = false;
+                    firstBlock = false;
                     ParseInline(inlines, block, onAnchorClick, host.FontSize);
                 }
                 return;
@@ -82,8 +82,7 @@ namespace BioRhythmApp.Helpers
                 looseStart = block.Index + block.Length;
                 string tag = block.Groups[1].Value.ToLowerInvariant();
                 string attrs = block.Groups[2].Value;
-                string inner = block.Groups[3].Value;
-                string innerRaw = inner;
+                string innerRaw = block.Groups[3].Value;
                 string innerText = NormalizeHtmlText(innerRaw);
 
                 // Розрив між блоками, тільки не перед першим.
@@ -131,25 +130,25 @@ namespace BioRhythmApp.Helpers
                                     var after = parts[parts.Length - 1];
 
                                     // Textblock alignment justify
-                                    var tbCenter = new TextBlock
+                                    var justifiedBlock = new TextBlock
                                     {
                                         TextWrapping = TextWrapping.Wrap,
                                         TextAlignment = TextAlignment.Justify,
                                         FontSize = host.FontSize
                                     };
-                                    ParseInline(tbCenter.Inlines, NormalizeHtmlText(before), onAnchorClick, host.FontSize);
-                                    inlines.Add(new InlineUIContainer { Child = tbCenter });
+                                    ParseInline(justifiedBlock.Inlines, NormalizeHtmlText(before), onAnchorClick, host.FontSize);
+                                    inlines.Add(new InlineUIContainer { Child = justifiedBlock });
                                     
                                     // Textblock alignment left
-                                    var tbJustify = new TextBlock
+                                    var leftBlock = new TextBlock
                                     {
                                         TextWrapping = TextWrapping.Wrap,
                                         TextAlignment = TextAlignment.Left,
                                         HorizontalAlignment = HorizontalAlignment.Left,
                                         FontSize = host.FontSize
                                     };
-                                    ParseInline(tbJustify.Inlines, NormalizeHtmlText(after), onAnchorClick, host.FontSize);
-                                    var container = new InlineUIContainer { Child = tbJustify };
+                                    ParseInline(leftBlock.Inlines, NormalizeHtmlText(after), onAnchorClick, host.FontSize);
+                                    var container = new InlineUIContainer { Child = leftBlock };
                                     container.BaselineAlignment = BaselineAlignment.Baseline;
                                     inlines.Add(container);
                                 }
@@ -197,9 +196,9 @@ namespace BioRhythmApp.Helpers
                             if (color != null) tb.Foreground = color;
 
                             ParseInline(tb.Inlines, innerText, onAnchorClick, host.FontSize);
-                            var container2 = new InlineUIContainer { Child = tb };
-                            container2.BaselineAlignment = BaselineAlignment.Baseline;
-                            inlines.Add(container2);
+                            var paragraphContainer = new InlineUIContainer { Child = tb };
+                            paragraphContainer.BaselineAlignment = BaselineAlignment.Baseline;
+                            inlines.Add(paragraphContainer);
                         }
                          else
                         {
@@ -294,10 +293,10 @@ namespace BioRhythmApp.Helpers
             if (string.IsNullOrEmpty(input)) return string.Empty;
             
             // Replace <br> as sentinel
-            var replacement = Regex.Replace(input, @"<br\s*/?>", BrSentinel, RegexOptions.IgnoreCase);
+            var withSentinels = Regex.Replace(input, @"<br\s*/?>", BrSentinel, RegexOptions.IgnoreCase);
 
             // Split by tags
-            var parts = Regex.Split(replacement, @"(<[^>]+>)");
+            var parts = Regex.Split(withSentinels, @"(<[^>]+>)");
             var sbRaw = new System.Text.StringBuilder();
             
             foreach (var part in parts)
@@ -320,17 +319,16 @@ namespace BioRhythmApp.Helpers
                 }
             }
             
-            var final = sbRaw.ToString();
             // Entities (&amp; &lt; &nbsp;) stay encoded: ParseInline decodes each text run once.
-            var decoded = final;
+            var normalized = sbRaw.ToString();
             // Replace nbsp
-            decoded = Regex.Replace(decoded, "\u00A0", " ");
+            normalized = Regex.Replace(normalized, "\u00A0", " ");
             // Collapse multiple spaces again
-            decoded = Regex.Replace(decoded, @"[\s]+", " ");
+            normalized = Regex.Replace(normalized, @"[\s]+", " ");
             // Restore break-lines BR with sentinel
-            decoded = decoded.Replace(BrSentinel, "\n");
+            normalized = normalized.Replace(BrSentinel, "\n");
             
-            return decoded.Trim();
+            return normalized.Trim();
         }
 
         /// <summary>
@@ -403,7 +401,7 @@ namespace BioRhythmApp.Helpers
         {
             // Регекси для inline-tags
             var inlinePattern = new Regex(@"(<a\s+[^>]*href=\""[^\""]+\""[^>]*>|</a>|<span[^>]*>|</span>|</?(b|strong|i|em|u|br|p)[^>]*>)", RegexOptions.IgnoreCase);
-            var stack = new Stack<string>();
+            var styleStack = new Stack<string>();
             // A link entry is pushed at <a> and popped by the next text run that follows. The
             // closing </a> pops nothing, so a link covers exactly one run of text.
             var linkStack = new Stack<(string Href, string AnchorId)>();
@@ -417,7 +415,7 @@ namespace BioRhythmApp.Helpers
                 {
                     var text = htmlFragment.Substring(lastIndex, m.Index - lastIndex);
                     // Text between tags is entity-decoded here, before a run is created.
-                    AppendRunOrLink(inlines, WebUtility.HtmlDecode(text), stack, linkStack, colorStack, specialSpanStack, onAnchorClick, baseFontSize);
+                    AppendRunOrLink(inlines, WebUtility.HtmlDecode(text), styleStack, linkStack, colorStack, specialSpanStack, onAnchorClick, baseFontSize);
                 }
 
                 var tag = m.Groups[1].Value.ToLowerInvariant();
@@ -485,13 +483,13 @@ namespace BioRhythmApp.Helpers
                 else if (isClose)
                 {
                     // close style
-                    if (stack.Count > 0)
-                        stack.Pop();
+                    if (styleStack.Count > 0)
+                        styleStack.Pop();
                 }
                 else if (tagName != "img")
                 {
                     // open style; <img>, matched by the "i" prefix, is void and drawn by InsertImages
-                    stack.Push(tagName);
+                    styleStack.Push(tagName);
                 }
 
                 lastIndex = m.Index + m.Length;
@@ -501,11 +499,11 @@ namespace BioRhythmApp.Helpers
             if (lastIndex < htmlFragment.Length)
             {
                 var tail = htmlFragment.Substring(lastIndex);
-                AppendRunOrLink(inlines, WebUtility.HtmlDecode(tail), stack, linkStack, colorStack, specialSpanStack, onAnchorClick, baseFontSize);
+                AppendRunOrLink(inlines, WebUtility.HtmlDecode(tail), styleStack, linkStack, colorStack, specialSpanStack, onAnchorClick, baseFontSize);
             }
         }
 
-        private static void AppendRunOrLink(InlineCollection? inlines, string text, Stack<string> stack, Stack<(string Href, string AnchorId)> linkStack, Stack<IBrush?> colorStack, Stack<string?> specialSpanStack, System.Action<string> onAnchorClick, double baseFontSize)
+        private static void AppendRunOrLink(InlineCollection? inlines, string text, Stack<string> styleStack, Stack<(string Href, string AnchorId)> linkStack, Stack<IBrush?> colorStack, Stack<string?> specialSpanStack, System.Action<string> onAnchorClick, double baseFontSize)
         {
             if (string.IsNullOrEmpty(text)) return;
 
@@ -564,7 +562,7 @@ namespace BioRhythmApp.Helpers
 
             // Every open style anywhere in the stack applies, so nested <b><i> gives bold and
             // italic together.
-            foreach (var tag in stack)
+            foreach (var tag in styleStack)
             {
                 switch (tag)
                 {
@@ -613,8 +611,7 @@ namespace BioRhythmApp.Helpers
                 var (href, anchorId) = linkStack.Pop();
                 if (!string.IsNullOrWhiteSpace(anchorId))
                 {
-                    var childControl = c.Child as Avalonia.Controls.Control;
-                    if (childControl is TextBlock ltb)
+                    if (c.Child is TextBlock ltb)
                     {
                         // The anchor id goes to the caller's callback. With no callback, a click
                         // does nothing.
@@ -625,8 +622,7 @@ namespace BioRhythmApp.Helpers
                 }
                 else if (!string.IsNullOrWhiteSpace(href))
                 {
-                    var childControl = c.Child as Avalonia.Controls.Control;
-                    if (childControl is TextBlock ltb)
+                    if (c.Child is TextBlock ltb)
                     {
                         ltb.PointerPressed += (_, __) =>
                         {

@@ -59,13 +59,13 @@ namespace BioRhythmApp.Helpers
         public static List<ElongationPoint> BuildElongationSeries(DateOnly anchor, int days)
         {
             var start = anchor.AddDays(-(days / 2));
-            var list = new List<ElongationPoint>(Math.Max(0, days));
+            var series = new List<ElongationPoint>(Math.Max(0, days));
             for (int i = 0; i < days; i++)
             {
                 var d = start.AddDays(i);
-                list.Add(new ElongationPoint(d, Elongation(d)));
+                series.Add(new ElongationPoint(d, Elongation(d)));
             }
-            return list;
+            return series;
         }
 
         /// <summary>

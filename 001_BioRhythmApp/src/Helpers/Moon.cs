@@ -43,8 +43,7 @@ namespace BioRhythmApp.Helpers
             // B is the Gregorian calendar correction and applies to every DateTime value, since
             // these never precede year 1.
             int B = 2 - A + A / 4;
-            double JD = Math.Floor(365.25 * (Y + 4716)) + Math.Floor(30.6001 * (M + 1)) + D + B - 1524.5;
-            return JD;
+            return Math.Floor(365.25 * (Y + 4716)) + Math.Floor(30.6001 * (M + 1)) + D + B - 1524.5;
         }
 
         private static double NormalizeDegrees(double x)
@@ -74,8 +73,7 @@ namespace BioRhythmApp.Helpers
                       + 0.000289 * Math.Sin(3 * M);
             // True geometric longitude: mean longitude plus the equation of centre, with no
             // nutation or aberration term.
-            double lambda = NormalizeDegrees(L0 + C);
-            return lambda;
+            return NormalizeDegrees(L0 + C);
         }
 
         // --- Genuine syzygy times: new/full by longitudes ---
@@ -97,7 +95,7 @@ namespace BioRhythmApp.Helpers
 
                 // Numerical derivative via +30 min
                 TimeSpan h = TimeSpan.FromMinutes(30);
-                double F1()
+                double ElongationRate()
                 {
                     double lm1 = GetMoonLongitudeUtcApprox(guessUtc + h);
                     double ls1 = GetSunLongitudeUtcApprox(guessUtc + h);
@@ -108,7 +106,7 @@ namespace BioRhythmApp.Helpers
                     // normally near 1e-7 rad/s.
                     return (DegToRad(dl1) - dlRad) / h.TotalSeconds;
                 }
-                double d = F1();
+                double d = ElongationRate();
                 if (Math.Abs(d) < 1e-12) break;
                 double delta = -dlRad / d; // seconds
                 // Newton steps are capped at six hours so that a poor first guess or a flat
@@ -184,13 +182,11 @@ namespace BioRhythmApp.Helpers
         // Semidiameters (degrees) approximate
         private static double GetSunSemiDiameterDegApprox(DateTime utc)
         {
-            double r_au = GetSunDistanceAuApprox(utc);
-            return 0.2666 / r_au; // at 1 AU ~0.2666°
+            return 0.2666 / GetSunDistanceAuApprox(utc); // at 1 AU ~0.2666°
         }
         private static double GetMoonSemiDiameterDegApprox(DateTime utc)
         {
-            double r_km = GetMoonDistanceKmApprox(utc);
-            return 0.2725 * (385000.0 / r_km);
+            return 0.2725 * (385000.0 / GetMoonDistanceKmApprox(utc));
         }
 
         // β Moon latitude approx
@@ -210,17 +206,17 @@ namespace BioRhythmApp.Helpers
         // Find upcoming solar/lunar eclipses near specified UTC date
         public static IReadOnlyList<(string Type, string Subtype, DateTime WhenUtc)> GetUpcomingEclipsesUtc(DateTime fromUtc, int limit = 4)
         {
-            var list = new List<(string, string, DateTime)>();
+            var eclipses = new List<(string, string, DateTime)>();
             // Only the next four mean phases are examined, so at most one new and one full moon
             // are tested and at most two entries come back, whatever limit is.
             foreach (var phase in GetUpcomingPhasesUtc(fromUtc).ToList())
             {
-                bool isNew  = phase.Item1.Contains("Новолуние", StringComparison.OrdinalIgnoreCase);
-                bool isFull = phase.Item1.Contains("Полнолуние", StringComparison.OrdinalIgnoreCase);
+                bool isNew  = phase.Name.Contains("Новолуние", StringComparison.OrdinalIgnoreCase);
+                bool isFull = phase.Name.Contains("Полнолуние", StringComparison.OrdinalIgnoreCase);
                 if (!isNew && !isFull) continue;
                 // Eclipse tests use the refined instant, because β changes by about 1.3° per
                 // hour-free day near a node and the mean phase time can be off by hours.
-                var t = RefineSyzygy(phase.Item2, isNew);
+                var t = RefineSyzygy(phase.WhenUtc, isNew);
 
                 double beta = Math.Abs(GetMoonBetaDegreesApprox(t));
                 if (isNew)
@@ -236,11 +232,11 @@ namespace BioRhythmApp.Helpers
                         // annular. Moon semidiameter spans about 0.254° to 0.294°, the Sun's about
                         // 0.262° to 0.271°.
                         string sub = (rm >= rs) ? "полное" : "кольцеобразное";
-                        list.Add(("Солнечное затмение", sub, t));
+                        eclipses.Add(("Солнечное затмение", sub, t));
                     }
                     else if (beta < SolarPartialBetaDeg)
                     {
-                        list.Add(("Солнечное затмение", "частичное", t));
+                        eclipses.Add(("Солнечное затмение", "частичное", t));
                     }
                 }
                 else if (isFull)
@@ -250,27 +246,27 @@ namespace BioRhythmApp.Helpers
                     double rs = GetSunSemiDiameterDegApprox(t);
                     // Horizontal parallax from Earth's equatorial radius over the Moon's distance:
                     // at 385000 km this gives about 0.949°.
-                    double piDeg = RadToDeg(Math.Asin(6378.14 / GetMoonDistanceKmApprox(t))); // Moon horizontal parallax ~ sin π ≈ a_e / r
+                    double parallaxDeg = RadToDeg(Math.Asin(6378.14 / GetMoonDistanceKmApprox(t))); // Moon horizontal parallax ~ sin π ≈ a_e / r
                     // Shadow radii at the Moon's distance are parallax minus or plus the Sun's
                     // semidiameter; the Sun's own parallax is not added. Max keeps the umbra from
                     // going negative.
-                    double umbra = Math.Max(0.0, piDeg - rs);
-                    double pen = piDeg + rs;
+                    double umbra = Math.Max(0.0, parallaxDeg - rs);
+                    double penumbra = parallaxDeg + rs;
 
                     // Worked case: parallax 0.95°, Sun 0.267°, Moon 0.2725° give umbra 0.683° and
                     // penumbra 1.217°. That makes |β| ≤ 0.41 total, ≤ 0.955 partial and ≤ 1.49
                     // penumbral.
                     if (beta <= umbra - rm)
-                        list.Add(("Лунное затмение", "полное", t));
+                        eclipses.Add(("Лунное затмение", "полное", t));
                     else if (beta <= umbra + rm)
-                        list.Add(("Лунное затмение", "частичное", t));
-                    else if (beta <= pen + rm)
-                        list.Add(("Лунное затмение", "полутеневое", t));
+                        eclipses.Add(("Лунное затмение", "частичное", t));
+                    else if (beta <= penumbra + rm)
+                        eclipses.Add(("Лунное затмение", "полутеневое", t));
                 }
 
-                if (list.Count >= limit) break;
+                if (eclipses.Count >= limit) break;
             }
-            return list;
+            return eclipses;
         }
 
         // Search eclipses within ±window around UTC center by scanning syzygies
@@ -284,14 +280,12 @@ namespace BioRhythmApp.Helpers
             // the origin for the synodic grid below.
             DateTime anchorWhen = centerUtc.AddDays(-ageDays); // rough new moon time UTC
 
-            double window = windowDays;
-
-            var res = new List<(string, string, DateTime)>();
-            DateTime from = centerUtc.AddDays(-window);
-            DateTime to = centerUtc.AddDays(window);
+            var eclipses = new List<(string, string, DateTime)>();
+            DateTime from = centerUtc.AddDays(-windowDays);
+            DateTime to = centerUtc.AddDays(windowDays);
 
             // Helper to check a syzygy
-            void probe(DateTime whenUtc, bool isNew)
+            void Probe(DateTime whenUtc, bool isNew)
             {
                 // Both the guess and the refined time are range-checked, since refinement can move
                 // a syzygy across either edge of the window.
@@ -306,26 +300,26 @@ namespace BioRhythmApp.Helpers
                         double rm = GetMoonSemiDiameterDegApprox(t);
                         double rs = GetSunSemiDiameterDegApprox(t);
                         string sub = rm >= rs ? "полное" : "кольцеобразное";
-                        res.Add(("Солнечное затмение", sub, t));
+                        eclipses.Add(("Солнечное затмение", sub, t));
                     }
                     else if (beta < SolarPartialBetaDeg)
                     {
-                        res.Add(("Солнечное затмение", "частичное", t));
+                        eclipses.Add(("Солнечное затмение", "частичное", t));
                     }
                 }
                 else
                 {
                     double rm = GetMoonSemiDiameterDegApprox(t);
                     double rs = GetSunSemiDiameterDegApprox(t);
-                    double piDeg = RadToDeg(Math.Asin(6378.14 / GetMoonDistanceKmApprox(t)));
-                    double umbra = Math.Max(0.0, piDeg - rs);
-                    double pen = piDeg + rs;
+                    double parallaxDeg = RadToDeg(Math.Asin(6378.14 / GetMoonDistanceKmApprox(t)));
+                    double umbra = Math.Max(0.0, parallaxDeg - rs);
+                    double penumbra = parallaxDeg + rs;
                     if (beta <= umbra - rm)
-                        res.Add(("Лунное затмение", "полное", t));
+                        eclipses.Add(("Лунное затмение", "полное", t));
                     else if (beta <= umbra + rm)
-                        res.Add(("Лунное затмение", "частичное", t));
-                    else if (beta <= pen + rm)
-                        res.Add(("Лунное затмение", "полутеневое", t));
+                        eclipses.Add(("Лунное затмение", "частичное", t));
+                    else if (beta <= penumbra + rm)
+                        eclipses.Add(("Лунное затмение", "полутеневое", t));
                 }
             }
 
@@ -334,13 +328,13 @@ namespace BioRhythmApp.Helpers
             {
                 DateTime newGuess = anchorWhen.AddDays(k * SynodicDays);
                 DateTime fullGuess = newGuess.AddDays(SynodicDays * 0.5);
-                probe(newGuess, true);
-                probe(fullGuess, false);
+                Probe(newGuess, true);
+                Probe(fullGuess, false);
             }
 
             // sort by time
-            res.Sort((a, b) => a.Item3.CompareTo(b.Item3));
-            return res;
+            eclipses.Sort((a, b) => a.Item3.CompareTo(b.Item3));
+            return eclipses;
         }
 
         // Classical lunar zodiac sign (tropical, Moon's ecliptic longitude) approx using Meeus-based longitude
@@ -441,7 +435,7 @@ namespace BioRhythmApp.Helpers
         {
             if (!useExactTime)
             {
-                return GetAgeDays(dateLocal); // existing noon-based logic
+                return GetAgeDays(dateLocal); // noon-based logic
             }
             else
             {
@@ -556,8 +550,7 @@ namespace BioRhythmApp.Helpers
             // dates use the noon baseline.
             bool isToday = anchorDate.Date == DateTime.Today;
             // Keep current time only for the "Today" summary; use the noon baseline for other dates
-            var toUtc = DateTime.UtcNow;
-            var info = GetInfo(isToday ? toUtc : anchorDate, isToday);
+            var info = GetInfo(isToday ? DateTime.UtcNow : anchorDate, isToday);
 
             double firstQ = Moon.SynodicDays * 0.25;
             double full   = Moon.SynodicDays * 0.50;
@@ -580,16 +573,14 @@ namespace BioRhythmApp.Helpers
             events.Add("Возраст Луны: " + FormatAgeDHm(info.AgeDays) + ".");
 
             // Лунный знак
-            var dt = Moon.GetLunarZodiac(anchorDate, isToday);
-            string sym = dt.Symbol;
-            string signRu = dt.NameRu;
-            events.Add($"Лунный знак сегодня: {sym} {signRu}.");
+            var lunarSign = Moon.GetLunarZodiac(anchorDate, isToday);
+            events.Add($"Лунный знак сегодня: {lunarSign.Symbol} {lunarSign.NameRu}.");
 
             // Ближайшие фазы
-            foreach (var it in Moon.GetUpcomingPhasesUtc(DateTime.UtcNow))
+            foreach (var phase in Moon.GetUpcomingPhasesUtc(DateTime.UtcNow))
             {
-                var name = it.Name;
-                var whenUtcApprox = it.WhenUtc;
+                var name = phase.Name;
+                var whenUtcApprox = phase.WhenUtc;
 
                 bool isNewPhase = name.Contains("Новолуние", System.StringComparison.OrdinalIgnoreCase);
                 bool isFullPhase = name.Contains("Полнолуние", System.StringComparison.OrdinalIgnoreCase);
@@ -604,11 +595,10 @@ namespace BioRhythmApp.Helpers
             var center = isToday
                 ? DateTime.UtcNow
                 : (anchorDate.Kind == DateTimeKind.Utc ? anchorDate : anchorDate.Date.AddHours(12).ToUniversalTime());
-            foreach (var ecl in Moon.GetEclipsesNear(center, 60.0))
+            foreach (var eclipse in Moon.GetEclipsesNear(center, 60.0))
             {
-                var item = ecl;
-                string rel = item.WhenUtc >= center ? "Скоро" : "Недавно";
-                events.Add($"{rel}: {item.Type} ({item.Subtype}) — {item.WhenUtc.ToString("dd.MM.yyyy HH:mm", ru)}");
+                string rel = eclipse.WhenUtc >= center ? "Скоро" : "Недавно";
+                events.Add($"{rel}: {eclipse.Type} ({eclipse.Subtype}) — {eclipse.WhenUtc.ToString("dd.MM.yyyy HH:mm", ru)}");
             }
 
             return events;
@@ -621,27 +611,26 @@ namespace BioRhythmApp.Helpers
             bool isToday = anchorDate.Date == DateTime.Today;
             var info = GetInfo(isToday ? DateTime.UtcNow : anchorDate, isToday);
 
-            // This local helper is a substring test on the phase name and hides the static IsNear
-            // inside this method.
-            bool IsNear(string key) => info.PhaseName.Contains(key, StringComparison.OrdinalIgnoreCase);
+            // This local helper is a substring test on the phase name.
+            bool PhaseContains(string key) => info.PhaseName.Contains(key, StringComparison.OrdinalIgnoreCase);
 
-            if (IsNear("Новолуние"))
+            if (PhaseContains("Новолуние"))
             {
                 bullets.Add("День перезагрузки: бережный режим, поменьше перегрузок.");
                 bullets.Add("Планируйте на неделю вперёд; крупные решения — не спешите.");
             }
-            else if (IsNear("Первая четверть"))
+            else if (PhaseContains("Первая четверть"))
             {
                 bullets.Add("Хорошее окно для стартов и договорённостей.");
                 bullets.Add("Подходят активные задачи и короткие встречи.");
             }
-            else if (IsNear("Полнолуние"))
+            else if (PhaseContains("Полнолуние"))
             {
                 bullets.Add("Фон эмоций выше обычного — избегайте конфликтов.");
                 bullets.Add("Полезны творческие и интуитивные задачи.");
                 bullets.Add("Гигиена сна: меньше экрана вечером, тише режим.");
             }
-            else if (IsNear("Последняя четверть"))
+            else if (PhaseContains("Последняя четверть"))
             {
                 bullets.Add("Лучше идёт завершение дел, корректировка и пересмотр приоритетов задач в календаре.");
                 bullets.Add("Проверьте договорённости и подведите итоги.");
