@@ -8,18 +8,18 @@ public static class Biosphere
     public const double DefaultR27PhaseDays = 24.0;
     private static readonly double[] ZodiacSignEnergy = new[]
     {
-        0.80, // Aries - 火 (活力、攻撃性、高い代謝)
-       -0.20, // Taurus - 土 (安定、堅実、低い活動性)
-        0.40, // Gemini - 風 (変化、好奇心、中程度の活動性)
-       -0.10, // Cancer - 水 (感情的、保守的、適度な低活動性)
-        0.70, // Leo - 火 (創造性、自己表現、高活力)
-       -0.40, // Virgo - 土 (効率性、分析、最低活動性)
-        0.20, // Libra - 風 (調和、社交性、適度な活力)
-       -0.60, // Scorpio - 水 (深い変化、集中、最も生物学的に肯定的)
-        0.50, // Sagittarius - 火 (拡張、冒険、高活動性)
-       -0.30, // Capricorn - 土 (構造、節約、低活動性)
-        0.30, // Aquarius - 風 (革新、独立、中程度の活動性)
-       -0.50  // Pisces - 水 (受容、流動性、最低限の活力)
+        0.80, // Aries - fire (vitality, aggression, high metabolism)
+       -0.20, // Taurus - earth (stability, steadiness, low activity)
+        0.40, // Gemini - air (change, curiosity, moderate activity)
+       -0.10, // Cancer - water (emotional, conservative, moderately low activity)
+        0.70, // Leo - fire (creativity, self-expression, high vitality)
+       -0.40, // Virgo - earth (efficiency, analysis, lowest activity)
+        0.20, // Libra - air (harmony, sociability, moderate vitality)
+       -0.60, // Scorpio - water (deep change, focus, most biologically positive)
+        0.50, // Sagittarius - fire (expansion, adventure, high activity)
+       -0.30, // Capricorn - earth (structure, thrift, low activity)
+        0.30, // Aquarius - air (innovation, independence, moderate activity)
+       -0.50  // Pisces - water (receptivity, fluidity, minimal vitality)
     };
 
     /// <summary>
@@ -132,7 +132,7 @@ public static class Biosphere
         }
         // The list above always has eight planets, so count is 8 here.
         if (count == 0) return 0.0;
-        // 平均値を正規化して-1.0~1.0の範囲に調整 (入力の範囲が-0.6~0.8なので、0.8で割って正規化)
+        // Normalizes the mean to about -1.0..1.0 (the inputs range over -0.6..0.8, so it is divided by 0.8)
         return (sum / count) / 0.8;
     }
 
@@ -249,12 +249,12 @@ public static class Biosphere
     }
 
     /// <summary>
-    /// ドライバーのコアを計算（外部影響一切なし、純粋に生成アルゴリズムの結果を返す）
+    /// Computes the raw drivers (no outside influence: the plain output of the generating algorithm)
     /// </summary>
     /// <param name="start">Start date</param>
     /// <param name="days">Number of days</param>
     /// <param name="r27PhaseDays">Phase calibration (days)</param>
-    /// <returns>各ドライバーの時系列値 (×100): 季節, 月相, R27, 水星, 月距離, 金星, 火星, 木星, 土星, 天王星, 海王星, 冥王星, ゾディアック</returns>
+    /// <returns>Each driver's daily series (×100): season, moon phase, R27, Mercury, Moon distance, Venus, Mars, Jupiter, Saturn, Uranus, Neptune, Pluto, zodiac</returns>
     public static Dictionary<string, List<double>> ComputeRawDrivers(
         DateOnly start, int days, double r27PhaseDays = DefaultR27PhaseDays)
     {

@@ -17,8 +17,8 @@ using System.Collections.Generic;
 namespace BioRhythmApp.Helpers
 {
     /// <summary>
-    /// Простий рендерер HTML для нативних контролів (TextBlock, InlineUIContainer, Image).
-    /// Підтримує зображення, заголовки, абзаци, списки та посилання; абзаци виводяться як окремі блоки.
+    /// Простой рендерер HTML для нативных контролов (TextBlock, InlineUIContainer, Image).
+    /// Поддерживает изображения, заголовки, абзацы, списки и ссылки; абзацы выводятся отдельными блоками.
     /// </summary>
     public static class LightHtmlRenderer
     {
@@ -27,7 +27,7 @@ namespace BioRhythmApp.Helpers
         /// not matched by \s, so it survives both collapsing passes and becomes "\n" only at the
         /// end.
         /// </summary>
-        private const string BrSentinel = "\uE000"; // тимчасова заміна для <br>
+        private const string BrSentinel = "\uE000"; // временная замена для <br>
 
         public static void RenderInto(TextBlock host, string html, System.Action<string> onAnchorClick = null)
         {
@@ -37,13 +37,13 @@ namespace BioRhythmApp.Helpers
             if (inlines != null) inlines.Clear();
             if (string.IsNullOrWhiteSpace(html)) return;
 
-            // Шукаємо основні блоки: h1-3, p, div, ol, ul.
+            // Ищем основные блоки: h1-3, p, div, ol, ul.
             var blockPattern = new Regex(@"<(h[1-3]|p|div|ol|ul)([^>]*)>([\s\S]*?)</\1>", RegexOptions.IgnoreCase);
             var matches = blockPattern.Matches(html);
             // The fallback runs only when no h1-3, p, div, ol or ul block matched at all.
             if (matches.Count == 0)
             {
-                // Fallback: якщо блоків немає, просто розбиваємо по </p>
+                // Fallback: если блоков нет, просто разбиваем по </p>
                 var fallbackBlocks = System.Text.RegularExpressions.Regex.Split(html, "</p>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 bool firstBlock = true;
                 foreach (var rawBlock in fallbackBlocks)
@@ -85,14 +85,14 @@ namespace BioRhythmApp.Helpers
                 string innerRaw = block.Groups[3].Value;
                 string innerText = NormalizeHtmlText(innerRaw);
 
-                // Розрив між блоками, тільки не перед першим.
+                // Разрыв между блоками, только не перед первым.
                 if (!first && inlines != null)
                 {
                     inlines.Add(new Run("\n\n"));
                 }
                 first = false;
 
-                // Проводимо вставку картинок <img src="...">
+                // Вставляем картинки <img src="...">
                 InsertImages(inlines, innerRaw);
 
                 switch (tag)
@@ -117,10 +117,10 @@ namespace BioRhythmApp.Helpers
                             
                             if (isTextBlock && inlines != null)
                             {
-                                // Розділяємо текст по <br> в середині text-block
+                                // Делим текст по <br> внутри text-block
                                 var parts = System.Text.RegularExpressions.Regex.Split(innerRaw, @"<br\s*/?>", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                                 
-                                // Останній фрагмент після <br> виводиться окремим блоком.
+                                // Последний фрагмент после <br> выводится отдельным блоком.
                                 if (parts.Length >= 2)
                                 {
                                     // All parts except the last are rejoined with "<br>" so
@@ -154,7 +154,7 @@ namespace BioRhythmApp.Helpers
                                 }
                                 else
                                 {
-                                     // Без <br>: звичайний розбір тексту
+                                     // Без <br>: обычный разбор текста
                                      ParseInline(inlines, innerText, onAnchorClick, host.FontSize);
                                 }
                             }
@@ -233,7 +233,7 @@ namespace BioRhythmApp.Helpers
                 }
                 first = false;
 
-                // Кожен елемент списку виносимо в окремий TextBlock
+                // Каждый элемент списка выносим в отдельный TextBlock
                 var itemHeader = ordered ? $"{index}. " : "• ";
                 
                 var itemText = new TextBlock 
@@ -242,7 +242,7 @@ namespace BioRhythmApp.Helpers
                     TextAlignment = TextAlignment.Left,
                     FontSize = baseFontSize
                 };
-                // Маркер додаємо окремим Run
+                // Маркер добавляем отдельным Run
                 if (itemText.Inlines != null)
                 {
                     itemText.Inlines.Add(new Run(itemHeader));
@@ -250,7 +250,7 @@ namespace BioRhythmApp.Helpers
                 }
                 else
                 {
-                    // Fallback для простих текстових блоків
+                    // Fallback для простых текстовых блоков
                     itemText.Text = itemHeader + NormalizeHtmlText(liContent);
                 }
                 
@@ -269,7 +269,7 @@ namespace BioRhythmApp.Helpers
         }
 
         /// <summary>
-        /// Витягує початковий номер зі <ol start="1">.
+        /// Извлекает начальный номер из <ol start="1">.
         /// </summary>
         private static int? ExtractListStart(string attrs)
         {
@@ -286,7 +286,7 @@ namespace BioRhythmApp.Helpers
         }
 
         /// <summary>
-        /// HTML-нормалізація: прибирання зайвих пробілів та переносів рядків.
+        /// HTML-нормализация: удаление лишних пробелов и переносов строк.
         /// </summary>
         private static string NormalizeHtmlText(string input)
         {
@@ -309,7 +309,7 @@ namespace BioRhythmApp.Helpers
                 }
                 else
                 {
-                    // text-section - compress spaces та переносимо переноси рядків у пробіли
+                    // text-section - сжимаем пробелы и превращаем переносы строк в пробелы
                     var processed = part.Replace("\r\n", " ").Replace("\n", " ").Replace("\r", " ");
                     // Example: "  a\n  b<br/>c &amp; d " normalizes to "a b\nc &amp; d". The <br/>
                     // becomes the sentinel and then a newline; &amp; is left for ParseInline to
@@ -332,8 +332,8 @@ namespace BioRhythmApp.Helpers
         }
 
         /// <summary>
-        /// Вставка зображень(Image): <img src="path_or_uri" alt="..." />.
-        /// Шлях: абсолютний, avares:// або відносно базового каталогу програми.
+        /// Вставка изображений (Image): <img src="path_or_uri" alt="..." />.
+        /// Путь: абсолютный, avares:// или относительно базового каталога программы.
         /// </summary>
         private static void InsertImages(InlineCollection? inlines, string htmlFragment)
         {
@@ -372,7 +372,7 @@ namespace BioRhythmApp.Helpers
                 }
                 catch
                 {
-                    // мовчки ігноруємо відсутні картинки, щоб не ламати текст
+                    // молча пропускаем отсутствующие картинки, чтобы не ломать текст
                 }
             }
         }
@@ -395,11 +395,11 @@ namespace BioRhythmApp.Helpers
         }
 
         /// <summary>
-        /// Внутрішній розбір inline-HTML (bold/italic/underline/span/a). Додає Run/InlineUIContainer в InlineCollection.
+        /// Внутренний разбор inline-HTML (bold/italic/underline/span/a). Добавляет Run/InlineUIContainer в InlineCollection.
         /// </summary>
         private static void ParseInline(InlineCollection? inlines, string htmlFragment, System.Action<string> onAnchorClick = null, double baseFontSize = 14.0)
         {
-            // Регекси для inline-tags
+            // Регексы для inline-тегов
             var inlinePattern = new Regex(@"(<a\s+[^>]*href=\""[^\""]+\""[^>]*>|</a>|<span[^>]*>|</span>|</?(b|strong|i|em|u|br|p)[^>]*>)", RegexOptions.IgnoreCase);
             var styleStack = new Stack<string>();
             // A link entry is pushed at <a> and popped by the next text run that follows. The
@@ -410,7 +410,7 @@ namespace BioRhythmApp.Helpers
             int lastIndex = 0;
             foreach (Match m in inlinePattern.Matches(htmlFragment))
             {
-                // Текст до tags
+                // Текст до тегов
                 if (m.Index > lastIndex)
                 {
                     var text = htmlFragment.Substring(lastIndex, m.Index - lastIndex);
@@ -454,11 +454,11 @@ namespace BioRhythmApp.Helpers
                 }
                 else if (tagName == "span" && !isClose)
                 {
-                    // Витягуємо колір зі style у span
+                    // Извлекаем цвет из style у span
                     var spanColor = ExtractColorFromStyle(tag);
                     colorStack.Push(spanColor);
                     
-                    // Витягуємо class (ex: <span class="last-sentence">)
+                    // Извлекаем class (например, <span class="last-sentence">)
                     var spanClass = ExtractClass(tag);
                     // A class entry is pushed for every span, even one without a class, so this
                     // stack and colorStack pop in step on </span>.
@@ -471,7 +471,7 @@ namespace BioRhythmApp.Helpers
                     if (colorStack.Count > 0)
                         colorStack.Pop();
                     
-                    // Додаємо перенос рядка після закриття last-sentence
+                    // Добавляем перенос строки после закрытия last-sentence
                     if (specialSpanStack.Count > 0 && string.Equals(specialSpanStack.Pop(), "last-sentence", StringComparison.OrdinalIgnoreCase))
                     {
                         if (inlines != null)
@@ -495,7 +495,7 @@ namespace BioRhythmApp.Helpers
                 lastIndex = m.Index + m.Length;
             }
 
-            // Хвіст тексту
+            // Хвост текста
             if (lastIndex < htmlFragment.Length)
             {
                 var tail = htmlFragment.Substring(lastIndex);
@@ -521,7 +521,7 @@ namespace BioRhythmApp.Helpers
                 tb.Padding = new Avalonia.Thickness(0);
                 tb.Cursor = new Avalonia.Input.Cursor(Avalonia.Input.StandardCursorType.Hand);
                 linkSpan = new InlineUIContainer { Child = tb };
-                // Вирівнювання по центру, щоб лінк не впирався у край лінії
+                // Выравнивание по центру, чтобы ссылка не упиралась в край строки
                 linkSpan.BaselineAlignment = BaselineAlignment.Center;
                 content = linkSpan;
             }
@@ -589,7 +589,7 @@ namespace BioRhythmApp.Helpers
                 if (isItalic) r.FontStyle = Avalonia.Media.FontStyle.Italic;
                 if (isUnderline) r.TextDecorations = Avalonia.Media.TextDecorations.Underline;
                 
-                // Застосувати color span для Run, якщо встановлено
+                // Применить цвет span к Run, если он задан
                 if (colorStack.Count > 0 && colorStack.Peek() != null)
                 {
                     r.Foreground = colorStack.Peek();
@@ -597,7 +597,7 @@ namespace BioRhythmApp.Helpers
             }
             else if (content is InlineUIContainer c && linkSpan != null)
             {
-                // Для InlineUIContainer застосувати color до TextBlock
+                // Для InlineUIContainer применить цвет к TextBlock
                 if (colorStack.Count > 0 && colorStack.Peek() != null)
                 {
                     if (c.Child is TextBlock tb)
@@ -684,17 +684,17 @@ namespace BioRhythmApp.Helpers
             if (!m.Success) return null;
             // The leading "#" is kept. ParseInline tells internal anchors from external links by
             // it.
-            return m.Groups[1].Value; // Повертаємо як є, разом з # для внутрішніх якорів
+            return m.Groups[1].Value; // Возвращаем как есть, вместе с # для внутренних якорей
         }
 
         /// <summary>
-        /// Витягує колір з style атрибута (ex: style="color:#2d2d2d").
+        /// Извлекает цвет из атрибута style (например, style="color:#2d2d2d").
         /// </summary>
         private static IBrush? ExtractColorFromStyle(string tagOrAttrs)
         {
             if (string.IsNullOrEmpty(tagOrAttrs)) return null;
             
-            // Шукаємо style="..." в тегах
+            // Ищем style="..." в тегах
             var styleMatch = Regex.Match(tagOrAttrs, @"style=\""([^\""]*)\""", RegexOptions.IgnoreCase);
             if (!styleMatch.Success) return null;
             
@@ -732,7 +732,7 @@ namespace BioRhythmApp.Helpers
             }
             catch
             {
-                // Колір не розпізнано, повертаємо null
+                // Цвет не распознан, возвращаем null
             }
             
             return null;

@@ -33,7 +33,7 @@ namespace BioRhythmApp.Views
             set => SetValue(ItemsProperty, value);
         }
 
-        // vybraný (červený) deň
+        // selected (red) day
         public static readonly StyledProperty<int?> SelectedDayProperty =
             AvaloniaProperty.Register<SimpleChart, int?>(nameof(SelectedDay));
 
@@ -85,7 +85,7 @@ namespace BioRhythmApp.Views
             // for clicks.
             if (baseRect.Width < 10 || baseRect.Height < 10) return;
 
-            // okraje pre osy
+            // margins for the axes
             const double left = 32, right = 16, top = 16, bottom = 40;
             // Max(1, …) keeps the plot at least 1 px in each direction when margins eat the space.
             _plotRect = new Rect(baseRect.X + left, baseRect.Y + top,
@@ -96,10 +96,10 @@ namespace BioRhythmApp.Views
             _minDay = 0;
             _maxDay = 0;
 
-            // vertikálny rozsah pevný: -4 .. +4
+            // fixed vertical range: -4 .. +4
             const double yMin = -4.0, yMax = +4.0;
 
-            // mriežka Y
+            // Y grid
             var gridPen = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")));
             // The zero line is skipped here because a black axis is drawn at zero afterwards.
             for (int v = (int)Math.Ceiling(yMin); v <= (int)Math.Floor(yMax); v++)
@@ -112,15 +112,15 @@ namespace BioRhythmApp.Views
                     new Typeface(FontFamily.Default, weight: FontWeight.SemiBold),
                     13, Brushes.Gray)
                 { TextAlignment = TextAlignment.Right };
-                // trochu posuň vyššie/nižšie od mriežky, nech nekrýva čiaru
+                // shift slightly above/below the gridline so it does not cover the line
                 double dy = Math.Abs(v - yMin) < 1e-9 ? 12 : 6;
                 ctx.DrawText(label, new Point(_plotRect.Left - 18, y - dy));
             }
-            var vgrid = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);   // jemné riadky
-            var vgridAxis = new Pen(Brushes.Black, 2);                             // hlavná os X
+            var vgrid = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);   // faint rows
+            var vgridAxis = new Pen(Brushes.Black, 2);                             // main X axis
 
             double visibleRange = 4.0; // -4.0..+4.0
-            double step = 0.2;         // každých 0.2 = 5 buniek ×2
+            double step = 0.2;         // every 0.2 = 5 cells ×2
             double from = -visibleRange, to = +visibleRange;
 
             // The tolerance keeps +4 in the loop despite rounding from adding 0.2 forty times,
@@ -131,12 +131,12 @@ namespace BioRhythmApp.Views
 
                 if (Math.Abs(v) < 1e-9)
                 {
-                    // 0 = kreslíme hlavnú os čierno
+                    // 0 = the main axis is drawn in black
                     ctx.DrawLine(vgridAxis, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
                 }
                 else
                 {
-                    // ostatné úrovne jemnou šedou
+                    // the other levels in faint grey
                     ctx.DrawLine(vgrid, new Point(_plotRect.Left, y), new Point(_plotRect.Right, y));
                 }
             }
@@ -145,22 +145,22 @@ namespace BioRhythmApp.Views
             // of labels.
             if (Items is { Count: > 1 })
             {
-                // --- 1) Hostené dáta v „dňoch mesiaca“ (1..31) ---
-                // Pozor: ignorujeme rok/mesiac; stačí Day.
-                var xsDay = Items.Select(d => d.Date.Day).ToArray();      // napr. 11,12,13,...
+                // --- 1) Data in days of the month (1..31) ---
+                // Note: year and month are ignored; Day is enough.
+                var xsDay = Items.Select(d => d.Date.Day).ToArray();      // e.g. 11,12,13,...
                 // Values are placed on the fixed −4..+4 scale, so a phase of ±1 only reaches the
                 // ±1 gridlines.
-                var ysVal = Items.Select(d => d.Value).ToArray();         // pôvodné PHASE (−1..+1) alebo RHYTHM (−4..+4) – mapovanie je rovnaké
+                var ysVal = Items.Select(d => d.Value).ToArray();         // raw PHASE (−1..+1) or RHYTHM (−4..+4) – the mapping is the same
 
-                // rozsah X v dňoch
-                _minDay = xsDay.Min();   // začiatok vybraného dňa
-                _maxDay = xsDay.Max();   // posledný vybraný deň
-                if (_maxDay == _minDay) _maxDay = _minDay + 1; // ochrana proti deleniu nulou
+                // X range in days
+                _minDay = xsDay.Min();   // first day shown
+                _maxDay = xsDay.Max();   // last day shown
+                if (_maxDay == _minDay) _maxDay = _minDay + 1; // guards against division by zero
 
-                // --- 2) Vertikálne pomocné čiary čísiel dní + pevný krok ---
+                // --- 2) Vertical day gridlines + fixed step ---
                 const int stepDays = 5;
-                var vgridMinor = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);  // svetlé bunky
-                var vgridMajor = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")), 1);  // jemnejší rám bunky
+                var vgridMinor = new Pen(new SolidColorBrush(Color.Parse("#F3F4F6")), 1);  // light cells
+                var vgridMajor = new Pen(new SolidColorBrush(Color.Parse("#E5E7EB")), 1);  // fainter cell frame
 
                 for (int d = _minDay; d <= _maxDay; d++)
                 {
@@ -173,29 +173,29 @@ namespace BioRhythmApp.Views
                     ctx.DrawLine(dayPen, new Point(x, _plotRect.Top), new Point(x, _plotRect.Bottom));
                 }
 
-                // --- 3) Dolné čísla (dni mesiaca) každých 5 dní + posledný deň ---
+                // --- 3) Bottom labels (days of the month) every 5 days + the last day ---
                 var tickPen = new Pen(Brushes.Black, 2);
 
                 // Every label shows the first item's month, even if later items fall in another.
-                var monthNumber = Items?.FirstOrDefault()?.Date.Month ?? 1;    // vezmeme z dát
+                var monthNumber = Items?.FirstOrDefault()?.Date.Month ?? 1;    // taken from the data
 
                 for (int d = _minDay; d <= _maxDay; d++)
                 {
                     bool isLast = (d == _maxDay);
                     bool isStep = (d % stepDays == 0);
 
-                    // kreslíme len na krok a vždy posledný deň
+                    // drawn only on the step and always on the last day
                     if (!isStep && !isLast) continue;
 
-                    // výnimka: ak by x-ový label krok splýval s posledným (príklad ...24,31,31), posledný je prednejší
+                    // exception: if a step label would merge with the last one (e.g. ...24,31,31), the last one wins
                     if (isStep && d == _maxDay - 1) continue;
 
                     double x = _plotRect.Left + (d - _minDay) * _plotRect.Width / Math.Max(1, _maxDay - _minDay);
 
-                    // tick na dolnej osi
+                    // tick on the bottom axis
                     ctx.DrawLine(tickPen, new Point(x, _plotRect.Bottom), new Point(x, _plotRect.Bottom + 6));
 
-                    // zobrazené číslo: robime DD.MM (deň a mesiac bez roku)
+                    // label text: DD.MM (day and month without the year)
                     var text = new FormattedText(
                         $"{d:00}.{monthNumber:00}",
                         CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
@@ -206,22 +206,22 @@ namespace BioRhythmApp.Views
                     // 22 is half of the 44 px label width, centring the label on its tick before
                     // clamping.
                     double textX = x - 22;
-                    // klamp do plotu, ale „prilep“ k ľavej/pravej hrane, nie k zarovnaniu do stredu
-                    double minX = _plotRect.Left;                            // 44 = šírka textu
-                    double maxX = _plotRect.Right - 44 - 1;                  // 1px rezerva, nech sa nedotkne osi
+                    // clamp into the plot, sticking to the left/right edge instead of centring
+                    double minX = _plotRect.Left;                            // 44 = label width
+                    double maxX = _plotRect.Right - 44 - 1;                  // 1px margin so it does not touch the axis
                     if (textX < minX) textX = minX;
                     if (textX > maxX) textX = maxX;
 
                     ctx.DrawText(text, new Point(textX, _plotRect.Bottom + 8));
                 }
-                // === VYHLADENÁ KRIVKA RYTMU ===
-                // (použijeme tvoje Xs v dňoch a Y = Value, 0 je +90°)
+                // === SMOOTHED RHYTHM CURVE ===
+                // (X in days and Y = Value)
                 var pen = new Pen(Brushes.DodgerBlue, 2);
 
-                // masov upsampling: steps = počet segmentov medzi bodmi (8 je živé, zmäkčí ostré zalomenia)
+                // upsampling: steps = segments between points (8 softens sharp bends)
                 DrawSmoothLine(ctx, _plotRect, xsDay, ysVal, yMin, yMax, pen, stepsPerSeg: 8);
 
-                // vyznač aktuálne vybraný deň (červený) – polohu dopočítaj interpoláciou vo vizuale
+                // mark the selected day (red), its position interpolated on the curve
                 if (SelectedDay is int sel && sel >= _minDay && sel <= _maxDay)
                 {
                     // An exact day match wins; otherwise the value is a straight line between the
@@ -230,7 +230,7 @@ namespace BioRhythmApp.Views
                     // is drawn.
                     double? selVal = null;
 
-                    // nájdi/interpoluj hodnotu pre vybraný deň
+                    // find/interpolate the value for the selected day
                     for (int i = 0; i < xsDay.Length; i++)
                         if (xsDay[i] == sel) { selVal = ysVal[i]; break; }
 
@@ -253,30 +253,30 @@ namespace BioRhythmApp.Views
                         double sx = _plotRect.Left + (sel - _minDay) * _plotRect.Width / Math.Max(1, _maxDay - _minDay);
                         double sy = MapY(v, yMin, yMax, _plotRect);
 
-                        // vertikálna guideline
+                        // vertical guideline
                         var guide = new Pen(new SolidColorBrush(Color.Parse("#33FF0000")), 1.5);
                         ctx.DrawLine(guide, new Point(sx, _plotRect.Top), new Point(sx, _plotRect.Bottom));
 
-                        // bod
+                        // point
                         var outlinePen = new Pen(Brushes.White, 1.5);
                         ctx.DrawEllipse(Brushes.Red, outlinePen, new Point(sx, sy), 4, 4);
                     }
                 }
 
-                // Os Y
+                // Y axis
                 var axis = new Pen(Brushes.Black, 2);
                 // Axes are drawn after the curve so they lie on top of it.
                 ctx.DrawLine(axis, new Point(_plotRect.Left, _plotRect.Top), new Point(_plotRect.Left, _plotRect.Bottom));
 
-                // Vodorovná čiara v nule (0)
+                // Horizontal line at zero (0)
                 double yZero = MapY(0, yMin, yMax, _plotRect);
                 var zeroAxis = new Pen(Brushes.Black, 2);
                 ctx.DrawLine(zeroAxis, new Point(_plotRect.Left, yZero), new Point(_plotRect.Right, yZero));
 
 
-                // vodorovná os X
+                // horizontal X axis
                 ctx.DrawLine(axis, new Point(_plotRect.Left, _plotRect.Bottom), new Point(_plotRect.Right, _plotRect.Bottom));
-                //x os vyznac 4 vrch
+                // labels at each whole level of the Y axis
                 for (int v = (int)Math.Ceiling(yMin); v <= (int)Math.Floor(yMax); v++)
                 {
                     double ys = MapY(v, yMin, yMax, _plotRect);
@@ -290,7 +290,7 @@ namespace BioRhythmApp.Views
             }
 
 
-            // === HLADKÝ LINE: Catmull-Rom nad X–Y (dni ­mesiaca) ===
+            // === SMOOTH LINE: Catmull-Rom over X–Y (days of the month) ===
             static void DrawSmoothLine(DrawingContext ctx, Rect plot, int[] days, double[] vals,
                                        double yMin, double yMax, Pen pen, int stepsPerSeg = 8)
             {
@@ -311,14 +311,14 @@ namespace BioRhythmApp.Views
                     return new Point(x, y);
                 }
 
-                // vstupné body v pixeloch
+                // input points in pixels
                 var pts = new Point[n];
                 for (int i = 0; i < n; i++) pts[i] = Map(days[i], vals[i]);
 
-                // vlastná funkcia pre Catmull-Rom spline (hladké bezierové zvláštne spoje)
+                // own Catmull-Rom spline function (smooth joins)
                 static Point CatmullRom(Point p0, Point p1, Point p2, Point p3, double t)
                 {
-                    // výpočet katalógu Catmull–Rom pre x aj y samostatne
+                    // Catmull–Rom computed for x and y separately
                     // p = 0.5*(2*p1 + (-p0 + p2)*t + (2*p0 - 5*p1 + 4*p2 - p3)*t^2 + (-p0 + 3*p1 - 3*p2 + p3)*t^3)
                     double t2 = t*t, t3 = t2*t;
 
@@ -335,17 +335,17 @@ namespace BioRhythmApp.Views
                     return new Point(x, y);
                 }
 
-                // vykresli polylinku z hustých bodov Catmull–Rom
+                // draw a polyline through the dense Catmull–Rom points
                 var geom = new StreamGeometry();
                 using (var gctx = geom.Open())
                 {
-                    // začíname v prvom bode
+                    // start at the first point
                     gctx.BeginFigure(pts[0], isFilled: false);
 
-                    // pre každý úsek i..i+1 urobíme pokojne pár segmentov
+                    // a few segments for each span i..i+1
                     for (int i = 0; i < n - 1; i++)
                     {
-                        // vyberieme štyri body okolo: (prev, i, i+1), pre koncové pochopenie okrajov duplikujeme
+                        // take the four points around it (prev, i, i+1, next); at the ends the edge point is repeated
                         var p0 = i == 0 ? pts[0] : pts[i - 1];
                         var p1 = pts[i];
                         var p2 = pts[i + 1];
@@ -363,7 +363,7 @@ namespace BioRhythmApp.Views
                     gctx.EndFigure(isClosed: false);
                 }
 
-                // nakresli geometriu
+                // draw the geometry
                 ctx.DrawGeometry(null, pen, geom);
             }
 
@@ -380,10 +380,10 @@ namespace BioRhythmApp.Views
             return plot.Bottom - t * plot.Height;
         }
 
-        // klik → dopočítaj deň podľa x
+        // click → work out the day from x
         private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
         {
-            if (!IsInteractive) return;                   // ⬅️ ignoruj klik, ak nie je povolené
+            if (!IsInteractive) return;                   // ⬅️ ignore the click when not enabled
             if (Items is not { Count: > 0 }) return;
 
             var p = e.GetPosition(this);
