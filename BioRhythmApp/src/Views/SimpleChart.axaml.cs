@@ -383,7 +383,7 @@ namespace BioRhythmApp.Views
         // click → work out the day from x
         private void OnPointerPressed(object? sender, PointerPressedEventArgs e)
         {
-            if (!IsInteractive) return;                   // ⬅️ ignore the click when not enabled
+            if (!IsInteractive) return;                   // ignore the click when not enabled
             if (Items is not { Count: > 0 }) return;
 
             var p = e.GetPosition(this);
