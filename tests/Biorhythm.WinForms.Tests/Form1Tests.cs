@@ -22,8 +22,8 @@ namespace Biorhythm.WinForms.Tests
         form.btnGenerate.PerformClick();
         Application.DoEvents();
 
-        Assert.Contains("Physical: -0.888\r\nEmotional: 0.623\r\nIntellectual: -0.91\r\n", form.lblOutput.Text);
-        Assert.Contains("UPCOMING CRITICAL DAYS", form.lblOutput.Text);
+        Assert.Contains("Physical: -0.888\r\nEmotional: 0.623\r\nIntellectual: -0.91\r\n", form.txtOutput.Text);
+        Assert.Contains("UPCOMING CRITICAL DAYS", form.txtOutput.Text);
         var series = form.chartBiorhythm.Series;
         Assert.Equal(new[] { "Physical", "Emotional", "Intellectual", "Intuition", "Aesthetic", "Awareness", "Spiritual", "WellBeing" },
           series.Select(s => s.Name));

@@ -38,7 +38,7 @@ namespace Biorhythm
       this.Label4 = new global::System.Windows.Forms.Label();
       this.chartBiorhythm = new global::System.Windows.Forms.DataVisualization.Charting.Chart();
       this.GroupBox1 = new global::System.Windows.Forms.GroupBox();
-      this.lblOutput = new global::System.Windows.Forms.TextBox();
+      this.txtOutput = new global::System.Windows.Forms.TextBox();
       this.GroupBox2 = new global::System.Windows.Forms.GroupBox();
       this.txtASCII = new global::System.Windows.Forms.TextBox();
       this.dgvMonth = new global::System.Windows.Forms.DataGridView();
@@ -134,7 +134,7 @@ namespace Biorhythm
       // 
       // GroupBox1
       // 
-      this.GroupBox1.Controls.Add(this.lblOutput);
+      this.GroupBox1.Controls.Add(this.txtOutput);
       this.GroupBox1.Controls.Add(this.chartBiorhythm);
       this.GroupBox1.Location = new global::System.Drawing.Point(8, 2);
       this.GroupBox1.Name = "GroupBox1";
@@ -142,14 +142,14 @@ namespace Biorhythm
       this.GroupBox1.TabIndex = 12;
       this.GroupBox1.TabStop = false;
       // 
-      // lblOutput
+      // txtOutput
       // 
-      this.lblOutput.Location = new global::System.Drawing.Point(14, 359);
-      this.lblOutput.Multiline = true;
-      this.lblOutput.Name = "lblOutput";
-      this.lblOutput.ScrollBars = global::System.Windows.Forms.ScrollBars.Vertical;
-      this.lblOutput.Size = new global::System.Drawing.Size(400, 89);
-      this.lblOutput.TabIndex = 11;
+      this.txtOutput.Location = new global::System.Drawing.Point(14, 359);
+      this.txtOutput.Multiline = true;
+      this.txtOutput.Name = "txtOutput";
+      this.txtOutput.ScrollBars = global::System.Windows.Forms.ScrollBars.Vertical;
+      this.txtOutput.Size = new global::System.Drawing.Size(400, 89);
+      this.txtOutput.TabIndex = 11;
       // 
       // GroupBox2
       // 
@@ -245,7 +245,7 @@ namespace Biorhythm
     internal global::System.Windows.Forms.DataGridView dgvMonth;
     internal global::System.Windows.Forms.GroupBox GroupBox3;
     internal global::System.Windows.Forms.TextBox txtASCII;
-    internal global::System.Windows.Forms.TextBox lblOutput;
+    internal global::System.Windows.Forms.TextBox txtOutput;
     internal global::System.Windows.Forms.TextBox txtAlerts;
   }
 }

@@ -117,14 +117,14 @@ namespace Biorhythm
         $"Spiritual: {Math.Round(spiritualSel, 3)}" + "\r\n" +
         $"Well-Being Index: {Math.Round(wellBeingSel, 3)}" + "\r\n" +
         (alertMsg != "" ? $"CRITICAL: {alertMsg}" : "No critical cycle today");
-    lblOutput.Text = summary;
+    txtOutput.Text = summary;
 
     // Build calendar grid & ASCII view
     BuildMonthCalendar();
     PrintAsciiCalendar();
 
     // Add upcoming critical days summary
-    lblOutput.Text += "\r\n\r\n" + GetUpcomingCriticalDays();
+    txtOutput.Text += "\r\n\r\n" + GetUpcomingCriticalDays();
 }
 private void SetupChart()
 {
