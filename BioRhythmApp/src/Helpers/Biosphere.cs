@@ -155,7 +155,7 @@ public static class Biosphere
 
     private static double ApproxMoonDistanceKm(DateTime utc)
     {
-        // Reuse Meeus-level terms similar to GetMoonDecApprox
+        // Meeus-level terms, from the fundamental arguments
         double Deg2Rad(double d) => d * Math.PI / 180.0;
         var (_, elong, _, mprime, _, _) = ComputeFundamentalArgs(utc);
 

@@ -275,11 +275,10 @@ namespace BioRhythmApp.Views
             // edges.
             double halfY = plotH * 0.48;
 
-            // фаза (0..1) для якоря → для лёгкой лунной подсветки по дням
-            var age = BioRhythmApp.Helpers.Moon.GetAgeDays(AnchorDate);
-            const double LunarCycle = Moon.SynodicDays;
+            // возраст Луны на якоре → для лёгкой лунной подсветки по дням
             // phase0 is the moon's age at the anchor in days, the same unit as synodic and tt.
-            double phase0 = age;
+            double phase0 = BioRhythmApp.Helpers.Moon.GetAgeDays(AnchorDate);
+            const double LunarCycle = Moon.SynodicDays;
             // The curve has one point per pixel of width, and never fewer than 100 points.
             int N = (int)Math.Max(100, W);
 
